@@ -1,0 +1,9 @@
+/// <summary>
+/// none comes first, so default(HookType) is none.
+/// </summary>
+public enum HookType
+{
+    none,
+    drone,
+    helm
+}

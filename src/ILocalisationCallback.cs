@@ -1,0 +1,7 @@
+/// <summary>
+/// Turns a localisation key into its text.
+/// </summary>
+public interface ILocalisationCallback
+{
+    string LocalizeKey(string k);
+}

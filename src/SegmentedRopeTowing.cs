@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to SegmentedRope.
+/// </summary>
+public class SegmentedRopeTowing : SegmentedRope
+{
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace SimpleJSON
+{
+    /// <summary>
+    /// Tag values are fixed. Renumbering them would change what already-written data means.
+    /// </summary>
+    public enum JSONBinaryTag
+    {
+        Array = 1,
+        Class = 2,
+        Value = 3,
+        IntValue = 4,
+        DoubleValue = 5,
+        BoolValue = 6,
+        FloatValue = 7,
+    }
+}
