@@ -122,7 +122,7 @@ public class APlayer
         List<APlayer> toDeactivate = null;
 
         float minInterval = 1f;
-        foreach (APlayer p in Activeplayers)
+        foreach (APlayer p in Activeplayers.ToArray())
         {
             float t = p.Tick();
             minInterval = Mathf.Min(minInterval, t);

@@ -45,6 +45,7 @@ public class BoatControlEngine : MonoBehaviour
                 // c counts config entries, including missing models, so the bind name follows the
                 // engine index.
                 cobj.bind = BProp.Use("BoatThrottle" + c);
+                cobj.bind.idx = c;
                 cobj.bind.ConnectReceiver(BindReceiver);
             }
 			else

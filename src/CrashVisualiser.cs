@@ -16,6 +16,7 @@ public class CrashVisualiser : MonoBehaviour {
         if( prefab == null )
             return;
 
+        prefab = GameObject.Instantiate( prefab );
         prefab.transform.position = position + offset;
         GameObject.Destroy( prefab, 5.0f );
     }

@@ -154,7 +154,7 @@ public class FeatureManager : MonoBehaviour {
 
 	void Settings_OnNotification(Settings.Message message) {
 		switch (message) {
-		case Settings.Message.AllReady:
+		case Settings.Message.HasLoaded:
 			if (onNotification != null)
 				onNotification(Message.AllReady, null);
 			break;

@@ -41,6 +41,8 @@ public class MountPoint
 	public string ModelName;
 	public Vector3 Position;
 	public Vector3 PositionScale = new Vector3(1f,1f,1f);
+	// Directions in degrees in which lines can leave this point, 0 being straight out to the side; set from the boat's configuration.
+	public float[] Directions = new float[] { 0f };
 
 	public Vector3 GetPosition() {
 		if (GameObject == null)

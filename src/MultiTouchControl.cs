@@ -43,6 +43,7 @@ public class MTouch {
 
 public class MultiTouchControl : MonoBehaviour {
 	private static int OwnerIdCounter=0;
+	public const int NoOwner=0;
 	public delegate void TouchNotification(MTouch mtouch);
 	public static event TouchNotification onNotification;
 	private static MultiTouchControl _instance=null;

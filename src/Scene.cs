@@ -423,7 +423,7 @@ public class SOLVIRAScene
 		// A and B are read into swapped locals; Rope.Create still receives A first and B second.
 		GameObject 	a 	= WorldTool.FindGameObject ((string) N ["B"]);
 		GameObject 	b 	= WorldTool.FindGameObject ((string) N ["A"]);
-		Rope.Create (b, a, (Rope.Owner)(N ["Fixup"].AsInt>0 ? (int)Rope.Owner.Game : (int)Rope.Owner.User), null, N["Length"].AsFloat, true );
+		Rope.Create (b, a, (Rope.Owner)(N ["Fixup"].AsInt>0 ? (int)Rope.Owner.Scene : (int)Rope.Owner.Player), null, N["Length"].AsFloat, true );
 	}
 
 	/// <summary>

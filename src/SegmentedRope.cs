@@ -383,7 +383,7 @@ public class SegmentedRope: Rope
     }
 
     GameObject _newSegement(int idx, float len) {
-        GameObject seg = Object.Instantiate(SegmentObject);
+        GameObject seg = UnityEngine.Object.Instantiate(SegmentObject);
         seg.name = "RopeSeg-" + guid + "-" + idx;
         seg.GetComponent<Rigidbody>().drag = MassDragStandard;
 
@@ -862,7 +862,7 @@ public class SegmentedRope: Rope
                     preferedSegemtnIdx = FindClosestSegmentIdxClamped(gob2Transform.position, reverseGobs, preferedSegemtnIdx);
                     cut = true;
                     Debug.Log("TOWFORCE TOO HIGH");
-                    SendNotification(RestoreMode? Message.restorationCutRight : Message.adaptFailCut);
+                    SendNotification(RestoreMode? Message.adaptOk : Message.adaptTooHard);
                 } else if(towDist.magnitude < 0.4f) {
                     
                     if(reverseGobs? _towIdx > preferedSegemtnIdx : _towIdx < preferedSegemtnIdx) {
@@ -891,7 +891,7 @@ public class SegmentedRope: Rope
                     if( _adaptFailCt > AdaptingTowTimeout) {
                         
                         if(_adaptFailCt > AdaptingTowTimeout*1.5f) {
-                            SendNotification(RestoreMode? Message.restorationCutRight : Message.adaptFailTimeout);
+                            SendNotification(RestoreMode? Message.adaptOk : Message.adaptFailed);
                             cut = true;
                             preferedSegemtnIdx = FindClosestSegmentIdxClamped(gob2Transform.position, reverseGobs, preferedSegemtnIdx);
                             if(!RestoreMode) Signal.Fire("line-tight-give-up", 60);
@@ -913,7 +913,7 @@ public class SegmentedRope: Rope
                     }
                     Length = segments.Length * LengthPerSegement;
                     if(TowIdxDone == 0) {
-                        SendNotification((RestoreMode? Message.restorationCutRight : Message.adaptFailCut));
+                        SendNotification((RestoreMode? Message.adaptOk : Message.adaptTooHard));
                     }
                     break;
                 }

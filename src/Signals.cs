@@ -72,7 +72,7 @@ public class SignalPayloadDispatch : ISignalPayload
 			case "ShowHelp":
 				// The second argument is read as an integer and any value above zero counts as
 				// true.
-				HelpController.RunChapter(data[1], data[2].AsInt>0);
+				HelpController.RunChapter((string)data[1], data[2].AsInt>0);
 				break;
 
 			case "EnterHelm":

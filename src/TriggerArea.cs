@@ -23,6 +23,13 @@ public class TriggerArea : MonoBehaviour, ICollisionTrigger, IJSONSerializer
   [NonSerialized]
   public List<GameObject> InsideMe = new List<GameObject>();
 
+  void Start()
+  {
+    // The trigger collider sits on the Area object; its relay reports entries and exits to us.
+    if ( Area.GetComponent<CollisionTriggerRelay>() == null )
+      Area.gameObject.AddComponent<CollisionTriggerRelay>();
+  }
+
   void OnEnable()
   {
     if ( HidePointerDistance > 0)

@@ -86,7 +86,7 @@ public class UIMessage : MonoBehaviour {
 	
 	void Scene_OnNotification(SOLVIRAScene.Message msg, SOLVIRAScene scene, SimpleJSON.JSONNode N) {
 		switch (msg) {
-		case SOLVIRAScene.Message.DoS_DidStart:
+		case SOLVIRAScene.Message.HasLoaded:
 			DismissAll();
 			break;
 		}
@@ -111,19 +111,19 @@ public class UIMessage : MonoBehaviour {
 		if (urgent && _instance._currItem != null) _instance._currItem.postWait = 0.1f;
 	}
 	
-	public static MessageItem DisplayHelp(string key, float duration = 0, string[] args = null) {
+	public static MessageItem DisplayHelp(string key, float duration = 0, params string[] args) {
 		return _Display(MessageType.Help, key, duration, args, false);
 	}
 	
-	public static MessageItem DisplayCentered(string key, string[] args = null) {
+	public static MessageItem DisplayCentered(string key, params string[] args) {
 		return _Display(MessageType.Centered, key, 0f, args, true);
 	}
 	
-	public static MessageItem DisplayCentered(string key, float duration= 0, string[] args = null) {
+	public static MessageItem DisplayCentered(string key, float duration= 0, params string[] args) {
 		return _Display(MessageType.Centered, key, duration, args, true);
 	}
 
-	public static MessageItem DisplayTop(string key, float duration = 0, string[] args = null) {
+	public static MessageItem DisplayTop(string key, float duration = 0, params string[] args) {
 		return _Display(MessageType.Top, key, duration, args, true);
 	}
 	

@@ -59,7 +59,7 @@ public class UIPanel_Line : UIPanel_BoatTop
 	private void sceneNotification(SOLVIRAScene.Message msg, SOLVIRAScene scene, SimpleJSON.JSONNode N)
 	{
 		switch (msg) {
-		case SOLVIRAScene.Message.Remove: _clean(); break;
+		case SOLVIRAScene.Message.WillUnload: _clean(); break;
 		}
 	}
 

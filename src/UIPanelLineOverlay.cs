@@ -243,8 +243,8 @@ public class UIPanel_LineOverlay : UIPanel
 
 	void ropeNotification(Rope.Message msg, Rope rope)
 	{
-		// Only ropes whose owner is pooControlled get buttons.
-		if (rope.owner != Ownership.pooControlled) return;
+		// Only the player's ropes get buttons.
+		if (rope.owner != Rope.Owner.Player) return;
 
 		switch (msg)
 		{

@@ -240,7 +240,7 @@ public class UIPanel_SettingsCommon  : UIPanel
 
 		b4.onValueChanged.AddListener((bool a) => {
 			PresentationMode.Instance.SetMode(
-				b4.isOn ? PresentationMode.ViewMode.Static : PresentationMode.ViewMode.Moving, false
+				b4.isOn ? PresentationMode.ViewMode.Static : PresentationMode.ViewMode.VR, false
 			);
 		});
 

@@ -73,14 +73,14 @@ public class UIWheel : MonoBehaviour
         {
             switch(msg)
             {
-                case CameraMessage.LookForward:
+                case CameraMessage.BehindEnd:
                 rotDir = 1;
                 // Mirroring z (360 - z) matches the flipped rotDir, so the displayed wheel keeps
                 // showing the same rudder value.
                 transform.eulerAngles = new Vector3(0, 0, 360-transform.eulerAngles.z);
                 break;
 
-                case CameraMessage.LookBackward:
+                case CameraMessage.Behind:
                 rotDir = -1;
                 transform.eulerAngles = new Vector3(0, 0, 360-transform.eulerAngles.z);
                 break;

@@ -12,17 +12,6 @@ public enum BoatMessage
 }
 
 
-public enum CameraMessage
-{
-    None,
-    LookForward,
-    LookBackward,
-    ClampedObjectChanged,
-    HeightChanged,
-    PositionCHanged
-}
-
-
 /// <summary>
 /// Follows the camera horizontally and faces along the wind.
 /// </summary>

@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+public class HostOptions
+{
+	public float Seconds = 30;
+	public string Scene = null;
+	public string DataDir = "./data";
+	public string Api = "http://127.0.0.1:5080/";
+}
+
+/// <summary>
+/// Sets the game going on the stand-in engine: the main scene's objects with their inspector fields,
+/// the prefab templates, the data folder and the server address; then steps the frame loop.
+/// </summary>
+public static class GameHost
+{
+	public static HostOptions Options;
+
+	public static void Boot(HostOptions options)
+	{
+		Options = options;
+		Loop.Reset();
+		ResetGameStatics();
+		App.PersistentDataPath = Path.GetFullPath(options.DataDir);
+		Directory.CreateDirectory(App.PersistentDataPath);
+		NetRequest.homebaseSSL = NetRequest.homebaseStd = options.Api;
+		if (options.Scene != null)
+		{
+			Preferences.Load();
+			Preferences.SetString("CurrentScene", options.Scene);
+			Preferences.Save();
+		}
+		Loop.BeginLoad();
+		HostPrefabs.Register();
+		MainScene.Build();
+		Loop.EndLoad();
+	}
+
+	public static void Run(float seconds)
+	{
+		Loop.Run(seconds);
+	}
+
+	public static void Quit()
+	{
+		Loop.Broadcast("OnApplicationQuit");
+	}
+
+	/// <summary>
+	/// The game keeps its state in static fields; a new boot in the same process starts them afresh,
+	/// as a new launch of the app would.
+	/// </summary>
+	static void ResetGameStatics()
+	{
+		foreach (Type t in typeof(AppControl).Assembly.GetTypes())
+		{
+			if (t.IsGenericTypeDefinition) continue;
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (f.IsLiteral || f.IsInitOnly) continue;
+				f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+			}
+			if (t.TypeInitializer == null) continue;
+			// Runs the type's static initialiser again (reflection's Invoke would not).
+			var rerun = new DynamicMethod("rerun", null, Type.EmptyTypes, t.Module, true);
+			ILGenerator il = rerun.GetILGenerator();
+			il.Emit(OpCodes.Call, t.TypeInitializer);
+			il.Emit(OpCodes.Ret);
+			rerun.Invoke(null, null);
+		}
+	}
+}

@@ -1,0 +1,274 @@
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
+
+/// <summary>
+/// The main scene as the engine's scene file would build it: the objects the scripts look up by
+/// name, with their components and inspector fields.
+/// </summary>
+public static class MainScene
+{
+	public static GameObject Obj(string name, Transform parent = null, bool active = true)
+	{
+		var g = new GameObject(name);
+		if (parent != null) g.transform.SetParent(parent, false);
+		g.SetActive(active);
+		return g;
+	}
+
+	public static GameObject UI(string name, Transform parent, bool active = true)
+	{
+		var g = Obj(name, parent, active);
+		g.AddComponent<RectTransform>();
+		return g;
+	}
+
+	/// A UI object with a text child, as the message boxes and panels have.
+	public static GameObject Box(string name, Transform parent, bool active = true)
+	{
+		var g = UI(name, parent, active);
+		UI("Text", g.transform).AddComponent<TextMeshProUGUI>();
+		return g;
+	}
+
+	static T Add<T>(GameObject g, Action<T> init = null) where T : Component
+	{
+		var c = g.AddComponent<T>();
+		init?.Invoke(c);
+		return c;
+	}
+
+	public static void Build()
+	{
+		Mixer = Resources.Load<AudioMixer>("Audio/Mixer");
+		Obj("GameScene").AddComponent<GameScene>();
+		var locations = Obj("GameLocations");
+		Obj("Marina", locations.transform).transform.position = new Vector3(0, 0, 0);
+		var bay = Obj("Bay", locations.transform).transform;
+		bay.position = new Vector3(500, 0, 300);
+		bay.eulerAngles = new Vector3(0, 90, 0);
+		locations.AddComponent<GameLocations>();
+
+		var ocean = Obj("Ocean");
+		ocean.AddComponent<Ocean>();
+
+		GameObject player = BuildPlayer();
+		var drone = Obj("Drone");
+		Add<DroneControl>(drone, d => { d.FollowThisObject = player; d.Height = 1; d.Behind = 1; d.Drag = 1; d.PushForce = 10; d.MaxSpeed = 20; d.MinimumHeight = 2; });
+
+		GameObject ui = Obj("Canvas");
+		ui.AddComponent<RectTransform>();
+		BuildCamera(player, drone, ui.transform);
+		GameObject panels = BuildPanels(ui.transform, player);
+
+		var app = Obj("App");
+		Add<NetRequest>(app);
+		Add<Purchaser>(app);
+		Add<FeatureManager>(app);
+		Add<AppAnalytics>(app);
+		Add<Hooks>(app);
+		Add<PresentationMode>(app);
+		Add<SystemSpeedManager>(app, s => { s.FPS = 25; s.SampleTime = 5; s.SettingsPanel = panels.transform.Find("Panel_Settings").gameObject; });
+		Add<MultiTouchControl>(app);
+		Add<LineManager>(Obj("LineManager"), l => l.InWorldLineSpawn = true);
+		var weather = Obj("Weather");
+		var effects = Add<WeatherEffects>(weather);
+		Add<WeatherControl>(weather, w => w.Effects = effects);
+		var terrain = Obj("Terrain");
+		Obj("TerrainData", terrain.transform).AddComponent<Terrain>();
+		terrain.AddComponent<TerrainManager>();
+		BuildAudio(player);
+
+		Add<AppControl>(Obj("AppControl"), a =>
+		{
+			a.PanelResult = panels.transform.Find("PanelResult").GetComponent<UIPanel_Result>();
+			a.OverallPanel = ui.transform.Find("OverallPanel").GetComponent<OverallPanel>();
+			a.StandardPanels = panels;
+			a.VRPanels = UI("VRPanels", ui.transform, false);
+			a.VersionCheck = Box("VersionCheck", ui.transform, false);
+			a.NauticalChartTexture = new RenderTexture(256, 256, 0);
+		});
+	}
+
+	static GameObject BuildPlayer()
+	{
+		var player = Obj("Player");
+		var body = Add<Rigidbody>(player, r => { r.mass = 3000; r.drag = 0.1f; r.angularDrag = 1f; });
+		Add<BoxCollider>(player, c => { c.size = new Vector3(3, 1.5f, 9); c.center = new Vector3(0, 0.25f, 0); });
+		var config = new BoatParam();
+		config.Engines.Add(new Engine { ThrottleModelName = "Throttle0", Position = new Vector3(-0.6f, -0.6f, -3.8f), Power = 3000 });
+		config.Engines.Add(new Engine { ThrottleModelName = "Throttle1", Position = new Vector3(0.6f, -0.6f, -3.8f), Power = 3000 });
+		config.Helms.Add(new Helm { WheelModelName = "Wheel" });
+		config.Compassi.Add(new Compass { ModelName = "CompassCard" });
+		config.HullPoints = new[] {
+			new Vector3(-1.2f, -0.5f, 3.5f), new Vector3(1.2f, -0.5f, 3.5f),
+			new Vector3(-1.4f, -0.5f, 0), new Vector3(1.4f, -0.5f, 0),
+			new Vector3(-1.2f, -0.5f, -3.5f), new Vector3(1.2f, -0.5f, -3.5f) };
+		config.RudderPosition = new Vector3(0, -0.6f, -4);
+		config.ThrusterPositions = new[] { new Vector3(0, -0.5f, 4), new Vector3(0, -0.5f, -4) };
+		config.EyePosition = new Vector3(0, 2, -2);
+		config.MountPoints.Add(new MountPoint { Id = "BowPort", ModelName = "BowPort", Position = new Vector3(-1.2f, 0.8f, 3.8f), Directions = new float[] { 300, 0 } });
+		config.MountPoints.Add(new MountPoint { Id = "BowStarboard", ModelName = "BowStarboard", Position = new Vector3(1.2f, 0.8f, 3.8f), Directions = new float[] { 0, 60 } });
+		config.MountPoints.Add(new MountPoint { Id = "SternPort", ModelName = "SternPort", Position = new Vector3(-1.3f, 0.8f, -3.8f), Directions = new float[] { 180, 240 } });
+		config.MountPoints.Add(new MountPoint { Id = "SternStarboard", ModelName = "SternStarboard", Position = new Vector3(1.3f, 0.8f, -3.8f), Directions = new float[] { 120, 180 } });
+		config.FenderPoints.Add(new FenderPoint { Id = "F0", Position = new Vector3(-1.5f, 0.8f, 2), Radius = 0.3f });
+		config.FenderPoints.Add(new FenderPoint { Id = "F1", Position = new Vector3(-1.5f, 0.8f, -2), Radius = 0.3f });
+		config.FenderPoints.Add(new FenderPoint { Id = "F2", Position = new Vector3(1.5f, 0.8f, -2), Radius = 0.3f });
+		config.FenderPoints.Add(new FenderPoint { Id = "F3", Position = new Vector3(1.5f, 0.8f, 2), Radius = 0.3f });
+		Add<BoatFloat>(player, b => { b.BoatConfig = config; b.Verklicker = Obj("Verklicker", player.transform); });
+		Add<Player>(player);
+		// The helm: throttle levers, the wheel, the compass card and the instruments.
+		var helm = Obj("Helm", player.transform);
+		helm.transform.localPosition = new Vector3(0, 1.5f, -2);
+		Obj("Throttle0", helm.transform).AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.3f, 0.2f);
+		Obj("Throttle1", helm.transform).AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.3f, 0.2f);
+		Obj("Wheel", helm.transform).AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.6f, 0.1f);
+		Obj("CompassCard", helm.transform);
+		Obj("InstrumentSpeedText", helm.transform).AddComponent<TextMesh>();
+		Obj("pointer_rpm", helm.transform);
+		Obj("pointer_temp", helm.transform);
+		Obj("pointer_wind", helm.transform);
+		Obj("text_wind", helm.transform).AddComponent<TextMesh>();
+		Add<BoatControlEngine>(player);
+		Add<BoatControlWheel>(player);
+		Add<BoatControlCompass>(player);
+		Add<InstrumentController>(helm, i => i.InstrumentCamera = TextureCamera("InstrumentCamera", helm.transform));
+		return player;
+	}
+
+	public static Camera TextureCamera(string name, Transform parent)
+	{
+		var cam = Obj(name, parent).AddComponent<Camera>();
+		cam.targetTexture = new RenderTexture(256, 256, 0);
+		return cam;
+	}
+
+	static void BuildCamera(GameObject player, GameObject drone, Transform ui)
+	{
+		var cam = Obj("Main Camera", drone.transform);
+		cam.tag = "MainCamera";
+		cam.AddComponent<Camera>();
+		cam.AddComponent<ScreenOverlay>();
+		Add<CameraControl>(cam, c =>
+		{
+			c.lookAt = player;
+			c.drone = drone;
+			c.WhiteOut = UI("WhiteOut", ui);
+		});
+	}
+
+	static GameObject BuildPanels(Transform ui, GameObject player)
+	{
+		Add<OverallPanel>(Box("OverallPanel", ui, false));
+		var messages = UI("UIMessages", ui, false);
+		var msg = messages.AddComponent<UIMessage>();
+		msg.UICentered = MessageBox("UICentered", messages.transform);
+		msg.UITop = MessageBox("UITop", messages.transform);
+		msg.UIHelpBubbleCentered = MessageBox("UIHelpBubbleCentered", messages.transform);
+		msg.UIHelpBubbleRight = MessageBox("UIHelpBubbleRight", messages.transform);
+		msg.UIHelpBubbleLeft = MessageBox("UIHelpBubbleLeft", messages.transform);
+		var pointerHolder = UI("HelpPointerHolder", messages.transform, false);
+		msg.HelpPointer = UI("HelpPointer", pointerHolder.transform);
+		UI("Inner", msg.HelpPointer.transform);
+		UI("RopeControl", ui, false).AddComponent<RopeControl>();
+		var closeUp = UI("CloseUpImage", ui, false);
+		Add<CloseUpController>(closeUp, c =>
+		{
+			Obj("CloseUpCamera", closeUp.transform).AddComponent<Camera>();
+			c.ViewerImageObject = UI("Viewer", closeUp.transform);
+			c.ViewerImageObject.AddComponent<RawImage>();
+			c.myLabel = UI("Label", closeUp.transform).AddComponent<TextMeshProUGUI>();
+		});
+		var su = UI("Superuser", ui);
+		Add<Superuser>(su, s => { s.tmpi = UI("Input", su.transform).AddComponent<TMP_InputField>(); s.tmsg = UI("Messages", su.transform).AddComponent<TMP_Dropdown>(); });
+		Add<UINetwork>(Box("UINetwork", ui));
+		Add<VersionInformation>(UI("Version", ui)).gameObject.AddComponent<TextMeshProUGUI>();
+
+		var panels = UI("StandardPanels", ui, false);
+		var result = Box("PanelResult", panels.transform, false);
+		Add<UIPanel_Result>(result, r => { r.GotoIfSubscribed = Box("ResultSubscribed", ui, false); r.GotoIfUnsubscribed = Box("ResultUnsubscribed", ui, false); });
+		Button("UIButtonResultOk", result.transform);
+		var health = UI("UIHealthbar", panels.transform);
+		Add<UIHealthbar>(health);
+		player.GetComponent<Player>().Healthbar = health.GetComponent<UIHealthbar>();
+		BuildSettings(panels.transform);
+		return panels;
+	}
+
+	static GameObject MessageBox(string name, Transform parent)
+	{
+		var box = Box(name, parent);
+		Button("ButtonOK", box.transform);
+		UI("Modal.Block", box.transform);
+		return box;
+	}
+
+	public static Button Button(string name, Transform parent)
+	{
+		var g = UI(name, parent);
+		g.AddComponent<Image>();
+		return g.AddComponent<Button>();
+	}
+
+	static Slider Slider(string name, Transform parent)
+	{
+		return UI(name, parent).AddComponent<Slider>();
+	}
+
+	static Toggle Toggle(string name, Transform parent)
+	{
+		return UI(name, parent).AddComponent<Toggle>();
+	}
+
+	static void BuildSettings(Transform panels)
+	{
+		var settings = UI("Panel_Settings", panels);
+		var about = UI("SettingsAbout", settings.transform, false);
+		Button("UIButtonHelp", about.transform);
+		Button("UIFeedback", about.transform);
+		UI("UIFeedbackForm", about.transform, false);
+		var boat = UI("SettingsBoat", settings.transform, false);
+		Slider("UIPropWalkSlider", boat.transform);
+		Slider("UIKeelLengthSlider", boat.transform);
+		Toggle("UIFenders", boat.transform);
+		var common = UI("SettingsCommon", settings.transform, false);
+		Slider("UIGyroscopeSpeed", common.transform);
+		Toggle("UIGyroscope", common.transform);
+		Toggle("UIReverseRuder", common.transform);
+		Toggle("UIUseDemolition", common.transform);
+		Toggle("UIStaticMode", common.transform);
+		Toggle("UIVRMode", common.transform);
+		Slider("UIVolumeWind", common.transform);
+		Slider("UIVolumeEngine", common.transform);
+		Add<UIPanel_SettingsAbout>(about);
+		Add<UIPanel_SettingsBoat>(boat, b => b.GobLocked = UI("Locked", boat.transform, false));
+		Add<UIPanel_SettingsCommon>(common, c => c.Mixer = Mixer);
+		Add<UIPanel_Settings>(settings, s => { s.FirstPanel = common; s.OpenButton = Button("UIButtonSettings", panels).gameObject; s.CloseButton = Button("UIButtonClose", settings.transform); });
+	}
+
+	static AudioMixer Mixer;
+
+	static void BuildAudio(GameObject player)
+	{
+		var audio = Obj("AudioManager");
+		AudioMixerGroup Group(string name) => Mixer.FindMatchingGroups(name)[0];
+		Add<AudioManager>(audio, a =>
+		{
+			a.Player = player;
+			a.AMaster = Group("Master");
+			a.AGroupEngine = Group("Engine");
+			a.AGroupSfx = Group("Sfx");
+			a.AGroupFender = Group("Fender");
+			a.AGroupCrash = Group("Crash");
+			a.AGroupScratch = Group("Scratch");
+			a.AGroupAtmo = Group("Atmo");
+			a.EngineFilterParameter = "EngineFilter";
+			a.Samples = new[] { "Audio/motor", "Audio/clack", "Audio/fail", "Audio/fender", "Audio/crash", "Audio/scratch", "Audio/water", "Audio/thruster", "Audio/wind" };
+			a.WindOriginObject = player;
+		});
+	}
+}
