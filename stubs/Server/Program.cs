@@ -81,7 +81,7 @@ namespace StandIn.Server
 			var s = path.TrimStart('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
 			if (s.Length >= 3 && s[0] == "voucher" && s[1] == "validate")
 				body = Encoding.UTF8.GetBytes("{\"payload\":{\"valid\":false}}");
-			else if (!s.Any(x => x.Contains("..") || x.Contains('\\')))
+			else if (!s.Any(x => x.Contains("..") || x.IndexOfAny(new[] { '/', '\\' }) >= 0))
 				for (int k = 1; k < s.Length && body == null; k++)
 				{
 					var rest = s.Take(k).Concat(s.Skip(k + 1)).Reverse().SkipWhile(x => x == "").Reverse().ToArray();
