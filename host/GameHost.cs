@@ -35,10 +35,19 @@ public static class GameHost
 			Preferences.SetString("CurrentScene", options.Scene);
 			Preferences.Save();
 		}
+		SOLVIRAScene.onNotification += LogSceneObjects;
 		Loop.BeginLoad();
 		HostPrefabs.Register();
 		MainScene.Build();
 		Loop.EndLoad();
+	}
+
+	static void LogSceneObjects(SOLVIRAScene.Message msg, SOLVIRAScene scene, SimpleJSON.JSONNode N)
+	{
+		if (msg != SOLVIRAScene.Message.HasLoaded) return;
+		foreach (Transform t in SOLVIRAScene.GetSceneOrigin())
+			Debug.Log("scene object " + t.name + " at " + t.position);
+		Debug.Log("Player at " + GameObject.Find("Player").transform.position);
 	}
 
 	public static void Run(float seconds)

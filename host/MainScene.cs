@@ -31,7 +31,7 @@ public static class MainScene
 	public static GameObject Box(string name, Transform parent, bool active = true)
 	{
 		var g = UI(name, parent, active);
-		UI("Text", g.transform).AddComponent<TextMeshProUGUI>();
+		g.AddComponent<TextMeshProUGUI>();
 		return g;
 	}
 
@@ -77,11 +77,15 @@ public static class MainScene
 		Add<LineManager>(Obj("LineManager"), l => l.InWorldLineSpawn = true);
 		var weather = Obj("Weather");
 		var effects = Add<WeatherEffects>(weather);
+		var mist = Obj("WindMist", weather.transform);
+		mist.AddComponent<ParticleSystem>();
+		mist.AddComponent<WindMist>();
 		Add<WeatherControl>(weather, w => w.Effects = effects);
 		var terrain = Obj("Terrain");
 		Obj("TerrainData", terrain.transform).AddComponent<Terrain>();
 		terrain.AddComponent<TerrainManager>();
 		BuildAudio(player);
+		BuildWorldHelpers(player);
 
 		Add<AppControl>(Obj("AppControl"), a =>
 		{
@@ -124,9 +128,10 @@ public static class MainScene
 		// The helm: throttle levers, the wheel, the compass card and the instruments.
 		var helm = Obj("Helm", player.transform);
 		helm.transform.localPosition = new Vector3(0, 1.5f, -2);
-		Obj("Throttle0", helm.transform).AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.3f, 0.2f);
-		Obj("Throttle1", helm.transform).AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.3f, 0.2f);
-		Obj("Wheel", helm.transform).AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.6f, 0.1f);
+		// The models' sizes: the scripts give them their touch colliders.
+		Model("Throttle0", helm.transform, new Vector3(-0.2f, 0, 0), new Vector3(0.04f, 0.1f, 0.04f));
+		Model("Throttle1", helm.transform, new Vector3(0.2f, 0, 0), new Vector3(0.04f, 0.1f, 0.04f));
+		Model("Wheel", helm.transform, new Vector3(0, 0, 0.5f), new Vector3(0.6f, 0.6f, 0.05f));
 		Obj("CompassCard", helm.transform);
 		Obj("InstrumentSpeedText", helm.transform).AddComponent<TextMesh>();
 		Obj("pointer_rpm", helm.transform);
@@ -138,6 +143,13 @@ public static class MainScene
 		Add<BoatControlCompass>(player);
 		Add<InstrumentController>(helm, i => i.InstrumentCamera = TextureCamera("InstrumentCamera", helm.transform));
 		return player;
+	}
+
+	static void Model(string name, Transform parent, Vector3 position, Vector3 size)
+	{
+		Transform t = Obj(name, parent).transform;
+		t.localPosition = position;
+		t.localScale = size;
 	}
 
 	public static Camera TextureCamera(string name, Transform parent)
@@ -196,7 +208,30 @@ public static class MainScene
 		Add<UIHealthbar>(health);
 		player.GetComponent<Player>().Healthbar = health.GetComponent<UIHealthbar>();
 		BuildSettings(panels.transform);
+		var overlay = UI("Panel_LineOverlay", panels.transform);
+		Add<UIPanel_LineOverlay>(overlay, o => { o.xOffsetLeft = 60; o.xOffsetright = 1220; o.yOffset = 200; });
+		var line = BoatTop("Panel_Line", panels.transform);
+		Add<UIPanel_Line>(line, l => l.LinePanelOverlay = overlay.GetComponent<UIPanel_LineOverlay>());
+		Add<UIPanel_Fender>(BoatTop("Panel_Fender", panels.transform));
+		var thruster = UI("UIThruster", panels.transform);
+		Add<UIThruster>(thruster, t =>
+		{
+			t.ButtonPort = UI("Port", thruster.transform).AddComponent<RawImage>();
+			t.ButtonStarboard = UI("Starboard", thruster.transform).AddComponent<RawImage>();
+		});
+		thruster.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 100);
+		var wheel = UI("UIWheel", panels.transform);
+		Add<UIWheel>(wheel, w => { w.Player = player; w.DragSpeed = 1; });
+		wheel.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 200);
 		return panels;
+	}
+
+	/// A panel showing the boat from above, with its snapshot texture.
+	static GameObject BoatTop(string name, Transform parent)
+	{
+		var panel = UI(name, parent, false);
+		UI("BoatImage", panel.transform).AddComponent<RawImage>().texture = new RenderTexture(512, 512, 0);
+		return panel;
 	}
 
 	static GameObject MessageBox(string name, Transform parent)
@@ -226,7 +261,7 @@ public static class MainScene
 
 	static void BuildSettings(Transform panels)
 	{
-		var settings = UI("Panel_Settings", panels);
+		var settings = UI("Panel_Settings", panels, false);
 		var about = UI("SettingsAbout", settings.transform, false);
 		Button("UIButtonHelp", about.transform);
 		Button("UIFeedback", about.transform);
@@ -251,6 +286,35 @@ public static class MainScene
 	}
 
 	static AudioMixer Mixer;
+
+	/// The scripts that draw into the world: markers, highlight, chart, snapshots, crash effects.
+	static void BuildWorldHelpers(GameObject player)
+	{
+		var sphere = new GameObject("Sphere");
+		var cube = new GameObject("Cube");
+		UnityEngine.StandIn.Prefabs.Register("Markers/Sphere", sphere);
+		UnityEngine.StandIn.Prefabs.Register("Markers/Cube", cube);
+		Add<Annotation>(Obj("Annotation"), a => a.WorldObjects = new[] { sphere, cube });
+		Obj("Hilite").AddComponent<Hilite>();
+		var chart = Obj("NauticalChart");
+		Add<NauticalChart>(chart, n =>
+		{
+			n.GameSceneRoot = GameObject.Find("GameScene");
+			n.MyCamera = TextureCamera("ChartCamera", chart.transform);
+			n.MyCamera.orthographic = true;
+			n.OceanPlane = Obj("OceanPlane", chart.transform);
+			n.BoatShape = Obj("BoatShape", chart.transform);
+		});
+		var snapshot = Obj("TopDownSnapshot");
+		Add<TopDownSnapshot>(snapshot, t => { t.MyCamera = TextureCamera("SnapshotCamera", snapshot.transform); t.MyLight = Obj("SnapshotLight", snapshot.transform).AddComponent<Light>(); });
+		Add<SnapShotValues>(Obj("Hull", player.transform), v => v.Offset = new Vector3(0, 0, 10));
+		var crash = new GameObject("CrashEffect");
+		UnityEngine.StandIn.Prefabs.Register("Effects/Crash", crash);
+		Add<CrashVisualiser>(Obj("CrashVisualiser"), c => c.Prefabs = new[] { crash });
+		var emoji = Obj("Emoji");
+		Obj("EmojiCamera", emoji.transform).AddComponent<Camera>();
+		Add<EmojiController>(emoji, e => { e.EmojiMaterial = Resources.Load<Material>("Materials/Emoji"); e.ThumbUp = Obj("ThumbUp", emoji.transform); });
+	}
 
 	static void BuildAudio(GameObject player)
 	{

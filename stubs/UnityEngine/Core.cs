@@ -160,7 +160,8 @@ namespace UnityEngine
 		internal List<GameObject> Walk(bool inactive)
 		{
 			var l = new List<GameObject>();
-			if (inactive || Chain) Walk(inactive, l);
+			// The object itself is always searched; its children only while active (as Unity documents).
+			if (inactive || Chain) Walk(inactive, l); else l.Add(this);
 			return l;
 		}
 		void Walk(bool inactive, List<GameObject> l)

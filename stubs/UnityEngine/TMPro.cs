@@ -9,7 +9,12 @@ namespace TMPro
 	public abstract class TMP_Text : MaskableGraphic
 	{
 		string m_text = "";
-		public virtual string text { get => m_text; set => m_text = value; }
+		// Nothing is drawn: a changed text is written to the log instead.
+		public virtual string text
+		{
+			get => m_text;
+			set { if (value != m_text && !string.IsNullOrEmpty(value)) UnityEngine.Debug.Log("[" + name + "] " + value); m_text = value; }
+		}
 	}
 
 	public class TextMeshPro : TMP_Text { }
