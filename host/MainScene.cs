@@ -72,7 +72,7 @@ public static class MainScene
 		Add<AppAnalytics>(app);
 		Add<Hooks>(app);
 		Add<PresentationMode>(app);
-		Add<SystemSpeedManager>(app, s => { s.FPS = 25; s.SampleTime = 5; s.SettingsPanel = panels.transform.Find("Panel_Settings").gameObject; });
+		Add<SystemSpeedManager>(app, s => { s.FPS = 25; s.SampleTime = 5; s.SettingsPanel = panels.transform.Find("Panel_Settings/SettingsCommon").gameObject; });
 		Add<MultiTouchControl>(app);
 		Add<LineManager>(Obj("LineManager"), l => l.InWorldLineSpawn = true);
 		var weather = Obj("Weather");
@@ -203,9 +203,9 @@ public static class MainScene
 		var panels = UI("StandardPanels", ui, false);
 		var result = Box("PanelResult", panels.transform, false);
 		Add<UIPanel_Result>(result, r => { r.GotoIfSubscribed = Box("ResultSubscribed", ui, false); r.GotoIfUnsubscribed = Box("ResultUnsubscribed", ui, false); });
-		Button("UIButtonResultOk", result.transform);
+		Label(Button("UIButtonResultOk", result.transform).transform, "ui.button.ok");
 		var health = UI("UIHealthbar", panels.transform);
-		Add<UIHealthbar>(health);
+		Add<UIHealthbar>(health, h => h.Bar = UI("Bar", health.transform).transform);
 		player.GetComponent<Player>().Healthbar = health.GetComponent<UIHealthbar>();
 		BuildSettings(panels.transform);
 		var overlay = UI("Panel_LineOverlay", panels.transform);
@@ -220,6 +220,8 @@ public static class MainScene
 			t.ButtonStarboard = UI("Starboard", thruster.transform).AddComponent<RawImage>();
 		});
 		thruster.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 100);
+		PanelButton("UIButtonLines", panels.transform, line);
+		PanelButton("UIButtonFenders", panels.transform, panels.transform.Find("Panel_Fender").gameObject);
 		var wheel = UI("UIWheel", panels.transform);
 		Add<UIWheel>(wheel, w => { w.Player = player; w.DragSpeed = 1; });
 		wheel.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 200);
@@ -247,6 +249,20 @@ public static class MainScene
 		var g = UI(name, parent);
 		g.AddComponent<Image>();
 		return g.AddComponent<Button>();
+	}
+
+	/// A button that opens a panel.
+	static void PanelButton(string name, Transform parent, GameObject panel)
+	{
+		Button(name, parent).gameObject.AddComponent<UIButtonActivate>().TargetObject = panel;
+	}
+
+	/// A label whose text is the key of its localised text.
+	static void Label(Transform parent, string key)
+	{
+		var label = UI("Label", parent);
+		label.AddComponent<TextMeshProUGUI>().text = key;
+		label.AddComponent<LocalizeMe>();
 	}
 
 	static Slider Slider(string name, Transform parent)
@@ -283,6 +299,7 @@ public static class MainScene
 		Add<UIPanel_SettingsBoat>(boat, b => b.GobLocked = UI("Locked", boat.transform, false));
 		Add<UIPanel_SettingsCommon>(common, c => c.Mixer = Mixer);
 		Add<UIPanel_Settings>(settings, s => { s.FirstPanel = common; s.OpenButton = Button("UIButtonSettings", panels).gameObject; s.CloseButton = Button("UIButtonClose", settings.transform); });
+		Label(settings.transform.Find("UIButtonClose"), "ui.button.close");
 	}
 
 	static AudioMixer Mixer;

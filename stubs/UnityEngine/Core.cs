@@ -92,12 +92,17 @@ namespace UnityEngine
 		public bool activeInHierarchy => self && ((object)tr.par == null ? !asset : tr.par.go.activeInHierarchy);
 		internal bool Chain => self && ((object)tr.par == null || tr.par.go.Chain);
 
+		static readonly HashSet<GameObject> switching = new HashSet<GameObject>();
 		public void SetActive(bool value)
 		{
 			if (self == value) return;
+			// As in Unity, an object cannot be switched again while its own switch is still running.
+			if (switching.Contains(this)) { Debug.LogError("GameObject is already being activated or deactivated."); return; }
 			bool was = activeInHierarchy;
 			self = value;
-			if (was != activeInHierarchy) Loop.Activation(this, !was);
+			switching.Add(this);
+			try { if (was != activeInHierarchy) Loop.Activation(this, !was); }
+			finally { switching.Remove(this); }
 		}
 
 		public static GameObject Find(string name)
