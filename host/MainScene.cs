@@ -205,7 +205,7 @@ public static class MainScene
 		Add<UIPanel_Result>(result, r => { r.GotoIfSubscribed = Box("ResultSubscribed", ui, false); r.GotoIfUnsubscribed = Box("ResultUnsubscribed", ui, false); });
 		Button("UIButtonResultOk", result.transform);
 		var health = UI("UIHealthbar", panels.transform);
-		Add<UIHealthbar>(health);
+		Add<UIHealthbar>(health, h => h.Bar = UI("Bar", health.transform).transform);
 		player.GetComponent<Player>().Healthbar = health.GetComponent<UIHealthbar>();
 		BuildSettings(panels.transform);
 		var overlay = UI("Panel_LineOverlay", panels.transform);
