@@ -36,6 +36,8 @@ public static class GameHost
 			Preferences.Save();
 		}
 		SOLVIRAScene.onNotification += LogSceneObjects;
+		BoatFloat.onNotification += (msg, boat) => { if (msg == BoatMessage.Spawned) LogFenders("Spawned", boat); };
+		Fender.onNotification += msg => LogFenders(msg.ToString(), Player.GetBoatFloat());
 		Loop.BeginLoad();
 		HostPrefabs.Register();
 		MainScene.Build();
@@ -48,6 +50,12 @@ public static class GameHost
 		foreach (Transform t in SOLVIRAScene.GetSceneOrigin())
 			Debug.Log("scene object " + t.name + " at " + t.position);
 		Debug.Log("Player at " + GameObject.Find("Player").transform.position);
+	}
+
+	static void LogFenders(string msg, BoatFloat boat)
+	{
+		foreach (FenderInfo f in boat.GetFenders())
+			Debug.Log(msg + ": fender " + f.fenderPoint.Id + " at local " + f.localPosition);
 	}
 
 	public static void Run(float seconds)

@@ -212,7 +212,11 @@ public static class MainScene
 		Add<UIPanel_LineOverlay>(overlay, o => { o.xOffsetLeft = 60; o.xOffsetright = 1220; o.yOffset = 200; });
 		var line = BoatTop("Panel_Line", panels.transform);
 		Add<UIPanel_Line>(line, l => l.LinePanelOverlay = overlay.GetComponent<UIPanel_LineOverlay>());
-		Add<UIPanel_Fender>(BoatTop("Panel_Fender", panels.transform));
+		// The fender panel: the boat's top view at the middle of the screen, 100 px a metre, opened by its button.
+		var fender = BoatTop("Panel_Fender", panels.transform);
+		fender.transform.localPosition = new Vector3(640, 360, 0);
+		Add<UIPanel_Fender>(fender, f => { f.scale = 100; f.xyRatio = 1; f.yOffset = 0; f.size = 2; });
+		Add<UIButtonActivate>(Button("UIButtonFender", panels.transform).gameObject, b => b.TargetObject = fender);
 		var thruster = UI("UIThruster", panels.transform);
 		Add<UIThruster>(thruster, t =>
 		{

@@ -115,7 +115,14 @@ namespace UnityEngine
 			angularVelocity += InvI(Vector3.Cross(at - worldCenterOfMass, j)) * scale;
 		}
 		internal void AngularImpulse(Vector3 l, float scale) { if (!isKinematic) angularVelocity += InvI(l) * scale; }
-		internal void Shift(Vector3 d) { if (!isKinematic) transform.position += Free(d, 1); }
+		internal void Shift(Vector3 d) { if (!isKinematic) Keep(() => transform.position += Free(d, 1)); }
+		// Physics places each body in the world: moving one leaves the dynamic bodies below it in the hierarchy where they are.
+		void Keep(Action move)
+		{
+			var below = GetComponentsInChildren<Rigidbody>().Where(k => k != this && !k.isKinematic).Select(k => (k.transform, k.position, k.rotation)).ToArray();
+			move();
+			foreach (var (t, p, r) in below) { t.rotation = r; t.position = p; }
+		}
 
 		internal void Begin(float dt)
 		{
@@ -141,8 +148,7 @@ namespace UnityEngine
 			Vector3 c = position + r * comL + velocity * dt;
 			float a = w.magnitude * dt * Mathf.Rad2Deg;
 			if (a > 0) r = (Quaternion.AngleAxis(a, w) * r).normalized;
-			transform.rotation = r;
-			transform.position = c - r * comL;
+			Keep(() => { transform.rotation = r; transform.position = c - r * comL; });
 		}
 	}
 
@@ -458,6 +464,7 @@ namespace UnityEngine
 				if (!j.enableCollision && j.connectedBody != null) { ignore.Add((j.body, j.connectedBody)); ignore.Add((j.connectedBody, j.body)); }
 			var cs = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => (c, b: c.bounds, rb: c.attachedRigidbody)).OrderBy(e => e.b.min.x).ToArray();
 			var now = new Dictionary<(Collider, Collider), bool>(new PairEq());
+			var solid = new List<(Collider, Bounds, Rigidbody, Collider, Bounds, Rigidbody, Vector3, string)>();
 			for (int i = 0; i < cs.Length; i++)
 				for (int k = i + 1; k < cs.Length && cs[k].b.min.x <= cs[i].b.max.x + Margin; k++)
 				{
@@ -473,8 +480,13 @@ namespace UnityEngine
 					string phase = touching.ContainsKey((a, b)) ? "Stay" : "Enter";
 					now[(a, b)] = trig;
 					if (trig) { Send(a, "OnTrigger" + phase, b); Send(b, "OnTrigger" + phase, a); }
-					else Resolve(a, ba, ra, b, bb, rb, ov, "OnCollision" + phase);
+					else solid.Add((a, ba, ra, b, bb, rb, ov, "OnCollision" + phase));
 				}
+			// Contacts with immovable colliders first: a body that one holds is immovable itself when pushed towards it, so a
+			// body pressed between a moving one and a fixed one passes the push on (a fender between hull and dock).
+			var held = new Dictionary<Rigidbody, List<Vector3>>();
+			foreach (var (a, ba, ra, b, bb, rb, ov, msg) in solid.OrderBy(e => Inv(e.Item3) > 0 && Inv(e.Item6) > 0 ? 1 : 0))
+				Resolve(a, ba, ra, b, bb, rb, ov, msg, held);
 			var live = new HashSet<Collider>(cs.Select(e => e.c));
 			foreach (var kv in touching)
 			{
@@ -495,13 +507,19 @@ namespace UnityEngine
 		static float Inv(Rigidbody r) => r != null ? r.InvMass : 0;
 
 		// Pushes the dynamic body (or both, by inverse mass) out along the axis of least overlap and removes the approaching velocity.
-		static void Resolve(Collider a, Bounds ba, Rigidbody ra, Collider b, Bounds bb, Rigidbody rb, Vector3 ov, string msg)
+		// held: for each body pushed by an immovable one, the directions it was pushed in.
+		static void Resolve(Collider a, Bounds ba, Rigidbody ra, Collider b, Bounds bb, Rigidbody rb, Vector3 ov, string msg, Dictionary<Rigidbody, List<Vector3>> held)
 		{
 			int ax = ov.x < ov.y ? (ov.x < ov.z ? 0 : 2) : (ov.y < ov.z ? 1 : 2);
 			Vector3 n = Vector3.zero; n[ax] = ba.center[ax] >= bb.center[ax] ? 1 : -1;
-			float ia = Inv(ra), ib = Inv(rb), sum = ia + ib;
+			float ia = Inv(ra), ib = Inv(rb);
+			bool ha = ra != null && held.TryGetValue(ra, out var la) && la.Exists(d => Vector3.Dot(d, n) < -0.5f);
+			bool hb = rb != null && held.TryGetValue(rb, out var lb) && lb.Exists(d => Vector3.Dot(d, n) > 0.5f);
+			if (ia == 0 || ib == 0) { if (ia > 0) Hold(held, ra, n); if (ib > 0) Hold(held, rb, -n); }
+			else if (ha != hb) { if (ha) ia = 0; else ib = 0; }
+			float sum = ia + ib;
 			Vector3 va = Vel(ra), vb = Vel(rb), rel = va - vb, J = Vector3.zero;
-			if (ov[ax] > 0) { ra?.Shift(n * (ov[ax] * ia / sum)); rb?.Shift(-n * (ov[ax] * ib / sum)); }
+			if (ov[ax] > 0) { if (ia > 0) ra.Shift(n * (ov[ax] * ia / sum)); if (ib > 0) rb.Shift(-n * (ov[ax] * ib / sum)); }
 			float vn = Vector3.Dot(rel, n);
 			if (vn < 0)
 			{
@@ -510,12 +528,18 @@ namespace UnityEngine
 				float jn = -(1 + e) * vn / sum;
 				Vector3 vt = rel - n * vn;
 				J = n * jn - vt.normalized * Math.Min(mu * jn, vt.magnitude / sum);
-				if (ra != null) ra.Impulse(J, ra.worldCenterOfMass, 1);
-				if (rb != null) rb.Impulse(-J, rb.worldCenterOfMass, 1);
+				if (ia > 0) ra.Impulse(J, ra.worldCenterOfMass, 1);
+				if (ib > 0) rb.Impulse(-J, rb.worldCenterOfMass, 1);
 			}
 			Vector3 point = (Vector3.Max(ba.min, bb.min) + Vector3.Min(ba.max, bb.max)) * 0.5f;
 			Send(a, msg, new Collision(b, -rel, J, new[] { new ContactPoint { point = point, normal = n, thisCollider = a, otherCollider = b, separation = -ov[ax] } }));
 			Send(b, msg, new Collision(a, rel, -J, new[] { new ContactPoint { point = point, normal = -n, thisCollider = b, otherCollider = a, separation = -ov[ax] } }));
+		}
+
+		static void Hold(Dictionary<Rigidbody, List<Vector3>> held, Rigidbody r, Vector3 d)
+		{
+			if (!held.TryGetValue(r, out var l)) held[r] = l = new List<Vector3>();
+			l.Add(d);
 		}
 
 		static void Send(Collider to, string msg, object arg)
