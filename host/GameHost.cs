@@ -52,7 +52,21 @@ public static class GameHost
 
 	public static void Run(float seconds)
 	{
-		Loop.Run(seconds);
+		for (float t = 0; t < seconds; t += 5)
+		{
+			Loop.Run(Math.Min(5, seconds - t));
+			LogStatus();
+		}
+	}
+
+	/// What the start shows every five seconds: where the camera and drone are against the boat, the wind and the motor.
+	static void LogStatus()
+	{
+		Transform boat = GameObject.Find("Player").transform, drone = GameObject.Find("Drone").transform, cam = Camera.main.transform;
+		WeatherControl w = WeatherControl.Instance;
+		Debug.Log(string.Format("status t={0:F0}: boat {1}, drone {2} ({3:F0} m off), camera on {4} looking {5:F0}° off the boat, wind {6:F1} m/s from {7:F0}°, motor pitch {8:F2}",
+			Time.time, boat.position, drone.position, Vector3.Distance(boat.position, drone.position), CameraControl.GetHookedOnto(),
+			Vector3.Angle(cam.forward, boat.position - cam.position), w.CurrSpeed, w.CurrDirection.eulerAngles.y, AudioManager.Instance.Motors[0].GetPitch()));
 	}
 
 	public static void Quit()

@@ -58,7 +58,7 @@ public static class MainScene
 
 		GameObject player = BuildPlayer();
 		var drone = Obj("Drone");
-		Add<DroneControl>(drone, d => { d.FollowThisObject = player; d.Height = 1; d.Behind = 1; d.Drag = 1; d.PushForce = 10; d.MaxSpeed = 20; d.MinimumHeight = 2; });
+		Add<DroneControl>(drone, d => { d.FollowThisObject = player; d.Height = 3; d.Behind = 6; d.Drag = 2; d.PushForce = 4; d.MaxSpeed = 20; d.MinimumHeight = 2; });
 
 		GameObject ui = Obj("Canvas");
 		ui.AddComponent<RectTransform>();
@@ -142,6 +142,16 @@ public static class MainScene
 		Add<BoatControlWheel>(player);
 		Add<BoatControlCompass>(player);
 		Add<InstrumentController>(helm, i => i.InstrumentCamera = TextureCamera("InstrumentCamera", helm.transform));
+		// The wind streamer at the masthead: a chain of jointed points hanging from it.
+		var point = new GameObject("SpionPoint");
+		UnityEngine.StandIn.Prefabs.Register("Effects/SpionPoint", point);
+		Add<Rigidbody>(point, r => { r.mass = 0.05f; r.drag = 1; });
+		point.AddComponent<HingeJoint>();
+		var spion = Obj("WindSpion", player.transform);
+		spion.transform.localPosition = new Vector3(0, 3.5f, -1);
+		Add<Rigidbody>(spion, r => { r.isKinematic = true; r.useGravity = false; });
+		spion.AddComponent<LineRenderer>();
+		Add<WindSpion>(spion, w => { w.SpionPoint = point; w.Color = Color.red; w.NumberOfPoints = 3; });
 		return player;
 	}
 
@@ -205,7 +215,7 @@ public static class MainScene
 		Add<UIPanel_Result>(result, r => { r.GotoIfSubscribed = Box("ResultSubscribed", ui, false); r.GotoIfUnsubscribed = Box("ResultUnsubscribed", ui, false); });
 		Button("UIButtonResultOk", result.transform);
 		var health = UI("UIHealthbar", panels.transform);
-		Add<UIHealthbar>(health);
+		Add<UIHealthbar>(health, h => h.Bar = UI("Bar", health.transform).transform);
 		player.GetComponent<Player>().Healthbar = health.GetComponent<UIHealthbar>();
 		BuildSettings(panels.transform);
 		var overlay = UI("Panel_LineOverlay", panels.transform);
@@ -305,6 +315,16 @@ public static class MainScene
 			n.OceanPlane = Obj("OceanPlane", chart.transform);
 			n.BoatShape = Obj("BoatShape", chart.transform);
 		});
+		// The plotter on the dashboard shows the chart: its button cycles the layouts, its slider zooms.
+		var plotter = UI("Plotter", GameObject.Find("Canvas").transform.Find("StandardPanels"));
+		plotter.AddComponent<RawImage>().texture = chart.GetComponent<NauticalChart>().MyCamera.targetTexture;
+		var zoom = UI("ZoomSlider", plotter.transform).AddComponent<Slider>();
+		zoom.value = 0.5f;
+		var p = Add<Plotter>(plotter, p => { p.ZoomSlider = zoom.gameObject; p.settings = new[] {
+			new PlotterSettings { position = new Vector3(-520, 240, 0), scale = Vector3.one, size = new Vector2(200, 200) },
+			new PlotterSettings { position = Vector3.zero, scale = Vector3.one, size = new Vector2(600, 600) } }; });
+		plotter.AddComponent<Button>().onClick.AddListener(p.OnClick);
+		zoom.onValueChanged.AddListener(p.OnZoomChange);
 		var snapshot = Obj("TopDownSnapshot");
 		Add<TopDownSnapshot>(snapshot, t => { t.MyCamera = TextureCamera("SnapshotCamera", snapshot.transform); t.MyLight = Obj("SnapshotLight", snapshot.transform).AddComponent<Light>(); });
 		Add<SnapShotValues>(Obj("Hull", player.transform), v => v.Offset = new Vector3(0, 0, 10));
@@ -331,7 +351,11 @@ public static class MainScene
 			a.AGroupScratch = Group("Scratch");
 			a.AGroupAtmo = Group("Atmo");
 			a.EngineFilterParameter = "EngineFilter";
-			a.Samples = new[] { "Audio/motor", "Audio/clack", "Audio/fail", "Audio/fender", "Audio/crash", "Audio/scratch", "Audio/water", "Audio/thruster", "Audio/wind" };
+			a.Samples = new[] { "Audio/motor", "Audio/clack", "Audio/fail", "Audio/fender", "Audio/crash", "Audio/crash2", "Audio/scratch", "Audio/wind", "Audio/thruster" };
+			// Blank clips of the samples' lengths in seconds.
+			float[] seconds = { 8, 1, 1, 2, 2, 2, 2, 20, 4 };
+			for (int i = 0; i < seconds.Length; i++)
+				UnityEngine.StandIn.Prefabs.Asset(a.Samples[i], AudioClip.Create(a.Samples[i].Substring(6), (int)(seconds[i] * 44100), 1, 44100, false));
 			a.WindOriginObject = player;
 		});
 	}

@@ -974,6 +974,8 @@ namespace UnityEngine.StandIn
 			if (was) Loop.Activation(template, false);
 			map[path] = template;
 		}
+		// Makes `asset` (a clip, texture, material) what Resources.Load<T>(path) returns.
+		public static void Asset<T>(string path, T asset) where T : Object => Resources.cache[typeof(T).FullName + ":" + path] = asset;
 	}
 
 	public static class InputFeed
