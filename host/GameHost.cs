@@ -25,6 +25,7 @@ public static class GameHost
 	{
 		Options = options;
 		Loop.Reset();
+		UnityEngine.Random.InitState(0);
 		ResetGameStatics();
 		App.PersistentDataPath = Path.GetFullPath(options.DataDir);
 		Directory.CreateDirectory(App.PersistentDataPath);
