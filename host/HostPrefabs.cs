@@ -43,11 +43,12 @@ public static class HostPrefabs
 		});
 		Template("Dock", g =>
 		{
-			Add<Rigidbody>(g, r => { r.isKinematic = true; r.mass = 5000; });
+			// A floating pontoon: it rises and falls with the water but is moored in place.
+			Add<Rigidbody>(g, r => { r.mass = 5000; r.drag = 2; r.angularDrag = 2; r.constraints = RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezeRotationY; });
 			Add<BoxCollider>(g, c => c.size = new Vector3(3, 1, 30));
 			Add<DockFloat>(g, d =>
 			{
-				d.FloatForce = 600; d.RandomRange = 1; d.FrameSkip = 4; d.FloatHeight = 1.3f; d.MaxDistanceToCamera = 0; d.UseAsMountPoint = true;
+				d.FloatForce = 7300; d.RandomRange = 1; d.FrameSkip = 4; d.FloatHeight = 1.3f; d.MaxDistanceToCamera = 50; d.UseAsMountPoint = true;
 				d.LiftPoints = new[] { new Vector3(-1.5f, -0.5f, -15), new Vector3(1.5f, -0.5f, -15), new Vector3(-1.5f, -0.5f, 15), new Vector3(1.5f, -0.5f, 15) };
 			});
 		});

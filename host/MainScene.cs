@@ -104,8 +104,9 @@ public static class MainScene
 		var body = Add<Rigidbody>(player, r => { r.mass = 3000; r.drag = 0.1f; r.angularDrag = 1f; });
 		Add<BoxCollider>(player, c => { c.size = new Vector3(3, 1.5f, 9); c.center = new Vector3(0, 0.25f, 0); });
 		var config = new BoatParam();
-		config.Engines.Add(new Engine { ThrottleModelName = "Throttle0", Position = new Vector3(-0.6f, -0.6f, -3.8f), Power = 3000 });
-		config.Engines.Add(new Engine { ThrottleModelName = "Throttle1", Position = new Vector3(0.6f, -0.6f, -3.8f), Power = 3000 });
+		// The propellers sit under the transom, so that the stern running into something hits them.
+		config.Engines.Add(new Engine { ThrottleModelName = "Throttle0", Position = new Vector3(-0.6f, -0.5f, -4.3f), Power = 3000 });
+		config.Engines.Add(new Engine { ThrottleModelName = "Throttle1", Position = new Vector3(0.6f, -0.5f, -4.3f), Power = 3000 });
 		config.Helms.Add(new Helm { WheelModelName = "Wheel" });
 		config.Compassi.Add(new Compass { ModelName = "CompassCard" });
 		config.HullPoints = new[] {
@@ -123,15 +124,16 @@ public static class MainScene
 		config.FenderPoints.Add(new FenderPoint { Id = "F1", Position = new Vector3(-1.5f, 0.8f, -2), Radius = 0.3f });
 		config.FenderPoints.Add(new FenderPoint { Id = "F2", Position = new Vector3(1.5f, 0.8f, -2), Radius = 0.3f });
 		config.FenderPoints.Add(new FenderPoint { Id = "F3", Position = new Vector3(1.5f, 0.8f, 2), Radius = 0.3f });
-		Add<BoatFloat>(player, b => { b.BoatConfig = config; b.Verklicker = Obj("Verklicker", player.transform); });
+		Add<BoatFloat>(player, b => { b.BoatConfig = config; b.Verklicker = Obj("Verklicker", player.transform); b.PropellerRadius = 1; });
 		Add<Player>(player);
-		// The helm: throttle levers, the wheel, the compass card and the instruments.
+		// The helm, ahead of and below the helmsman's eyes so that it is in view: throttle levers (right of the wheel),
+		// the wheel, the compass card and the instruments.
 		var helm = Obj("Helm", player.transform);
-		helm.transform.localPosition = new Vector3(0, 1.5f, -2);
+		helm.transform.localPosition = new Vector3(0, 1.5f, -0.5f);
 		// The models' sizes: the scripts give them their touch colliders.
-		Model("Throttle0", helm.transform, new Vector3(-0.2f, 0, 0), new Vector3(0.04f, 0.1f, 0.04f));
-		Model("Throttle1", helm.transform, new Vector3(0.2f, 0, 0), new Vector3(0.04f, 0.1f, 0.04f));
-		Model("Wheel", helm.transform, new Vector3(0, 0, 0.5f), new Vector3(0.6f, 0.6f, 0.05f));
+		Model("Throttle0", helm.transform, new Vector3(0.4f, 0, 0), new Vector3(0.04f, 0.1f, 0.04f));
+		Model("Throttle1", helm.transform, new Vector3(0.8f, 0, 0), new Vector3(0.04f, 0.1f, 0.04f));
+		Model("Wheel", helm.transform, new Vector3(-0.3f, 0, 0.5f), new Vector3(0.6f, 0.6f, 0.05f));
 		Obj("CompassCard", helm.transform);
 		Obj("InstrumentSpeedText", helm.transform).AddComponent<TextMesh>();
 		Obj("pointer_rpm", helm.transform);
@@ -205,7 +207,7 @@ public static class MainScene
 		Add<UIPanel_Result>(result, r => { r.GotoIfSubscribed = Box("ResultSubscribed", ui, false); r.GotoIfUnsubscribed = Box("ResultUnsubscribed", ui, false); });
 		Button("UIButtonResultOk", result.transform);
 		var health = UI("UIHealthbar", panels.transform);
-		Add<UIHealthbar>(health);
+		Add<UIHealthbar>(health, h => h.Bar = UI("Bar", health.transform).transform);
 		player.GetComponent<Player>().Healthbar = health.GetComponent<UIHealthbar>();
 		BuildSettings(panels.transform);
 		var overlay = UI("Panel_LineOverlay", panels.transform);
@@ -219,10 +221,13 @@ public static class MainScene
 			t.ButtonPort = UI("Port", thruster.transform).AddComponent<RawImage>();
 			t.ButtonStarboard = UI("Starboard", thruster.transform).AddComponent<RawImage>();
 		});
+		// Screen-space canvas: positions are pixels from the bottom left.
 		thruster.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 100);
+		thruster.GetComponent<RectTransform>().anchoredPosition = new Vector2(640, 60);
 		var wheel = UI("UIWheel", panels.transform);
 		Add<UIWheel>(wheel, w => { w.Player = player; w.DragSpeed = 1; });
 		wheel.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 200);
+		wheel.GetComponent<RectTransform>().anchoredPosition = new Vector2(1150, 130);
 		return panels;
 	}
 

@@ -137,6 +137,7 @@ public class MultiTouchControl : MonoBehaviour {
 				break;
 
 			case TouchPhase.Ended:
+			case TouchPhase.Canceled:
 				onNotification(mt);
 				break;
 			}

@@ -99,6 +99,7 @@ public class UIThruster : MonoBehaviour
             break;
 
             case TouchPhase.Ended:
+            case TouchPhase.Canceled:
             {
                 Rect myRect = _getRect();
                 // Release goes by where the touch began, not by owner id, and clears both sides.
