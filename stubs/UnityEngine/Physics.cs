@@ -485,7 +485,7 @@ namespace UnityEngine
 			// Contacts with immovable colliders first: a body that one holds is immovable itself when pushed towards it, so a
 			// body pressed between a moving one and a fixed one passes the push on (a fender between hull and dock).
 			var held = new Dictionary<Rigidbody, List<Vector3>>();
-			foreach (var (a, ba, ra, b, bb, rb, ov, msg) in solid.OrderBy(e => Inv(e.Item3) > 0 && Inv(e.Item6) > 0 ? 1 : 0))
+			foreach (var (a, ba, ra, b, bb, rb, ov, msg) in solid.OrderBy(e => Inv(e.Item3, Axis(e.Item7)) > 0 && Inv(e.Item6, Axis(e.Item7)) > 0 ? 1 : 0))
 				Resolve(a, ba, ra, b, bb, rb, ov, msg, held);
 			var live = new HashSet<Collider>(cs.Select(e => e.c));
 			foreach (var kv in touching)
@@ -505,14 +505,17 @@ namespace UnityEngine
 
 		static Vector3 Vel(Rigidbody r) => r != null ? r.Vel : Vector3.zero;
 		static float Inv(Rigidbody r) => r != null ? r.InvMass : 0;
+		// Along a world axis that the body's constraints freeze it cannot be pushed.
+		static float Inv(Rigidbody r, int ax) => r != null && (r.constraints & (RigidbodyConstraints)(2 << ax)) == 0 ? r.InvMass : 0;
+		static int Axis(Vector3 ov) => ov.x < ov.y ? (ov.x < ov.z ? 0 : 2) : (ov.y < ov.z ? 1 : 2);
 
 		// Pushes the dynamic body (or both, by inverse mass) out along the axis of least overlap and removes the approaching velocity.
 		// held: for each body pushed by an immovable one, the directions it was pushed in.
 		static void Resolve(Collider a, Bounds ba, Rigidbody ra, Collider b, Bounds bb, Rigidbody rb, Vector3 ov, string msg, Dictionary<Rigidbody, List<Vector3>> held)
 		{
-			int ax = ov.x < ov.y ? (ov.x < ov.z ? 0 : 2) : (ov.y < ov.z ? 1 : 2);
+			int ax = Axis(ov);
 			Vector3 n = Vector3.zero; n[ax] = ba.center[ax] >= bb.center[ax] ? 1 : -1;
-			float ia = Inv(ra), ib = Inv(rb);
+			float ia = Inv(ra, ax), ib = Inv(rb, ax);
 			bool ha = ra != null && held.TryGetValue(ra, out var la) && la.Exists(d => Vector3.Dot(d, n) < -0.5f);
 			bool hb = rb != null && held.TryGetValue(rb, out var lb) && lb.Exists(d => Vector3.Dot(d, n) > 0.5f);
 			if (ia == 0 || ib == 0) { if (ia > 0) Hold(held, ra, n); if (ib > 0) Hold(held, rb, -n); }
