@@ -71,7 +71,8 @@ public static class HostPrefabs
 		});
 		Template("DynamicPrefabs/RopeHandle", g =>
 		{
-			Add<Rigidbody>(g, r => { r.mass = 20; r.drag = 10; r.angularDrag = 1; r.useGravity = false; });
+			// While the line's boat end is thrown to the boat, its chain pushes the handle, whose drag slows the throw.
+			Add<Rigidbody>(g, r => { r.mass = 20; r.drag = 3; r.angularDrag = 1; r.useGravity = false; });
 			Add<LineRenderer>(g);
 			Add<SegmentedRopeTowing>(g, s => s.SegmentObject = segment);
 		});

@@ -115,10 +115,12 @@ public static class MainScene
 		config.RudderPosition = new Vector3(0, -0.6f, -4);
 		config.ThrusterPositions = new[] { new Vector3(0, -0.5f, 4), new Vector3(0, -0.5f, -4) };
 		config.EyePosition = new Vector3(0, 2, -2);
-		config.MountPoints.Add(new MountPoint { Id = "BowPort", ModelName = "BowPort", Position = new Vector3(-1.2f, 0.8f, 3.8f), Directions = new float[] { 300, 0 } });
-		config.MountPoints.Add(new MountPoint { Id = "BowStarboard", ModelName = "BowStarboard", Position = new Vector3(1.2f, 0.8f, 3.8f), Directions = new float[] { 0, 60 } });
-		config.MountPoints.Add(new MountPoint { Id = "SternPort", ModelName = "SternPort", Position = new Vector3(-1.3f, 0.8f, -3.8f), Directions = new float[] { 180, 240 } });
-		config.MountPoints.Add(new MountPoint { Id = "SternStarboard", ModelName = "SternStarboard", Position = new Vector3(1.3f, 0.8f, -3.8f), Directions = new float[] { 120, 180 } });
+		// The cleats sit on deck just outside the hull's box, so a line can be hauled in to them. Line directions: 0 leads
+		// straight out to the side, 60 forward, 300 aft.
+		config.MountPoints.Add(new MountPoint { Id = "BowPort", ModelName = "BowPort", Position = new Vector3(-1.6f, 1.1f, 3.8f), Directions = new float[] { 300, 0 } });
+		config.MountPoints.Add(new MountPoint { Id = "BowStarboard", ModelName = "BowStarboard", Position = new Vector3(1.6f, 1.1f, 3.8f), Directions = new float[] { 0, 60 } });
+		config.MountPoints.Add(new MountPoint { Id = "SternPort", ModelName = "SternPort", Position = new Vector3(-1.6f, 1.1f, -3.8f), Directions = new float[] { 0, 300 } });
+		config.MountPoints.Add(new MountPoint { Id = "SternStarboard", ModelName = "SternStarboard", Position = new Vector3(1.6f, 1.1f, -3.8f), Directions = new float[] { 0, 300 } });
 		config.FenderPoints.Add(new FenderPoint { Id = "F0", Position = new Vector3(-1.5f, 0.8f, 2), Radius = 0.3f });
 		config.FenderPoints.Add(new FenderPoint { Id = "F1", Position = new Vector3(-1.5f, 0.8f, -2), Radius = 0.3f });
 		config.FenderPoints.Add(new FenderPoint { Id = "F2", Position = new Vector3(1.5f, 0.8f, -2), Radius = 0.3f });
@@ -205,7 +207,7 @@ public static class MainScene
 		Add<UIPanel_Result>(result, r => { r.GotoIfSubscribed = Box("ResultSubscribed", ui, false); r.GotoIfUnsubscribed = Box("ResultUnsubscribed", ui, false); });
 		Button("UIButtonResultOk", result.transform);
 		var health = UI("UIHealthbar", panels.transform);
-		Add<UIHealthbar>(health);
+		Add<UIHealthbar>(health, h => h.Bar = UI("Bar", health.transform).transform);
 		player.GetComponent<Player>().Healthbar = health.GetComponent<UIHealthbar>();
 		BuildSettings(panels.transform);
 		var overlay = UI("Panel_LineOverlay", panels.transform);
@@ -292,6 +294,9 @@ public static class MainScene
 	{
 		var sphere = new GameObject("Sphere");
 		var cube = new GameObject("Cube");
+		// The markers carry the label that AnnotationClamp.SetLabel writes.
+		Obj("Label", sphere.transform).AddComponent<TextMeshPro>();
+		Obj("Label", cube.transform).AddComponent<TextMeshPro>();
 		UnityEngine.StandIn.Prefabs.Register("Markers/Sphere", sphere);
 		UnityEngine.StandIn.Prefabs.Register("Markers/Cube", cube);
 		Add<Annotation>(Obj("Annotation"), a => a.WorldObjects = new[] { sphere, cube });

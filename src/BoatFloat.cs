@@ -226,6 +226,8 @@ public class BoatFloat : MonoBehaviour {
 
 		// The boat's own fenders rub against its hull.
 		if (collision.collider.GetComponentInParent<BoatFloat>() == this) return;
+		// So do its own lines, the segments that SegmentedRope names "RopeSeg-<guid>-<n>".
+		if (collision.gameObject.name.StartsWith("RopeSeg-")) return;
 
 		float speed = collision.relativeVelocity.magnitude;
 		Vector3 point = collision.contacts[0].point;

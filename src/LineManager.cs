@@ -23,6 +23,19 @@ public class LineManager : MonoBehaviour
 	void Awake()
 	{
 		instance = this;
+		Rope.onNotification += ropeNotification;
+	}
+
+	void OnDestroy()
+	{
+		Rope.onNotification -= ropeNotification;
+	}
+
+	// Logs what becomes of the ropes (not every length step).
+	void ropeNotification(Rope.Message msg, Rope rope)
+	{
+		if (msg != Rope.Message.lengthChanged)
+			Debug.Log("rope " + rope.owner + " " + rope.GetIndex() + " " + rope.gobA.name + "-" + rope.gobB.name + ": " + msg);
 	}
 
 	void Update()

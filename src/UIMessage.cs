@@ -199,6 +199,7 @@ public class UIMessage : MonoBehaviour {
 	/// it is dismissed.
 	/// </summary>
 	IEnumerator Display() {
+		isVisible = true;
 		yield return new WaitForSecondsRealtime(0.05f);
 		// Only undoes the _PointTo move when the recorded origin x is below 1.
 		if (_pointerOrigin.x < 1f) UIHelpBubbleCentered.transform.position = _pointerOrigin;
@@ -319,6 +320,7 @@ public class UIMessage : MonoBehaviour {
 			}
 		}
 		_currItem = null;
+		isVisible = false;
 		Signal.Fire("uimsg", new UIMessageSignal(string.Empty));
 	}
 	
