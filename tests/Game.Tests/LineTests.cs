@@ -131,6 +131,7 @@ public class LineTests
 
 		// Tapping a bollard in the world selects and highlights it.
 		p.gameObject.SetActive(false);
+		TestGame.Run(5);	// the drone's camera settles behind the boat
 		var b3 = GameObject.Find("Bollard-B3");
 		Vector3 s = Camera.main.WorldToScreenPoint(b3.transform.position);
 		InputFeed.SetTouch(0, new Vector2(s.x, s.y), TouchPhase.Began);
