@@ -162,6 +162,7 @@ public class UIPanel_LineOverlay : UIPanel
 					GameObject.Destroy(lao.uiObj);
 				}
 				lineActions.Clear();
+				sync = false;
 				break;
 		}
 	}
