@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
+using static MainScene;
 
 /// <summary>
 /// The prefab templates that the game loads with Resources.Load, as the engine's prefab files hold
@@ -17,13 +18,6 @@ public static class HostPrefabs
 		return g;
 	}
 
-	static T Add<T>(GameObject g, Action<T> init = null) where T : Component
-	{
-		var c = g.AddComponent<T>();
-		init?.Invoke(c);
-		return c;
-	}
-
 	public static void Register()
 	{
 		Template("Bollard", g =>
@@ -34,7 +28,7 @@ public static class HostPrefabs
 		});
 		Template("Buoy", g =>
 		{
-			var anchor = MainScene.Obj("Anchor", g.transform);
+			var anchor = Obj("Anchor", g.transform);
 			anchor.transform.localPosition = new Vector3(0, -5, 0);
 			Add<Rigidbody>(g, r => { r.mass = 5; r.drag = 1; r.angularDrag = 2; });
 			Add<SphereCollider>(g, c => c.radius = 0.5f);
@@ -54,10 +48,10 @@ public static class HostPrefabs
 		});
 		Template("BerthArea", g =>
 		{
-			var area = MainScene.Obj("Area", g.transform);
+			var area = Obj("Area", g.transform);
 			var renderer = area.AddComponent<MeshRenderer>();
 			area.AddComponent<BoxCollider>().isTrigger = true;
-			var pointer = MainScene.Obj("Pointer", g.transform);
+			var pointer = Obj("Pointer", g.transform);
 			pointer.transform.localPosition = new Vector3(0, 3, 0);
 			pointer.AddComponent<MeshRenderer>();
 			Add<TriggerArea>(g, t => { t.Pointer = pointer; t.HidePointerDistance = 0; t.Area = renderer; });
@@ -86,9 +80,9 @@ public static class HostPrefabs
 		});
 		Template("DynamicPrefabs/Fender", g =>
 		{
-			var line = MainScene.Obj("Line", g.transform);
-			var body = MainScene.Obj("Body", g.transform);
-			var handle = MainScene.Obj("Handle", g.transform);
+			var line = Obj("Line", g.transform);
+			var body = Obj("Body", g.transform);
+			var handle = Obj("Handle", g.transform);
 			var handleBody = Add<Rigidbody>(handle, r => { r.isKinematic = true; r.useGravity = false; });
 			var lineBody = Add<Rigidbody>(line, r => r.mass = 0.1f);
 			Add<HingeJoint>(line, j => { j.connectedBody = handleBody; j.autoConfigureConnectedAnchor = false; j.anchor = new Vector3(0, 0.5f, 0); j.connectedAnchor = Vector3.zero; j.enableCollision = false; });
@@ -128,9 +122,9 @@ public static class HostPrefabs
 			{
 				a.Button = button;
 				a.Background = image;
-				a.Arrow = MainScene.UI("Arrow", g.transform).transform;
-				a.IndexLabel = MainScene.UI("Index", g.transform).AddComponent<Text>();
-				a.DistanceLabel = MainScene.UI("Distance", g.transform).AddComponent<Text>();
+				a.Arrow = UI("Arrow", g.transform).transform;
+				a.IndexLabel = UI("Index", g.transform).AddComponent<Text>();
+				a.DistanceLabel = UI("Distance", g.transform).AddComponent<Text>();
 				a.UsableColor = usable;
 				a.UnusableColor = new Color(0.5f, 0.5f, 0.5f, 0.5f);
 				a.BlinkFrequency = 2;

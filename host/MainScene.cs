@@ -27,7 +27,7 @@ public static class MainScene
 		return g;
 	}
 
-	/// A UI object with a text child, as the message boxes and panels have.
+	/// A UI object with its text, as the message boxes and panels have.
 	public static GameObject Box(string name, Transform parent, bool active = true)
 	{
 		var g = UI(name, parent, active);
@@ -35,7 +35,7 @@ public static class MainScene
 		return g;
 	}
 
-	static T Add<T>(GameObject g, Action<T> init = null) where T : Component
+	public static T Add<T>(GameObject g, Action<T> init = null) where T : Component
 	{
 		var c = g.AddComponent<T>();
 		init?.Invoke(c);
