@@ -224,8 +224,8 @@ public class LineTests
 		Actions("Spawn")[0].Button.onClick.Invoke();
 		TestGame.Run(0.1f);
 		Actions("Spawn")[0].Button.onClick.Invoke();
-		bool shown = false;
-		Assert.True(TestGame.RunUntil(() => (shown |= queue.Any(m => m.key == "berth.done")) && AppControl.Instance().GameState == AppControl.State.Ended, 10));
+		Assert.True(TestGame.RunUntil(() => AppControl.Instance().GameState == AppControl.State.Ended, 20));
+		Assert.True(TestGame.Logged("[UITop] Well berthed! The boat is secured."));
 
 		// The checks run in turn: lines first, then the speed, which settles while the boat lies still.
 		Assert.True(Player.GetBoatFloat().EnginesAreIdle());

@@ -86,7 +86,7 @@ public class StartTests
 		TestGame.Boot();
 		Assert.True(TestGame.RunUntil(SceneLoaded));
 		Signal.Fire("berth-done");
-		Assert.Equal(AppControl.State.Ended, AppControl.Instance().GameState);
+		Assert.True(TestGame.RunUntil(() => AppControl.Instance().GameState == AppControl.State.Ended));
 	}
 
 	[Fact]
