@@ -313,8 +313,9 @@ public static class MainScene
 		Toggle("UIUseDemolition", common.transform);
 		Toggle("UIStaticMode", common.transform);
 		Toggle("UIVRMode", common.transform);
-		Slider("UIVolumeWind", common.transform);
-		Slider("UIVolumeEngine", common.transform);
+		// The volume sliders set mixer levels in dB.
+		Slider("UIVolumeWind", common.transform).minValue = -40;
+		Slider("UIVolumeEngine", common.transform).minValue = -40;
 		Add<UIPanel_SettingsAbout>(about);
 		Add<UIPanel_SettingsBoat>(boat, b => b.GobLocked = UI("Locked", boat.transform, false));
 		Add<UIPanel_SettingsCommon>(common, c => c.Mixer = Mixer);

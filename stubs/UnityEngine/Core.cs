@@ -35,7 +35,6 @@ namespace UnityEngine
 			get { return this is Component c && (object)c.go != null ? c.go.nm : nm; }
 			set { if (this is Component c && (object)c.go != null) c.go.nm = value; else nm = value; }
 		}
-		public int GetInstanceID() => id;
 		public override int GetHashCode() => id;
 		public override bool Equals(object other) => other is Object o ? this == o : other == null && dead;
 		public override string ToString() => name + " (" + GetType().FullName + ")";
@@ -48,9 +47,6 @@ namespace UnityEngine
 		public static void Destroy(Object obj, float t = 0) => Loop.Destroy(obj, t);
 		public static void DestroyImmediate(Object obj) => Loop.Kill(obj);
 		public static T Instantiate<T>(T original) where T : Object => Cloner.Clone(original, null, false, default, default);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => Cloner.Clone(original, parent, false, default, default);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Cloner.Clone(original, null, true, position, rotation);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Cloner.Clone(original, parent, true, position, rotation);
 
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
@@ -79,10 +75,6 @@ namespace UnityEngine
 			tr = new Transform();
 			Attach(tr);
 			Loop.objects.Add(this);
-		}
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (var t in components) AddComponent(t);
 		}
 
 		public Transform transform => tr;
@@ -214,11 +206,9 @@ namespace UnityEngine
 		public Transform transform => go?.tr;
 		public Component GetComponent(Type type) => go.GetComponent(type);
 		public T GetComponent<T>() => go.GetComponent<T>();
-		public T[] GetComponents<T>() => go.GetComponents<T>();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
 		public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.SendMessage(methodName, value, options);
 	}
 
 	public class Behaviour : Component
@@ -329,11 +319,6 @@ namespace UnityEngine
 		}
 		public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 		public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-		public Vector3 TransformVector(Vector3 vector)
-		{
-			var v = lr * Vector3.Scale(ls, vector);
-			return (object)par == null ? v : par.TransformVector(v);
-		}
 		public Vector3 InverseTransformVector(Vector3 vector)
 		{
 			if ((object)par != null) vector = par.InverseTransformVector(vector);
@@ -495,7 +480,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public virtual bool isDone => true;
-		public virtual float progress => isDone ? 1 : 0;
 	}
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -521,7 +505,6 @@ namespace UnityEngine
 		public static float fixedDeltaTime { get { return fdt; } set { fdt = value; } }
 		public static float timeScale { get { return scale; } set { scale = value; } }
 		public static float realtimeSinceStartup => (float)ut;
-		public static float unscaledTime => (float)ut;
 		public static float unscaledDeltaTime => udt;
 		public static int frameCount { get; internal set; }
 	}
@@ -629,10 +612,10 @@ namespace UnityEngine
 
 	public enum HideFlags { None = 0, DontSave = 52 }
 	public enum Space { World = 0, Self = 1 }
-	public enum LogType { Error, Assert, Warning, Log, Exception }
-	public enum StackTraceLogType { None, ScriptOnly, Full }
-	public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
-	public enum SystemLanguage { Dutch = 9, English = 10, French = 14, German = 15, Italian = 21, Spanish = 34, Unknown = 42 }
+	public enum LogType { Error, Warning, Log }
+	public enum StackTraceLogType { None }
+	public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, LinuxPlayer = 13 }
+	public enum SystemLanguage { English = 10 }
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 }
 

@@ -6,16 +6,15 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+	public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
 	[Flags]
 	public enum RigidbodyConstraints
 	{
-		None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-		FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+		None = 0, FreezePositionX = 2, FreezePositionZ = 8, FreezeRotationY = 32,
+		FreezeRotation = 112
 	}
-	public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-	public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-	public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+	public enum RigidbodyInterpolation { None, Interpolate }
+	public enum QueryTriggerInteraction { UseGlobal, Collide }
 
 	public class PhysicMaterial : Object
 	{
@@ -35,7 +34,6 @@ namespace UnityEngine
 		public bool detectCollisions { get; set; } = true;
 		public RigidbodyConstraints constraints { get; set; }
 		public RigidbodyInterpolation interpolation { get; set; }
-		public CollisionDetectionMode collisionDetectionMode { get; set; }
 		public float maxAngularVelocity { get; set; } = 7;
 		public float maxDepenetrationVelocity { get; set; } = 1e32f;
 		public bool freezeRotation
@@ -50,7 +48,7 @@ namespace UnityEngine
 		public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
 		Vector3 pImp, pDv, pAImp, pDw, comL, inertia, kinVel;
-		Vector3? movePos; Quaternion? moveRot;
+		Vector3? movePos;
 		int propsAt = -1;
 
 		static void Add(ref Vector3 imp, ref Vector3 dv, Vector3 f, ForceMode m)
@@ -69,7 +67,6 @@ namespace UnityEngine
 		}
 		public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
 		public void MovePosition(Vector3 position) => movePos = position;
-		public void MoveRotation(Quaternion rot) => moveRot = rot;
 
 		// Mass properties in the body's frame (unscaled, rotated with the body): a box over the attached solid colliders.
 		void Props()
@@ -129,7 +126,6 @@ namespace UnityEngine
 			Props();
 			kinVel = Vector3.zero;
 			if (movePos.HasValue) { if (isKinematic) kinVel = (movePos.Value - position) / dt; position = movePos.Value; movePos = null; }
-			if (moveRot.HasValue) { rotation = moveRot.Value; moveRot = null; }
 			if (!isKinematic)
 			{
 				velocity = Free(velocity + pImp / mass + pDv + (useGravity ? Physics.gravity * dt : Vector3.zero), 1);
@@ -245,7 +241,6 @@ namespace UnityEngine
 
 	public class MeshCollider : Collider
 	{
-		public bool convex { get; set; }
 		public Mesh sharedMesh { get; set; }
 		internal override void Box(out Vector3 c, out Vector3 s)
 		{
@@ -263,8 +258,6 @@ namespace UnityEngine
 		public Vector3 normal { get; set; }
 		public float distance { get; set; }
 		public Collider collider { get; internal set; }
-		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-		public Transform transform => rigidbody != null ? rigidbody.transform : collider != null ? collider.transform : null;
 	}
 
 	public struct ContactPoint
@@ -285,12 +278,9 @@ namespace UnityEngine
 		public Collider collider { get; }
 		public Rigidbody rigidbody { get; }
 		public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
-		public Transform transform => gameObject.transform;
 		public Vector3 relativeVelocity { get; }
 		public Vector3 impulse { get; }
 		public ContactPoint[] contacts { get; }
-		public int contactCount => contacts.Length;
-		public ContactPoint GetContact(int index) => contacts[index];
 	}
 
 	public class ConstantForce : Behaviour
@@ -386,7 +376,7 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public const int IgnoreRaycastLayer = 4, DefaultRaycastLayers = -5, AllLayers = -1;
+		public const int DefaultRaycastLayers = -5;
 		public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 		public static bool queriesHitTriggers { get; set; } = true;
 		internal static int steps;
@@ -504,7 +494,6 @@ namespace UnityEngine
 		}
 
 		static Vector3 Vel(Rigidbody r) => r != null ? r.Vel : Vector3.zero;
-		static float Inv(Rigidbody r) => r != null ? r.InvMass : 0;
 		// Along a world axis that the body's constraints freeze it cannot be pushed.
 		static float Inv(Rigidbody r, int ax) => r != null && (r.constraints & (RigidbodyConstraints)(2 << ax)) == 0 ? r.InvMass : 0;
 		static int Axis(Vector3 ov) => ov.x < ov.y ? (ov.x < ov.z ? 0 : 2) : (ov.y < ov.z ? 1 : 2);

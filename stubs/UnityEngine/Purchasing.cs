@@ -15,10 +15,10 @@ namespace UnityEngine.Purchasing
 	}
 
 	public enum ProductType { Consumable, NonConsumable, Subscription }
-	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
-	public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
-	public enum PurchaseProcessingResult { Complete, Pending }
-	public enum Result { True, False, Unsupported }
+	public enum InitializationFailureReason { PurchasingUnavailable }
+	public enum PurchaseFailureReason { PurchasingUnavailable, PaymentDeclined }
+	public enum PurchaseProcessingResult { Complete }
+	public enum Result { True, False }
 
 	public class AppleAppStore { public const string Name = "AppleAppStore"; }
 	public class GooglePlay { public const string Name = "GooglePlay"; }

@@ -66,7 +66,6 @@ namespace UnityEngine
 		public bool enabled = true;
 		Material[] mats = new Material[0];
 		public Material[] materials { get => (Material[])mats.Clone(); set => mats = (Material[])value.Clone(); }
-		public Material material { get => mats.Length > 0 ? mats[0] : null; set => mats = new[] { value }; }
 	}
 
 	public class MeshRenderer : Renderer { }
@@ -88,7 +87,7 @@ namespace UnityEngine
 		public virtual int height { get => h; set => h = value; }
 	}
 
-	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
 
 	public class Texture2D : Texture
 	{

@@ -24,7 +24,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) => calls.Add(call);
-		public void RemoveListener(UnityAction call) => calls.Remove(call);
 		public void Invoke() { foreach (UnityAction c in calls.ToArray()) c(); }
 	}
 
@@ -32,7 +31,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) => calls.Add(call);
-		public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> c in calls.ToArray()) c(arg0); }
 	}
 }
@@ -51,7 +49,6 @@ namespace UnityEngine.UI
 	{
 		Color m_Color = Color.white;
 		public virtual Color color { get => m_Color; set => m_Color = value; }
-		public RectTransform rectTransform => transform as RectTransform;
 	}
 
 	public class MaskableGraphic : Graphic { }
@@ -102,13 +99,12 @@ namespace UnityEngine.UI
 	{
 		[Serializable] public class SliderEvent : UnityEvent<float> { }
 		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-		float m_Min, m_Max = 1, m_Value;
-		public float minValue { get => m_Min; set { m_Min = value; this.value = m_Value; } }
-		public float maxValue { get => m_Max; set { m_Max = value; this.value = m_Value; } }
+		float m_Value;
+		public float minValue, maxValue = 1;
 		public float value
 		{
 			get => m_Value;
-			set { float v = value < m_Min ? m_Min : value > m_Max ? m_Max : value; if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); }
+			set { float v = value < minValue ? minValue : value > maxValue ? maxValue : value; if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); }
 		}
 	}
 }
