@@ -644,7 +644,7 @@ namespace UnityEngine.StandIn
 		static readonly List<Inv> invokes = new List<Inv>();
 		static readonly List<(Object o, double at)> doomed = new List<(Object, double)>();
 		static readonly Dictionary<(Type, string, bool), Fn> fns = new Dictionary<(Type, string, bool), Fn>();
-		static bool loading;
+		internal static bool loading;
 		internal const double Eps = 1e-5;
 		static double acc;
 		// Other stand-in files may hook here to drop their own state on Reset().

@@ -9,11 +9,11 @@ namespace TMPro
 	public abstract class TMP_Text : MaskableGraphic
 	{
 		string m_text = "";
-		// Nothing is drawn: a changed text is written to the log instead.
+		// Nothing is drawn: a changed text is written to the log instead (not while the host builds the scene).
 		public virtual string text
 		{
 			get => m_text;
-			set { if (value != m_text && !string.IsNullOrEmpty(value)) UnityEngine.Debug.Log("[" + name + "] " + value); m_text = value; }
+			set { if (value != m_text && !string.IsNullOrEmpty(value) && !UnityEngine.StandIn.Loop.loading) UnityEngine.Debug.Log("[" + name + "] " + value); m_text = value; }
 		}
 	}
 
