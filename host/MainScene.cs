@@ -210,18 +210,20 @@ public static class MainScene
 			c.myLabel = UI("Label", closeUp.transform).AddComponent<TextMeshProUGUI>();
 		});
 		var su = UI("Superuser", ui);
-		Add<Superuser>(su, s => { s.tmpi = UI("Input", su.transform).AddComponent<TMP_InputField>(); s.tmsg = UI("Messages", su.transform).AddComponent<TMP_Dropdown>(); });
+		Add<Superuser>(su, s => { s.tmpi = UI("Input", su.transform).AddComponent<TMP_InputField>(); s.tmsg = UI("Messages", su.transform).AddComponent<TMP_Dropdown>(); Button("UIButtonExecute", su.transform).onClick.AddListener(s.Execute); });
 		Add<UINetwork>(Box("UINetwork", ui));
 		Add<VersionInformation>(UI("Version", ui)).gameObject.AddComponent<TextMeshProUGUI>();
 
 		var panels = UI("StandardPanels", ui, false);
 		var result = Box("PanelResult", panels.transform, false);
-		Add<UIPanel_Result>(result, r => { r.GotoIfSubscribed = Box("ResultSubscribed", ui, false); r.GotoIfUnsubscribed = Box("ResultUnsubscribed", ui, false); });
+		Add<UIPanel_Result>(result, r => { r.GotoIfSubscribed = Box("ResultSubscribed", ui, false); });
 		Label(Button("UIButtonResultOk", result.transform).transform, "ui.button.ok");
 		var health = UI("UIHealthbar", panels.transform);
 		Add<UIHealthbar>(health, h => h.Bar = UI("Bar", health.transform).transform);
 		player.GetComponent<Player>().Healthbar = health.GetComponent<UIHealthbar>();
 		BuildSettings(panels.transform);
+		// Without a subscription the result leads to the store, on the about page.
+		result.GetComponent<UIPanel_Result>().GotoIfUnsubscribed = panels.transform.Find("Panel_Settings/SettingsAbout").gameObject;
 		var overlay = UI("Panel_LineOverlay", panels.transform);
 		Add<UIPanel_LineOverlay>(overlay, o => { o.xOffsetLeft = 60; o.xOffsetright = 1220; o.yOffset = 200; });
 		var line = BoatTop("Panel_Line", panels.transform);
@@ -236,6 +238,8 @@ public static class MainScene
 		{
 			t.ButtonPort = UI("Port", thruster.transform).AddComponent<RawImage>();
 			t.ButtonStarboard = UI("Starboard", thruster.transform).AddComponent<RawImage>();
+			t.ButtonPort.GetComponent<RectTransform>().anchoredPosition = new Vector2(-75, 0);
+			t.ButtonStarboard.GetComponent<RectTransform>().anchoredPosition = new Vector2(75, 0);
 		});
 		// Screen-space canvas: positions are pixels from the bottom left.
 		thruster.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 100);
@@ -259,7 +263,7 @@ public static class MainScene
 	static GameObject MessageBox(string name, Transform parent)
 	{
 		var box = Box(name, parent);
-		Button("ButtonOK", box.transform);
+		Button("ButtonOK", box.transform).onClick.AddListener(UIMessage.DismissCurrent);
 		UI("Modal.Block", box.transform);
 		return box;
 	}
@@ -302,6 +306,12 @@ public static class MainScene
 		Button("UIButtonHelp", about.transform);
 		Button("UIFeedback", about.transform);
 		UI("UIFeedbackForm", about.transform, false);
+		Button("UIClearCache", about.transform).onClick.AddListener(AppControl.ClearCache);
+		// The store, as its page wires it: a buy button per product, restore, and the voucher field.
+		foreach (string product in new[] { "subscription.1yr", "subscription.superpack.1yr", "propwalk", "weather", "thrusters" })
+			Button("UIBuy-" + product, about.transform).onClick.AddListener(() => FeatureManager.instance.PurchaseProduct(product));
+		Button("UIRestore", about.transform).onClick.AddListener(() => Purchaser.instance.RestorePurchases());
+		UI("UIVoucher", about.transform).AddComponent<TMP_InputField>().onEndEdit.AddListener(code => FeatureManager.instance.CheckVouchers(code));
 		var boat = UI("SettingsBoat", settings.transform, false);
 		Slider("UIPropWalkSlider", boat.transform);
 		Slider("UIKeelLengthSlider", boat.transform);
@@ -321,6 +331,12 @@ public static class MainScene
 		Add<UIPanel_SettingsCommon>(common, c => c.Mixer = Mixer);
 		Add<UIPanel_Settings>(settings, s => { s.FirstPanel = common; s.OpenButton = Button("UIButtonSettings", panels).gameObject; s.CloseButton = Button("UIButtonClose", settings.transform); });
 		Label(settings.transform.Find("UIButtonClose"), "ui.button.close");
+		// As the scene file wires them: the open and close buttons switch the settings, a tab button opens each page.
+		settings.GetComponent<UIPanel_Settings>().OpenButton.GetComponent<Button>().onClick.AddListener(() => settings.SetActive(true));
+		settings.GetComponent<UIPanel_Settings>().CloseButton.onClick.AddListener(() => settings.SetActive(false));
+		PanelButton("UIButtonSettingsCommon", settings.transform, common);
+		PanelButton("UIButtonSettingsBoat", settings.transform, boat);
+		PanelButton("UIButtonSettingsAbout", settings.transform, about);
 	}
 
 	static AudioMixer Mixer;

@@ -244,6 +244,7 @@ public class BoatFloat : MonoBehaviour {
 		if (speed >= ImpactSpeed) {
 			AudioManager.Instance.PlayCrash(speed / FatalSpeed, point);
 			health.TrackDamageImpact(speed / FatalSpeed, local);
+			CloseUpController.MakeTemporarySnapshotLookingToPlayer(point, 1, 2, 5, 3, CrashVisualiser.Type.Kawoom, "closeup.crash");
 		} else if (speed >= ScratchSpeed) {
 			AudioManager.Instance.PlayScratch(speed / ImpactSpeed, point);
 			health.TrackDamageScratch(speed / ImpactSpeed, local);

@@ -807,13 +807,15 @@ namespace UnityEngine.StandIn
 			live.Remove(mb);
 			Call(mb, "OnDisable");
 		}
-		// g's activeInHierarchy changed to `on`: wake or sleep its behaviours and those of its active children.
+		// g's activeInHierarchy changed to `on`: wake or sleep its behaviours and those of its active children (the
+		// children active when the switch began: one that a script switches off meanwhile still gets its OnDisable).
 		internal static void Activation(GameObject g, bool on)
 		{
+			var kids = g.tr.kids.Where(k => k.go.self).ToArray();
 			foreach (var c in g.comps.ToArray())
 				if (on) { if (g.activeInHierarchy) Wake(c); }
 				else if (c is MonoBehaviour mb) Sleep(mb, true);
-			foreach (var k in g.tr.kids.ToArray()) if (k.go.self) Activation(k.go, on);
+			foreach (var k in kids) Activation(k.go, on);
 		}
 
 		internal static void Destroy(Object o, float t)

@@ -1,5 +1,5 @@
 // Stand-in for TextMesh Pro (namespace TMPro): texts keep their string; the dropdown keeps its options and value
-// (a change calls onValueChanged); the input field keeps its text.
+// (a change calls onValueChanged); the input field keeps its text and its end-of-edit event.
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -23,6 +23,8 @@ namespace TMPro
 
 	public class TMP_InputField : Selectable
 	{
+		[System.Serializable] public class SubmitEvent : UnityEvent<string> { }
+		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 		public string text { get; set; } = "";
 	}
 

@@ -251,6 +251,7 @@ public class BoatTests
 
 		Go("-2", "-5", "90", 1, 4);
 		Assert.InRange(health.GetValue(), 20f, 80f);
+		Assert.True(TestGame.Logged("[Label] Crash!"));	// the close-up of the impact
 		Assert.Equal(health.GetValue() / 100, bar.localScale.x, 3);
 		Assert.False(Broken);
 		Assert.Equal(AppControl.State.Running, AppControl.Instance().GameState);

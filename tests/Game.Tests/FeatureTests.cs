@@ -190,7 +190,7 @@ public class FeatureTests
 		Assert.EndsWith("A subscription unlocks more settings.", result.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
 
 		Find("UIButtonResultOk").GetComponent<Button>().onClick.Invoke();
-		Assert.True(TestGame.RunUntil(() => Find("ResultUnsubscribed").activeSelf, 3));
+		Assert.True(TestGame.RunUntil(() => Find("SettingsAbout").activeInHierarchy, 3));	// the store's page
 		Assert.False(Find("ResultSubscribed").activeSelf);
 	}
 }

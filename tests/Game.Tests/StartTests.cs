@@ -107,6 +107,45 @@ public class StartTests
 	}
 
 	[Fact]
+	public void ASettingsPagePausesTheGameUntilTheSettingsClose()
+	{
+		TestGame.Boot();
+		Assert.True(TestGame.RunUntil(SceneLoaded));
+		UIPanel_Settings.Activate(WorldTool.FindGameObject2("SettingsBoat"));
+		TestGame.Run(0.5f);
+		Assert.Equal(0f, Time.timeScale);
+		WorldTool.FindGameObject2("Panel_Settings").SetActive(false);
+		TestGame.Run(0.5f);
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
+	public void ClearingTheCacheEmptiesItsFolderAndSaysSo()
+	{
+		string dir = TestGame.Boot();
+		TestGame.Run(1);
+		File.WriteAllText(Path.Combine(AppControl.PersistentDataPath("cache"), "scene-many"), "[]");
+		AppControl.ClearCache();
+		Assert.Empty(Directory.GetFiles(Path.Combine(dir, "cache")));
+		Assert.True(TestGame.RunUntil(() => TestGame.Logged("[UICentered] The cache has been cleared.")));
+	}
+
+	[Fact]
+	public void TheSuperuserConsoleFiresTheChosenSignalAndRunsTheTypedCommand()
+	{
+		TestGame.Boot();
+		Assert.True(TestGame.RunUntil(SceneLoaded));
+		SignalPayloadDispatch.CreateFromStrings(new[] { "SetActive", "Superuser" }).Execute();
+		var su = GameObject.Find("Superuser").GetComponent<Superuser>();
+		su.tmsg.value = su.tmsg.options.FindIndex(o => o.text == "line-panel-open");
+		su.tmpi.text = "TeleportPlayer 20 -5 90";
+		su.Execute();
+		TestGame.Run(0.1f);
+		Assert.True(TestGame.Logged("Signal line-panel-open"));
+		Assert.Equal(90f, GameObject.Find("Player").transform.eulerAngles.y, 1);
+	}
+
+	[Fact]
 	public void TheEndOfTheGameShowsTheResultWithTheHealthSummary()
 	{
 		TestGame.Boot();
