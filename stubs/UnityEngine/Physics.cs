@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine physics (UnityEngine.PhysicsModule): plain rigid bodies integrated each fixed step, colliders as
-// boxes (world bounds), ray casts, bounds-overlap trigger/collision messages with separation, joints as stiff point constraints.
+// boxes, ray casts, oriented-box trigger/collision messages with separation, joints as stiff point constraints.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -162,6 +162,23 @@ namespace UnityEngine
 			var r = new Vector3[8];
 			for (int i = 0; i < 8; i++) r[i] = transform.TransformPoint(c + Vector3.Scale(s * 0.5f, new Vector3((i & 1) * 2 - 1, (i & 2) - 1, (i & 4) / 2 - 1)));
 			return r;
+		}
+		// The collider's box in the world, turned as a box collider is (the other shapes by their bounds): its centre, the three
+		// half edges and their turn.
+		internal Vector3[] Frame(out Vector3 center, out Quaternion turn)
+		{
+			Box(out var c, out var s);
+			Bounds b = bounds;
+			bool box = this is BoxCollider;
+			center = box ? transform.TransformPoint(c) : b.center;
+			turn = box ? transform.rotation : Quaternion.identity;
+			var h = new Vector3[3];
+			for (int i = 0; i < 3; i++)
+			{
+				Vector3 e = Vector3.zero; e[i] = box ? s[i] * 0.5f : b.extents[i];
+				h[i] = box ? transform.TransformPoint(c + e) - center : e;
+			}
+			return h;
 		}
 		public Bounds bounds
 		{
@@ -454,7 +471,7 @@ namespace UnityEngine
 				if (!j.enableCollision && j.connectedBody != null) { ignore.Add((j.body, j.connectedBody)); ignore.Add((j.connectedBody, j.body)); }
 			var cs = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => (c, b: c.bounds, rb: c.attachedRigidbody)).OrderBy(e => e.b.min.x).ToArray();
 			var now = new Dictionary<(Collider, Collider), bool>(new PairEq());
-			var solid = new List<(Collider, Bounds, Rigidbody, Collider, Bounds, Rigidbody, Vector3, string)>();
+			var solid = new List<(Collider, Rigidbody, Collider, Rigidbody, Vector3, float, Vector3, string)>();
 			for (int i = 0; i < cs.Length; i++)
 				for (int k = i + 1; k < cs.Length && cs[k].b.min.x <= cs[i].b.max.x + Margin; k++)
 				{
@@ -466,17 +483,17 @@ namespace UnityEngine
 					if (ra != null && rb != null && ignore.Contains((ra, rb))) continue;
 					Vector3 ov = Vector3.Min(ba.max, bb.max) - Vector3.Max(ba.min, bb.min);
 					float m = trig ? 0 : -Margin;
-					if (ov.x <= m || ov.y <= m || ov.z <= m) continue;
+					if (ov.x <= m || ov.y <= m || ov.z <= m || !Overlap(a, b, m, out var n, out float depth, out var point)) continue;
 					string phase = touching.ContainsKey((a, b)) ? "Stay" : "Enter";
 					now[(a, b)] = trig;
 					if (trig) { Send(a, "OnTrigger" + phase, b); Send(b, "OnTrigger" + phase, a); }
-					else solid.Add((a, ba, ra, b, bb, rb, ov, "OnCollision" + phase));
+					else solid.Add((a, ra, b, rb, n, depth, point, "OnCollision" + phase));
 				}
 			// Contacts with immovable colliders first: a body that one holds is immovable itself when pushed towards it, so a
 			// body pressed between a moving one and a fixed one passes the push on (a fender between hull and dock).
 			var held = new Dictionary<Rigidbody, List<Vector3>>();
-			foreach (var (a, ba, ra, b, bb, rb, ov, msg) in solid.OrderBy(e => Inv(e.Item3, Axis(e.Item7)) > 0 && Inv(e.Item6, Axis(e.Item7)) > 0 ? 1 : 0))
-				Resolve(a, ba, ra, b, bb, rb, ov, msg, held);
+			foreach (var (a, ra, b, rb, n, depth, point, msg) in solid.OrderBy(e => Inv(e.Item2, e.Item5) > 0 && Inv(e.Item4, e.Item5) > 0 ? 1 : 0))
+				Resolve(a, ra, b, rb, n, depth, point, msg, held);
 			var live = new HashSet<Collider>(cs.Select(e => e.c));
 			foreach (var kv in touching)
 			{
@@ -494,24 +511,55 @@ namespace UnityEngine
 		}
 
 		static Vector3 Vel(Rigidbody r) => r != null ? r.Vel : Vector3.zero;
-		// Along a world axis that the body's constraints freeze it cannot be pushed.
-		static float Inv(Rigidbody r, int ax) => r != null && (r.constraints & (RigidbodyConstraints)(2 << ax)) == 0 ? r.InvMass : 0;
-		static int Axis(Vector3 ov) => ov.x < ov.y ? (ov.x < ov.z ? 0 : 2) : (ov.y < ov.z ? 1 : 2);
-
-		// Pushes the dynamic body (or both, by inverse mass) out along the axis of least overlap and removes the approaching velocity.
-		// held: for each body pushed by an immovable one, the directions it was pushed in.
-		static void Resolve(Collider a, Bounds ba, Rigidbody ra, Collider b, Bounds bb, Rigidbody rb, Vector3 ov, string msg, Dictionary<Rigidbody, List<Vector3>> held)
+		// Along a direction that lies mostly in the world axes that the body's constraints freeze it cannot be pushed.
+		static float Inv(Rigidbody r, Vector3 n)
 		{
-			int ax = Axis(ov);
-			Vector3 n = Vector3.zero; n[ax] = ba.center[ax] >= bb.center[ax] ? 1 : -1;
-			float ia = Inv(ra, ax), ib = Inv(rb, ax);
+			if (r == null) return 0;
+			int c = (int)r.constraints >> 1;
+			return new Vector3((c & 1) != 0 ? 0 : n.x, (c & 2) != 0 ? 0 : n.y, (c & 4) != 0 ? 0 : n.z).sqrMagnitude > 0.5f ? r.InvMass : 0;
+		}
+
+		// The two boxes as they are turned, tested on the face axes of both: false where one axis separates them by more than -m;
+		// else n, from b towards a, is the axis of least overlap, depth that overlap and point the centre of the part the two
+		// share in the frame of that axis.
+		static bool Overlap(Collider a, Collider b, float m, out Vector3 n, out float depth, out Vector3 point)
+		{
+			Vector3[] ha = a.Frame(out var ca, out var ta), hb = b.Frame(out var cb, out var tb);
+			// How far a collider reaches from its centre along l: a sphere by its radius, the others by their box.
+			float R(Collider c, Vector3[] hs, Vector3 l) => c is SphereCollider ? hs[0].x : hs.Sum(h => Math.Abs(Vector3.Dot(h, l)));
+			n = point = Vector3.zero; depth = float.PositiveInfinity;
+			Quaternion frame = ta;
+			foreach (var t in new[] { ta, tb })
+				for (int i = 0; i < 3; i++)
+				{
+					Vector3 e = Vector3.zero; e[i] = 1;
+					Vector3 l = t * e;
+					float dl = Vector3.Dot(ca - cb, l), ov = R(a, ha, l) + R(b, hb, l) - Math.Abs(dl);
+					if (ov <= m) return false;
+					if (ov < depth) { depth = ov; n = dl >= 0 ? l : -l; frame = t; }
+				}
+			for (int i = 0; i < 3; i++)
+			{
+				Vector3 e = Vector3.zero; e[i] = 1;
+				Vector3 l = frame * e;
+				float pa = Vector3.Dot(ca, l), pb = Vector3.Dot(cb, l), a0 = R(a, ha, l), b0 = R(b, hb, l);
+				point += l * ((Math.Max(pa - a0, pb - b0) + Math.Min(pa + a0, pb + b0)) / 2);
+			}
+			return true;
+		}
+
+		// Pushes the dynamic body (or both, by inverse mass) out along n, the axis of least overlap, and removes the approaching velocity.
+		// held: for each body pushed by an immovable one, the directions it was pushed in.
+		static void Resolve(Collider a, Rigidbody ra, Collider b, Rigidbody rb, Vector3 n, float depth, Vector3 point, string msg, Dictionary<Rigidbody, List<Vector3>> held)
+		{
+			float ia = Inv(ra, n), ib = Inv(rb, n);
 			bool ha = ra != null && held.TryGetValue(ra, out var la) && la.Exists(d => Vector3.Dot(d, n) < -0.5f);
 			bool hb = rb != null && held.TryGetValue(rb, out var lb) && lb.Exists(d => Vector3.Dot(d, n) > 0.5f);
 			if (ia == 0 || ib == 0) { if (ia > 0) Hold(held, ra, n); if (ib > 0) Hold(held, rb, -n); }
 			else if (ha != hb) { if (ha) ia = 0; else ib = 0; }
 			float sum = ia + ib;
 			Vector3 va = Vel(ra), vb = Vel(rb), rel = va - vb, J = Vector3.zero;
-			if (ov[ax] > 0) { if (ia > 0) ra.Shift(n * (ov[ax] * ia / sum)); if (ib > 0) rb.Shift(-n * (ov[ax] * ib / sum)); }
+			if (depth > 0) { if (ia > 0) ra.Shift(n * (depth * ia / sum)); if (ib > 0) rb.Shift(-n * (depth * ib / sum)); }
 			float vn = Vector3.Dot(rel, n);
 			if (vn < 0)
 			{
@@ -523,9 +571,8 @@ namespace UnityEngine
 				if (ia > 0) ra.Impulse(J, ra.worldCenterOfMass, 1);
 				if (ib > 0) rb.Impulse(-J, rb.worldCenterOfMass, 1);
 			}
-			Vector3 point = (Vector3.Max(ba.min, bb.min) + Vector3.Min(ba.max, bb.max)) * 0.5f;
-			Send(a, msg, new Collision(b, -rel, J, new[] { new ContactPoint { point = point, normal = n, thisCollider = a, otherCollider = b, separation = -ov[ax] } }));
-			Send(b, msg, new Collision(a, rel, -J, new[] { new ContactPoint { point = point, normal = -n, thisCollider = b, otherCollider = a, separation = -ov[ax] } }));
+			Send(a, msg, new Collision(b, -rel, J, new[] { new ContactPoint { point = point, normal = n, thisCollider = a, otherCollider = b, separation = -depth } }));
+			Send(b, msg, new Collision(a, rel, -J, new[] { new ContactPoint { point = point, normal = -n, thisCollider = b, otherCollider = a, separation = -depth } }));
 		}
 
 		static void Hold(Dictionary<Rigidbody, List<Vector3>> held, Rigidbody r, Vector3 d)

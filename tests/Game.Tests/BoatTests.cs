@@ -135,6 +135,12 @@ public class BoatTests
 		TestGame.Run(4);
 		output.WriteLine($"wheel turned: position {p1} -> {Boat.position}, heading {h1:F1} -> {Heading:F1}");
 		Assert.True(Turned(h1) > 15, "turned " + Turned(h1));
+		// Held over, with its fenders hung at its sides, it goes on turning.
+		Assert.NotEmpty(BoatFloat.GetCurrent().GetFenders());
+		float h2 = Heading;
+		TestGame.Run(8);
+		output.WriteLine($"rudder held: heading {h2:F1} -> {Heading:F1}");
+		Assert.True(Turned(h2) > 35, "turned on " + Turned(h2));
 
 		// The same over the top of the screen wheel; reversed while the camera looks behind.
 		Dispatch("TeleportPlayer", "-6", "-10", "0");
