@@ -167,17 +167,17 @@ namespace UnityEngine
 		// half edges and their turn.
 		internal Vector3[] Frame(out Vector3 center, out Quaternion turn)
 		{
-			Box(out var c, out var s);
-			Bounds b = bounds;
-			bool box = this is BoxCollider;
-			center = box ? transform.TransformPoint(c) : b.center;
-			turn = box ? transform.rotation : Quaternion.identity;
 			var h = new Vector3[3];
-			for (int i = 0; i < 3; i++)
+			if (!(this is BoxCollider))
 			{
-				Vector3 e = Vector3.zero; e[i] = box ? s[i] * 0.5f : b.extents[i];
-				h[i] = box ? transform.TransformPoint(c + e) - center : e;
+				Bounds b = bounds;
+				center = b.center; turn = Quaternion.identity;
+				for (int i = 0; i < 3; i++) h[i][i] = b.extents[i];
+				return h;
 			}
+			Box(out var c, out var s);
+			center = transform.TransformPoint(c); turn = transform.rotation;
+			for (int i = 0; i < 3; i++) { Vector3 e = Vector3.zero; e[i] = s[i] * 0.5f; h[i] = transform.TransformPoint(c + e) - center; }
 			return h;
 		}
 		public Bounds bounds
