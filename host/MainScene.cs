@@ -243,8 +243,8 @@ public static class MainScene
 		});
 		// Screen-space canvas: positions are pixels from the bottom left.
 		thruster.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 100);
-		PanelButton("UIButtonLines", panels.transform, line);
 		thruster.GetComponent<RectTransform>().anchoredPosition = new Vector2(640, 60);
+		PanelButton("UIButtonLines", panels.transform, line);
 		var wheel = UI("UIWheel", panels.transform);
 		Add<UIWheel>(wheel, w => { w.Player = player; w.DragSpeed = 1; });
 		wheel.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 200);
