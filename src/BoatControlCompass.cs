@@ -26,10 +26,10 @@ public class BoatControlCompass : MonoBehaviour
                 CObject cobj = new CObject();
                 cobj.gameobject = g;
 
-                // The offset adds the boat's yaw at start to the compass yaw and stays fixed
+                // The offset takes the boat's yaw at start off the compass yaw and stays fixed
                 // afterwards.
                 float pY = cBoatfloat.transform.eulerAngles.y;
-                cobj.offset = g.transform.eulerAngles.y + pY;
+                cobj.offset = g.transform.eulerAngles.y - pY;
 
                 Objects.Add(cobj);
             }

@@ -279,6 +279,8 @@ public class CameraControl : MonoBehaviour {
 	{
 		StopCoroutine ("StatusCheck");
 		BoatFloat.onNotification -= new BoatFloat.BoatNotification (GotBoatMessage);
+		PresentationMode.onNotification -= new PresentationMode.Notification (GotPresentationModeMessage);
+		SOLVIRAScene.onNotification -= Scene_OnNotification;
 		if (OffsetDragIsActive)
 			MultiTouchControl.onNotification -= new MultiTouchControl.TouchNotification (touchNotification);
 		
@@ -541,10 +543,10 @@ public class CameraControl : MonoBehaviour {
 			_calibrationY0 = calibrationYAngle;
 			break;
 		case TouchPhase.Ended:
-			// _savLookat is never cleared, so any ended touch that gets here restores the last
-			// suspended target.
+			// The suspended target is restored once, by the touch that ends the drag.
 			if (_savLookat != null) {
 				lookAt = _savLookat;
+				_savLookat = null;
 			}
 			if (_drag) {
 				Signal.Fire ("camera-rotate-end");

@@ -131,7 +131,8 @@ public class CloseUpController : MonoBehaviour {
         
         string key = origin.gameObject.name;
 
-        if(Shots.ContainsKey(key)) {
+        // Only the shot this origin made is removed; an ignored shot of the same name leaves it.
+        if(Shots.ContainsKey(key) && Shots[key].Origin == origin) {
             Shot S = Shots [key];
             Shots.Remove(key);
         }

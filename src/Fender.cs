@@ -128,6 +128,7 @@ public class Fender : MonoBehaviour {
             case MoveState.begin:
                 fi.OrignalMassScale(false);
                 fi._savTarget = fi.FirstJoint.connectedBody;
+                fi._savLoc = fi.FirstJoint.connectedAnchor;
                 // While moving, the line hangs from the handle instead of the target.
                 fi.FirstJoint.connectedBody = fi.MyHandle.GetComponent<Rigidbody>() ;
                 fi.FirstJoint.connectedAnchor = Vector3.zero;

@@ -30,7 +30,7 @@ public class Health
 		foreach (KeyValuePair<String, Damage> entry in Damages) {
 			if (consolidated && texts.ContainsKey(entry.Value.TextCode))
 				continue;
-			texts.Add(entry.Value.TextCode, entry.Value.GetAsString());
+			texts.Add(consolidated ? entry.Value.TextCode : entry.Key, entry.Value.GetAsString());
 		}
 		string[] rv = new string[texts.Count];
 		int index = 0;

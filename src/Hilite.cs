@@ -20,7 +20,7 @@ public class Hilite : MonoBehaviour
 		if (!_instance.gameObject.activeSelf)
 			_instance.gameObject.SetActive (true);
 		
-		_instance.StartCoroutine (_instance.FadeIn ());
+		_instance.StartCoroutine ("FadeIn");
 		_instance.transform.position = transform.position;
 		_instance.transform.parent = transform;
 		_instance.SetSize (size);
@@ -28,7 +28,7 @@ public class Hilite : MonoBehaviour
 
 	public static void Hide ()
 	{
-		_instance.StartCoroutine (_instance.FadeOut ());
+		_instance.StartCoroutine ("FadeOut");
 	}
 
 	void SetSize (float s)
@@ -47,8 +47,7 @@ public class Hilite : MonoBehaviour
 
 	IEnumerator FadeIn ()
 	{
-		// Stopping by name only affects coroutines started by string, while these are started by
-		// reference.
+		// Both fades are started by name, so stopping by name ends a running one.
 		StopCoroutine ("FadeOut");
 		// Grows by 1.3 per 0.03 seconds from 0.3, reaching 1 after five steps, about 0.15 seconds.
 		_scale = .3f;

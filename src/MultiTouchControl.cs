@@ -166,7 +166,7 @@ public class MultiTouchControl : MonoBehaviour {
 		}
 
 		// doubletap
-		if(mt.ownerId>0) {
+		if(mt.ownerId>0 && mt.phase==TouchPhase.Began) {
 			var id=mt.ownerId;
 			if(DoubleTap.ContainsKey(id)) {
 				if(DoubleTap[id]>Time.realtimeSinceStartup-DoubleTapTime) {

@@ -20,6 +20,10 @@ public class NauticalChart : MonoBehaviour {
 		gameObject.SetActive(false);
 	}
 
+	void OnDestroy() {
+		SOLVIRAScene.onNotification -= Scene_OnNotification;
+	}
+
 	void Scene_OnNotification(SOLVIRAScene.Message msg, SOLVIRAScene scene, SimpleJSON.JSONNode N) {
 		switch(msg) {
 			case SOLVIRAScene.Message.HasLoaded:

@@ -412,7 +412,8 @@ public class SOLVIRAScene
 		o.transform.localPosition 			= N ["Position"].AsVector + Vector3.up * Random.Range(-0.02f,0.02f);
 		o.transform.localEulerAngles		= N ["Rotation"].AsVector;
 		o.name 								= mpid;
-		_setupObject (o, N, 0);
+		int idx = 0;
+		_setupObject (o, N, ref idx);
 		if (SceneEditor.IsActive) {
 			o.AddComponent<InWorldDrag>();
 		}
@@ -430,7 +431,7 @@ public class SOLVIRAScene
 	/// idx counts the children visited so far, so each mount point below the root gets the Id
 	/// "Guid.n".
 	/// </summary>
-	void _setupObject(GameObject obj, JSONNode N, int idx)
+	void _setupObject(GameObject obj, JSONNode N, ref int idx)
 	{
 		IisMountpoint	mp = obj.GetComponent <IisMountpoint>();
 		if (mp != null && mp.UseMountPoint ()) {
@@ -449,7 +450,7 @@ public class SOLVIRAScene
 		}
 		foreach (Transform trans in obj.transform) {
 			idx++;
-			_setupObject (trans.gameObject, N, idx);
+			_setupObject (trans.gameObject, N, ref idx);
 		}
 
 		// look for json serializer components

@@ -760,7 +760,10 @@ public class SegmentedRope: Rope
 
         Joint joint = null;
         UpdateParts _reverseTowItem, _currTowItem;
-        // Assumes SlowUpdate has already built the cache; a null _updateParts throws here.
+        // SlowUpdate rebuilds a dropped cache on its next tick; an adapt stopped after its cut
+        // had switched the updater off, so it is started again.
+        if(_updateParts == null) RunUpdater(true);
+        while(_updateParts == null) yield return new WaitForSeconds(0.15f);
         _reverseTowItem = _updateParts[_updateParts.Length-1];
         
 

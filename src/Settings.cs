@@ -80,7 +80,7 @@ public class Settings
                 StreamReader sr = new StreamReader(fileFullname);
                 string jstr = sr.ReadToEnd();
                 Debug.Log("settings json: " + jstr);
-                N = JSON.Parse(jstr);
+                N = JSON.Parse(Encryption.Decrypt(jstr));
                 sr.Close();
 
                 Apply(N as JSONClass);
@@ -123,7 +123,7 @@ public class Settings
 		{
 			StreamReader sr = new StreamReader(fileFullname);
 			string jstr = sr.ReadToEnd();
-			N = JSON.Parse(jstr);
+			N = JSON.Parse(Encryption.Decrypt(jstr));
 			sr.Close();
 		}
 		catch (System.Exception e)
@@ -154,7 +154,7 @@ public class Settings
 		Debug.Log("saving to: " + fileFullname);
 		StreamWriter sw = new StreamWriter(fileFullname);
 		string str = N.ToJSON(0);
-		// The file is written encrypted, but Load and _Save parse it as plain JSON.
+		// The file is written encrypted; Load and _Save decrypt it before parsing.
 		str = Encryption.Encrypt(str);
 		sw.WriteLine(str);
 		sw.Close();

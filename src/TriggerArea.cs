@@ -108,6 +108,7 @@ public class TriggerArea : MonoBehaviour, ICollisionTrigger, IJSONSerializer
     N["Pointer"].AsInt = Pointer.activeInHierarchy?1:0;
     N["Size"].AsVector = Area.gameObject.transform.localScale / WorldTool.Length_RealToWorld(1);
     N["Chapter"] = HelpChapter!=null?HelpChapter:string.Empty;
+    N["Reset"].AsInt = HelpReset?1:0;
     N["Immediate"].AsInt = Immediate?1:0;
     N["Once"].AsInt = Once?1:0;
     N["Hidden"].AsInt = gameObject.activeInHierarchy?0:1;

@@ -105,9 +105,10 @@ public class UIMessage : MonoBehaviour {
 	}
 
 	public static void SetInsertionAfterCurrent(bool active, bool urgent = false) {
-		// Points the next insert just behind the current item. Urgent cuts the current item's wait
-		// after dismissal to 0.1 s so the inserted one follows quickly.
-		_instance._insertionIdx = _instance._currItem != null ? _instance.queue.IndexOf(_instance._currItem)+1 : 0;
+		// Points the next insert just behind the current item, or back to the end when not active.
+		// Urgent cuts the current item's wait after dismissal to 0.1 s so the inserted one follows
+		// quickly.
+		_instance._insertionIdx = active && _instance._currItem != null ? _instance.queue.IndexOf(_instance._currItem)+1 : 0;
 		if (urgent && _instance._currItem != null) _instance._currItem.postWait = 0.1f;
 	}
 	

@@ -110,6 +110,8 @@ public abstract class UIPanel : MonoBehaviour, ISignalPayload {
         // Registered here rather than in Awake, which is why the list only holds panels enabled at
         // least once.
         if (Panels == null) Panels = new List<UIPanel>();
+        // Panels destroyed since (a scene change) are dropped, as their state can no longer be read.
+        Panels.RemoveAll(p => p == null);
         Register(this);
         OnEnabledAnimation();
         // SetupContent runs once per panel, on its first enable, before HasBeenActivated.

@@ -85,6 +85,8 @@ public class UIPanel_Fender : UIPanel_BoatTop {
     void OnDestroy() {
     }
     private void touchNotification(MTouch mtouch) {
+        // DestroyFenders may have cleaned the sprites while the panel is open.
+        if (uifs == null) return;
         switch (mtouch.phase) {
         case TouchPhase.Moved:
             if (mtouch.ownerId == MyTouchOwner) {

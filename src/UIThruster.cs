@@ -31,6 +31,11 @@ public class UIThruster : MonoBehaviour
         FeatureManager.onNotification += FeatureManager_OnNotification;
     }
 
+    void OnDestroy()
+    {
+        FeatureManager.onNotification -= FeatureManager_OnNotification;
+    }
+
     void FeatureManager_OnNotification(FeatureManager.Message msg, Feature feature)
     {
         switch(msg)

@@ -32,7 +32,7 @@ public class WindMist : MonoBehaviour
     }
 
 
-    void OnEnable()
+    void Awake()
     {
         ps = GetComponent<ParticleSystem>();
         pm = ps.main;

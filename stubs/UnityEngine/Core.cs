@@ -197,13 +197,17 @@ namespace UnityEngine
 		}
 	}
 
+	public class MissingReferenceException : Exception { public MissingReferenceException(string m) : base(m) { } }
+
 	public class Component : Object
 	{
 		internal GameObject go;
 		internal bool awoken, live, started;
 
-		public GameObject gameObject => go;
-		public Transform transform => go?.tr;
+		// As in Unity, a destroyed component's game object, transform and state can no longer be read.
+		public GameObject gameObject => Alive().go;
+		public Transform transform => Alive().go?.tr;
+		internal Component Alive() => dead ? throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.") : this;
 		public Component GetComponent(Type type) => go.GetComponent(type);
 		public T GetComponent<T>() => go.GetComponent<T>();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
@@ -224,7 +228,7 @@ namespace UnityEngine
 				if (this is MonoBehaviour mb && (object)go != null && go.activeInHierarchy) { if (value) Loop.Wake(mb); else Loop.Sleep(mb, false); }
 			}
 		}
-		public bool isActiveAndEnabled => en && (object)go != null && go.activeInHierarchy;
+		public bool isActiveAndEnabled => Alive() != null && en && (object)go != null && go.activeInHierarchy;
 	}
 
 	public class MonoBehaviour : Behaviour

@@ -127,8 +127,11 @@ public class BoatTests
 		output.WriteLine($"throttles ahead: position {p0} -> {p1}, heading {h0:F1} -> {h1:F1}");
 		Assert.True(p1.z - p0.z > 4);
 
-		// A clockwise drag over the top of the wheel model turns to starboard.
+		// A clockwise drag over the top of the wheel model turns to starboard; its moves are no double tap.
+		bool doubleTap = false;
+		MultiTouchControl.onNotification += t => doubleTap |= t.isDoubleTap;
 		Drag(OnScreen("Wheel") + new Vector2(-20, 40), new Vector2(250, 0));
+		Assert.False(doubleTap);
 		float ruder = Prop("BoatRuder").asFloat;
 		Assert.True(ruder > 0.5f, "rudder " + ruder);
 		Assert.InRange(Angle("Wheel", 2), -ruder * 170 - 3, -ruder * 170 + 3);
@@ -219,11 +222,22 @@ public class BoatTests
 			Assert.True(held * sign > 4, "held " + held);
 			Assert.True(Mathf.Abs(Turned(h1)) < Mathf.Abs(held) / 3, "after release " + Turned(h1));
 		}
+
+		// Once the control is gone, a change of the feature no longer reaches it.
+		Object.DestroyImmediate(control);
+		Buy("thrusters");
+		Assert.False(TestGame.Logged("MissingReferenceException"));
 	}
 
 	[Fact]
 	public void CompassAndInstrumentsFollowTheBoat()
 	{
+		// The card points north even when the boat heads east as the compass starts.
+		TestGame.Boot();
+		Boat.eulerAngles = new Vector3(0, 90, 0);
+		TestGame.Run(0.5f);
+		Assert.InRange(Mathf.DeltaAngle(0, GameObject.Find("CompassCard").transform.eulerAngles.y), -1f, 1f);
+
 		StartAtHelm();
 		Transform compass = GameObject.Find("CompassCard").transform;
 		float north = compass.eulerAngles.y;
@@ -250,6 +264,11 @@ public class BoatTests
 		StartAtHelm();
 		Health health = Player.Health();
 		Transform bar = Find("UIHealthbar").transform.Find("Bar");
+		// Two scratches at different places are listed each, or once when consolidated.
+		health.TrackDamageScratch(0.001f, Vector3.forward);
+		health.TrackDamageScratch(0.001f, Vector3.back);
+		Assert.Equal(2, health.GetSummary().Length);
+		Assert.Single(health.GetSummary(true));
 		// The dock's side is at x 8.5, the bow 4.5 m ahead of the boat's centre.
 		Go("3.5", "-5", "90", 0.08f, 4);
 		Assert.Contains("The hull got scratched.", health.GetSummary());

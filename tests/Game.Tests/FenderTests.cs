@@ -102,6 +102,22 @@ public class FenderTests
 		Assert.True(f0.fenderObject.GetComponent<Rigidbody>().useGravity);
 		Assert.True(TestGame.Logged("FinishMoving: fender F0 at local (-1.5, 0.8, 1.6)"));
 		Near(new Vector3(-1.5f, 0.8f, -2), Boat.GetFenders()[1].localPosition);
+
+		// F1, never moved: picked up and put down with no move between, it stays where it hangs.
+		GameObject f1 = Boat.GetFenders()[1].gameObject;
+		Vector3 hung = f1.transform.localPosition;
+		Boat.MoveFenderTo(Fender.MoveState.begin, f1, Vector3.zero, false);
+		Boat.MoveFenderTo(Fender.MoveState.finish, f1, Vector3.zero, false);
+		Near(hung, f1.transform.localPosition);
+
+		// The fenders taken in while the panel is open: a touch on it finds no markers to move.
+		panel.GetComponent<UIPanel>().Show();
+		TestGame.Run(0.1f);
+		Fender.IsActive = false;
+		TestGame.Run(0.1f);
+		InputFeed.SetTouch(1, at, TouchPhase.Began);
+		Loop.Step();
+		Assert.False(TestGame.Logged("NullReferenceException"));
 	}
 
 	[Fact]

@@ -150,10 +150,10 @@ public class LineTests
 		string rope = r.gobA.name + "-" + r.gobB.name + ": ";
 		var heard = new List<Rope.Message>();
 		Rope.onNotification += (m, x) => { if (x == r && m != Rope.Message.lengthChanged) heard.Add(m); };
-		// Each adapt waits for the rope's segment cache, which is rebuilt shortly after the one before.
-		Rope.Message[] Adapt(System.Action adapt)
+		// An adapt started right after the one before waits for the rope's segment cache to be rebuilt.
+		Rope.Message[] Adapt(System.Action adapt, float after = 1)
 		{
-			TestGame.Run(1);
+			TestGame.Run(after);
 			heard.Clear();
 			adapt();
 			Assert.True(TestGame.RunUntil(() => heard.Contains(Rope.Message.adaptOk) || heard.Contains(Rope.Message.adaptFailed), 5));
@@ -166,7 +166,7 @@ public class LineTests
 		Assert.True(At(rope + "adaptBegin") < At("Signal line-tight-too-hard"));
 		Assert.True(At("Signal line-tight-too-hard") < At(rope + "adaptFailed"));
 		float length = r.Length;
-		Assert.Equal(new[] { Rope.Message.adaptBegin, Rope.Message.adaptOk }, Adapt(() => r.AdaptLengthMeterAtB(2)));
+		Assert.Equal(new[] { Rope.Message.adaptBegin, Rope.Message.adaptOk }, Adapt(() => r.AdaptLengthMeterAtB(2), 0));
 		Assert.True(r.Length > length);
 		length = r.Length;
 		// Slack is taken in at A; a cut at the first towed segment also reports adaptTooHard.
@@ -234,5 +234,14 @@ public class LineTests
 		Assert.True(At("Signal berth-speed-to-high") < At("Signal berth-done"));
 		Assert.Equal(2, Player.GetMountedLines().Count);
 		Assert.Equal(100f, Player.Health().GetValue());
+
+		// The area's help reset is saved with it.
+		var saved = new SimpleJSON.JSONClass();
+		area.OnRequestJson(saved);
+		saved["Reset"].AsInt = 1;
+		area.OnReceiveJson(saved);
+		saved = new SimpleJSON.JSONClass();
+		area.OnRequestJson(saved);
+		Assert.Equal(1, saved["Reset"].AsInt);
 	}
 }

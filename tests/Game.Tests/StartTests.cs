@@ -1,6 +1,8 @@
 using System.IO;
+using System.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 
 public class StartTests
@@ -61,6 +63,54 @@ public class StartTests
 		TestGame.Run(1);
 		UIMessage.DisplayTop("berth.lines.needed", 2, "2");
 		Assert.True(TestGame.RunUntil(() => TestGame.Logged("[UITop] You need 2 lines to secure the boat.")));
+
+		// A modal message stays up while others queue: a top message goes behind it, help to the end.
+		Assert.True(TestGame.RunUntil(() => TestGame.Logged("scene.loaded")));
+		UIMessage.DisplayCentered("test.modal");
+		Assert.True(TestGame.RunUntil(() => TestGame.Logged("[UICentered] test.modal")));
+		UIMessage.DisplayTop("test.top", 2);
+		UIMessage.DisplayHelp("test.help", 2);
+		TestGame.Run(0.5f);
+		var queue = GameObject.Find("UIMessages").GetComponent<UIMessage>().queue;
+		Assert.Equal(new[] { "test.modal", "test.top", "test.help" }, queue.Select(m => m.key).Where(k => k.StartsWith("test.")));
+		Assert.Single(TestGame.Log, l => l == "[UICentered] test.modal");
+	}
+
+	[Fact]
+	public void NestedMountPointsOfASceneObjectEachGetTheirOwnId()
+	{
+		TestGame.Boot();
+		Assert.True(TestGame.RunUntil(SceneLoaded));
+		// A jetty with a post on an arm and a post beside the arm; the scene answers from the server's cache.
+		var jetty = new GameObject("Jetty");
+		Prefabs.Register("Jetty", jetty);
+		var arm = new GameObject("Arm");
+		arm.transform.SetParent(jetty.transform);
+		foreach (Transform parent in new[] { arm.transform, jetty.transform })
+		{
+			var post = new GameObject("Post");
+			post.transform.SetParent(parent);
+			post.AddComponent<BollardTouch>();
+		}
+		File.WriteAllText(AppControl.PersistentDataPath("cache") + "scene.one-Jetty", "{\"payload\":{\"Guid\":\"Jetty\",\"Objects\":[{\"Prefab\":\"Jetty\",\"Guid\":\"J1\"}],\"Ropes\":[]}}");
+		new SOLVIRAScene().LoadFromConfigOrServer("Jetty");
+		Assert.True(TestGame.RunUntil(() => TestGame.Logged("scene.loaded {guid=Jetty}")));
+		Assert.Equal(new[] { "J1.2", "J1.3" }, GameScene.instance.mountPoints.ConvertAll(m => m.Id));
+	}
+
+	[Fact]
+	public void APanelOpensAfterAnotherWasDestroyed()
+	{
+		TestGame.Boot();
+		Assert.True(TestGame.RunUntil(SceneLoaded));
+		GameObject lines = WorldTool.FindGameObject2("Panel_Line"), fenders = WorldTool.FindGameObject2("Panel_Fender");
+		lines.GetComponent<UIPanel>().Show();
+		TestGame.Run(0.2f);
+		Object.DestroyImmediate(lines);
+		TestGame.Run(0.2f);
+		fenders.GetComponent<UIPanel>().Show();
+		Assert.False(TestGame.Logged("MissingReferenceException"));
+		Assert.True(fenders.activeSelf);
 	}
 
 	[Fact]

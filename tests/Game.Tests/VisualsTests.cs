@@ -65,6 +65,16 @@ public class VisualsTests
 		Dispatch("TeleportPlayer", "-6", "-10", "180");
 		Run(1.1f);
 		Assert.Equal(CameraMessage.Behind, msgs.Last(m => m == CameraMessage.Behind || m == CameraMessage.BehindEnd));
+
+		// After that drag on the drone's view, a tap at the helm brings back no target from the drone.
+		PresentationMode.Instance.SetMode(PresentationMode.ViewMode.VR);
+		Run(1);
+		for (int i = 0; i < 2; i++) { InputFeed.SetTouch(0, new Vector2(640, 600), i == 0 ? TouchPhase.Began : TouchPhase.Ended); Loop.Step(); }
+		Assert.Null(Cam.GetComponent<CameraControl>().lookAt);
+
+		// Once the camera is gone, a change of view no longer reaches it.
+		Object.DestroyImmediate(Cam.gameObject);
+		PresentationMode.Instance.SetMode(PresentationMode.ViewMode.Static);
 	}
 
 	[Fact]
@@ -123,6 +133,13 @@ public class VisualsTests
 		Assert.Equal(b1.position, GameObject.Find("_tmp_target").transform.Find("CrashEffect(Clone)").position);
 		Run(2.2f);
 		Assert.False(closeUp.gameObject.activeSelf || GameObject.Find("_tmp_target"));
+		// A shorter one during a longer one ends without taking the longer one down.
+		CloseUpController.MakeTemporarySnapshotLookingToPlayer(b1.position, 1, 2, 5, 3);
+		CloseUpController.MakeTemporarySnapshotLookingToPlayer(b2.position, 1, 2, 5, 1);
+		Run(1.5f);
+		Assert.True(closeUp.gameObject.activeSelf);
+		Run(2);
+		Assert.False(closeUp.gameObject.activeSelf);
 
 		CrashVisualiser.ShowAtObject(b2.gameObject, CrashVisualiser.Type.Kawoom, Vector3.up);
 		Assert.Equal(b2.position + Vector3.up, b2.Find("CrashEffect(Clone)").position);
@@ -139,6 +156,12 @@ public class VisualsTests
 		Hilite.ShowAt(b2, 1);
 		Run(0.3f);
 		Transform hilite = b2.GetComponentInChildren<Hilite>().transform;
+		// Shown at another bollard while it fades out, it stays shown there.
+		Hilite.Hide();
+		Run(0.1f);
+		Hilite.ShowAt(b1, 1);
+		Run(1);
+		Assert.True(hilite.gameObject.activeSelf && hilite.parent == b1);
 		Hilite.Hide();
 		Run(1);
 		Assert.False(hilite.gameObject.activeSelf);
@@ -165,6 +188,13 @@ public class VisualsTests
 		w.UpdateNow();
 		Run(2.1f);
 		Assert.True(mist.activeSelf);
+		// Hidden and shown again, the mist's particles start no faster for the same wind.
+		var windMist = mist.GetComponent<WindMist>();
+		windMist.SetSpeed(30);
+		float speed = mist.GetComponent<ParticleSystem>().main.startSpeed.constant;
+		windMist.SetSpeed(0);
+		windMist.SetSpeed(30);
+		Assert.Equal(speed, mist.GetComponent<ParticleSystem>().main.startSpeed.constant);
 
 		// The streamer's last point is pushed by the wind and blown downwind of the masthead.
 		var spion = GameObject.Find("WindSpion").GetComponent<LineRenderer>();
@@ -239,6 +269,12 @@ public class VisualsTests
 
 		SOLVIRAScene.GetCurrent().Save();
 		Assert.True(TestGame.Logged("\"ChartCamera\"") && TestGame.Logged("67.5"));
+
+		// Once the chart is gone, the scene is saved without it.
+		Object.DestroyImmediate(NauticalChart.Instance.gameObject);
+		TestGame.Log.Clear();
+		SOLVIRAScene.GetCurrent().Save();
+		Assert.False(TestGame.Logged("\"ChartCamera\""));
 	}
 
 	[Fact]
