@@ -100,6 +100,8 @@ public class APlayerSustained : APlayer
             {
                 audioSource.pitch = -audioSource.pitch;
                 endPoint = startPoint + loopLength * UnityEngine.Random.Range(0.8f, 1.2f);
+                if (endPoint >= audioSource.clip.length - 0.02f)
+                    endPoint = audioSource.clip.length - 0.02f;
                 forward = false;
             }
         }

@@ -27,7 +27,9 @@ public class BerthWatch : MonoBehaviour, IJSONSerializer {
 
   void OnEnable()
   {
-    StartCoroutine(tick());
+    // Disabling the component does not stop its coroutine, so a running check is ended first.
+    StopCoroutine("tick");
+    StartCoroutine("tick");
   }
 
   IEnumerator tick()
@@ -52,7 +54,7 @@ public class BerthWatch : MonoBehaviour, IJSONSerializer {
           CurrSpeed = CurrSpeed + (bf.rbody.velocity.magnitude - CurrSpeed) * 0.1f;
           float rotY = Mathf.Abs( bf.rbody.angularVelocity.y );
           Debug.Log( "CurrSpeed " + CurrSpeed + " / " + rotY );
-          float distXZ = (tPlayer.position - this.transform.position).magnitude;
+          float distXZ = new Vector2(tPlayer.position.x - transform.position.x, tPlayer.position.z - transform.position.z).magnitude;
           Quaternion relRot = Quaternion.Inverse( tPlayer.rotation ) * this.transform.rotation;
           // Checks run in order: position and heading, line count, line tension, engines, speed.
           // Only the first failing check shows a message, and only when Signal.Fire returns true

@@ -58,12 +58,12 @@ public class BoatControlEngine : MonoBehaviour
             MultiTouchControl.onNotification += touchNotification;
     }
     /// <summary>
-    /// Indexing Objects by data.idx assumes the bind index matches the list position, which holds
-    /// only if every throttle model was found.
+    /// The lever is looked up by its engine index, as a throttle model that was not found leaves
+    /// no entry in Objects.
     /// </summary>
     void BindReceiver(BProp data)
     {
-        CObject cobj = Objects[data.idx];
+        CObject cobj = Objects.Find(o => o.idx == data.idx);
         SetObjectRotation(cobj.idx, cobj.gameobject, data.asFloat * MaxThrottleAngle);
     }
 

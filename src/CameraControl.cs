@@ -41,9 +41,9 @@ public class CameraControl : MonoBehaviour {
 	public static void HookOntoDrone (GameObject lookAt,bool resetLast=true)
 	{
 
-		// Keeps the helm view angle so EnterHelm can restore it, but only after a first helm entry
-		// has set _setLastHelmRotation.
-		if (_setLastHelmRotation) _lastHelmRotation = _instance.transform.localRotation;
+		// Keeps the helm view angle so EnterHelm can restore it, but only when leaving the helm
+		// after a first helm entry has set _setLastHelmRotation.
+		if (_setLastHelmRotation && _instance.helmObject != null) _lastHelmRotation = _instance.transform.localRotation;
 		_instance.helmObject = null;
 		// The camera is parented to the drone at local zero, so it rides along with the drone's
 		// physics motion.

@@ -5,7 +5,7 @@ public class ComponentTools
 {
 	/// <summary>
 	/// Reuses an existing component of the same type, or adds one. It then copies public instance
-	/// fields and writable public properties, except name.
+	/// fields and readable, writable public properties, except name.
 	/// </summary>
 	public static T Copy<T>(T original, 
 	                        GameObject destination)
@@ -26,7 +26,7 @@ public class ComponentTools
 		PropertyInfo[] all_properties = type.GetProperties();
 		foreach (PropertyInfo n in all_properties) 
 		{
-			if (!n.CanWrite || ! n.CanWrite || n.Name == "name")
+			if (!n.CanWrite || ! n.CanRead || n.Name == "name")
 				continue;
 			n.SetValue(copy, n.GetValue(original,null),null);
 		}

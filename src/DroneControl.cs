@@ -127,8 +127,13 @@ public class DroneControl : MonoBehaviour {
 	private Coroutine _flyby;
 	private void StopFlyBy ()
 	{
-		if (_flyby != null)
+		if (_flyby != null) {
 			StopCoroutine (_flyby);
+			// A fly-by stopped midway leaves its circling drag and hover location behind.
+			rigidbody.drag = Drag;
+			SetLocation (2, 1, 0);
+			_flyby = null;
+		}
 		if (_savPrMode != PresentationMode.ViewMode.None)
 			PresentationMode.Instance.SetMode (_savPrMode, true);
 		_savPrMode = PresentationMode.ViewMode.None;
@@ -155,7 +160,7 @@ public class DroneControl : MonoBehaviour {
 						FlyBy["HeightDelta"].AsFloat,
 						FlyBy["StartDistance"].AsFloat,
 						FlyBy["DistanceDelta"].AsFloat,
-						FlyBy["Steps"].AsInt, 
+						Mathf.Max(1, FlyBy["Steps"].AsInt), 
 						FlyBy["Duration"].AsFloat,
 						FlyBy["Drag"].AsFloat));
 				} else {

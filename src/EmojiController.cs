@@ -79,7 +79,8 @@ public class EmojiController : MonoBehaviour {
 
     void OnDestroy()
     {
-        // Resets the shared material to the first texture; fails if none were loaded yet.
-        EmojiMaterial.mainTexture = textures[0];
+        // Resets the shared material to the first texture, once they are loaded.
+        if (textures.Count > 0)
+            EmojiMaterial.mainTexture = textures[0];
     }
 }

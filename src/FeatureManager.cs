@@ -197,6 +197,7 @@ public class FeatureManager : MonoBehaviour {
 	// *********************************** Purchases *************************************
 	// 
 	void OnDestroy() {
+		Settings.onNotification -= Settings_OnNotification;
 		Purchaser.onNotification -= purchaserNotification;
 	}
 

@@ -115,8 +115,9 @@ public class HelpController {
 		var path = _path();
 		if (File.Exists(path)) {
 			var str = new StreamReader(path);
-			blocked = JSON.Parse(str.ReadToEnd());
+			var text = str.ReadToEnd();
 			str.Close();
+			blocked = JSON.Parse(text);
 		}
 		if (blocked == null)
 			blocked = new JSONClass();

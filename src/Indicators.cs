@@ -32,14 +32,13 @@ public class MovementPoint : MonoBehaviour {
 
   void Start()
   {
-    // The step is fixed from the first frame's deltaTime, so a later change in frame rate changes
-    // the cycle rate.
-    st = Time.deltaTime * Speed * Mathf.PI*2;
+    // The step is per second, so the cycle rate is Speed whatever the frame rate.
+    st = Speed * Mathf.PI*2;
   }
 
   void Update()
   {
     transform.localPosition = new Vector3( 0 , Mathf.Sin(q) * Amplitude, 0 );
-    q+=st;
+    q+=st*Time.deltaTime;
   }
 }

@@ -87,7 +87,7 @@ public class SOLVIRAScene
 	private JSONNode 		_data;
 	private static SOLVIRAScene CurrentInstance 	= null;
 	private bool 			_startAtPos2;
-	private bool			__loading;
+	private static bool		__loading;
 	JSONClass               _scenename;
 	JSONClass               _description;
 
@@ -367,7 +367,7 @@ public class SOLVIRAScene
 		if (userBoatHasRopes) {
 			yield return new WaitForSeconds (4f);
 		}
-		Player.GetBoatFloat().rbody.isKinematic = false;
+		if (!__loading) Player.GetBoatFloat().rbody.isKinematic = false;
 	}
 
 	public static JSONNode GetHelp(string chapter)

@@ -219,7 +219,7 @@ public class SegmentedRope: Rope
                 UIMessage.DisplayTop ("line.mount.giveup", 4);
                 yield break;
             }
-        } while(d.sqrMagnitude > doneDist);
+        } while(d.magnitude > doneDist);
         
         // One more segment is added before snapping onto B, so the rope has slack at the moment it
         // fastens.
@@ -825,6 +825,9 @@ public class SegmentedRope: Rope
                     if(_failWait++<2) {
                         ResetUpdateParts();
                         yield return new WaitForSeconds(1);
+                        // The rebuilt cache holds new tow forces for the same segments.
+                        _currTowItem = _updateParts[_towIdx];
+                        _reverseTowItem = _updateParts[_updateParts.Length-1];
                         continue;
                     } else {
                         Debug.Log("_currTowItem invalid");
@@ -850,11 +853,11 @@ public class SegmentedRope: Rope
                     }
                 }
 
-                // Tow force ramps up while the joint is slack and the ends are separating, and
-                // decays by 5 percent otherwise.
+                // Tow force ramps up while the joint is slack and the towed segment is not closing
+                // in, and decays by 5 percent otherwise.
                 if(_towForce < TowingForce
                     && _currTowItem.joint.currentForce.magnitude < 50) {
-                    if(dist.magnitude > _lastTowDist) {
+                    if(towDist.magnitude > _lastTowDist) {
                         _towForce += TowingIncrease;
                     }
                 } else {

@@ -79,9 +79,9 @@ public class Settings
             {
                 StreamReader sr = new StreamReader(fileFullname);
                 string jstr = sr.ReadToEnd();
+                sr.Close();
                 Debug.Log("settings json: " + jstr);
                 N = JSON.Parse(Encryption.Decrypt(jstr));
-                sr.Close();
 
                 Apply(N as JSONClass);
                 // Ids shorter than 10 characters are replaced by a new random one, which is saved
@@ -123,8 +123,8 @@ public class Settings
 		{
 			StreamReader sr = new StreamReader(fileFullname);
 			string jstr = sr.ReadToEnd();
-			N = JSON.Parse(Encryption.Decrypt(jstr));
 			sr.Close();
+			N = JSON.Parse(Encryption.Decrypt(jstr));
 		}
 		catch (System.Exception e)
 		{

@@ -95,7 +95,7 @@ public class SignalPayloadDispatch : ISignalPayload
 				// unparented so it keeps the resulting world pose.
 				t.SetParent(SOLVIRAScene.GetSceneOrigin());
 				t.localPosition = new Vector3(data[1].AsFloat, t.localPosition.y, data[2].AsFloat);
-				t.eulerAngles = new Vector3(t.eulerAngles.x, data[3].AsFloat, t.eulerAngles.z);
+				t.localEulerAngles = new Vector3(t.localEulerAngles.x, data[3].AsFloat, t.localEulerAngles.z);
 				t.SetParent(null);
 				// Clearing velocities, engines and rudder stops the boat carrying its old motion
 				// into the new spot.

@@ -33,7 +33,7 @@ public class TriggerArea : MonoBehaviour, ICollisionTrigger, IJSONSerializer
   void OnEnable()
   {
     if ( HidePointerDistance > 0)
-      StartCoroutine( tick() );
+      StartCoroutine( "tick" );
   }
 
   IEnumerator tick()
@@ -84,8 +84,10 @@ public class TriggerArea : MonoBehaviour, ICollisionTrigger, IJSONSerializer
     // A missing HidePointerDistance gives 0, which disables the pointer tick.
     HidePointerDistance = N["HidePointerDistance"]!=null?N["HidePointerDistance"].AsFloat:0;
     Pointer.SetActive( false );
+    // A check already running is ended, so one runs at a time.
+    StopCoroutine( "tick" );
     if ( HidePointerDistance > 0)
-      StartCoroutine( tick() );
+      StartCoroutine( "tick" );
     if ( N["Pointer"].AsInt>0)
       Pointer.SetActive( true );
     if ( N["Size"]!=null )

@@ -129,10 +129,10 @@ public class UIMessage : MonoBehaviour {
 	}
 	
 	private static MessageItem _Display(MessageType type, string key, float duration = 0, string[] args = null, bool afterCurrent = false) {
-		// Compares with the second to last entry, not the last, and hands back the existing item
-		// instead of queueing a duplicate key.
-		if (_instance.queue.Count > 1) {			// Not two equal messages in a row
-			MessageItem last = _instance.queue[_instance.queue.Count-2];
+		// Compares with the last entry and hands back the existing item instead of queueing a
+		// duplicate key.
+		if (_instance.queue.Count > 0) {			// Not two equal messages in a row
+			MessageItem last = _instance.queue[_instance.queue.Count-1];
 			if (last.key == key) return last;
 		}
 		if (afterCurrent) SetInsertionAfterCurrent(true, false);

@@ -94,7 +94,8 @@ public class StartTests
 		}
 		File.WriteAllText(AppControl.PersistentDataPath("cache") + "scene.one-Jetty", "{\"payload\":{\"Guid\":\"Jetty\",\"Objects\":[{\"Prefab\":\"Jetty\",\"Guid\":\"J1\"}],\"Ropes\":[]}}");
 		new SOLVIRAScene().LoadFromConfigOrServer("Jetty");
-		Assert.True(TestGame.RunUntil(() => TestGame.Logged("scene.loaded {guid=Jetty}")));
+		// The refused request ends in wall-clock time while the loop's time is simulated.
+		Assert.True(TestGame.RunUntil(() => { System.Threading.Thread.Sleep(1); return TestGame.Logged("scene.loaded {guid=Jetty}"); }));
 		Assert.Equal(new[] { "J1.2", "J1.3" }, GameScene.instance.mountPoints.ConvertAll(m => m.Id));
 	}
 
