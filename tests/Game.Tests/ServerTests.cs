@@ -16,7 +16,7 @@ public class ServerTests : IDisposable
 	public void Dispose() => server.Dispose();
 
 	// Requests finish in wall-clock time while the loop's time is simulated: step with a short pause.
-	static bool Wait(Func<bool> done) => TestGame.RunUntil(() => { Thread.Sleep(1); return done(); }, 40);
+	internal static bool Wait(Func<bool> done) => TestGame.RunUntil(() => { Thread.Sleep(1); return done(); }, 40);
 
 	static bool Requested(string path) => TestGame.Log.Any(l => l.StartsWith("NetRequest: ") && l.Contains(path));
 

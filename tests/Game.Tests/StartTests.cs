@@ -94,8 +94,7 @@ public class StartTests
 		}
 		File.WriteAllText(AppControl.PersistentDataPath("cache") + "scene.one-Jetty", "{\"payload\":{\"Guid\":\"Jetty\",\"Objects\":[{\"Prefab\":\"Jetty\",\"Guid\":\"J1\"}],\"Ropes\":[]}}");
 		new SOLVIRAScene().LoadFromConfigOrServer("Jetty");
-		// The refused request ends in wall-clock time while the loop's time is simulated.
-		Assert.True(TestGame.RunUntil(() => { System.Threading.Thread.Sleep(1); return TestGame.Logged("scene.loaded {guid=Jetty}"); }));
+		Assert.True(ServerTests.Wait(() => TestGame.Logged("scene.loaded {guid=Jetty}")));
 		Assert.Equal(new[] { "J1.2", "J1.3" }, GameScene.instance.mountPoints.ConvertAll(m => m.Id));
 	}
 
