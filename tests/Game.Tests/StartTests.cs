@@ -80,7 +80,7 @@ public class StartTests
 	public void NestedMountPointsOfASceneObjectEachGetTheirOwnId()
 	{
 		TestGame.Boot();
-		Assert.True(TestGame.RunUntil(SceneLoaded));
+		Assert.True(TestGame.RunUntil(() => TestGame.Logged("scene.loaded {guid=Test}")));
 		// A jetty with a post on an arm and a post beside the arm; the scene answers from the server's cache.
 		var jetty = new GameObject("Jetty");
 		Prefabs.Register("Jetty", jetty);
