@@ -1,5 +1,5 @@
 // Stand-in for Unity Standard Assets image effects (UnityStandardAssets.ImageEffects): nothing is rendered; effects keep
-// their settings. Twirl, Triangles and the Privelor.cs enums are src's own.
+// their settings. Twirl, Triangles and the setting enums (ImageEffectEnums.cs) are src's own.
 using UnityEngine;
 
 namespace UnityStandardAssets.ImageEffects
