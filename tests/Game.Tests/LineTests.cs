@@ -60,7 +60,7 @@ public class LineTests
 	static int At(string text) => TestGame.Log.FindIndex(l => l.Contains(text));
 
 	[Fact]
-	public void Job1_TheLinePanelShowsAnArrowPerDirectionAndKeepsTheLastSelectedLines()
+	public void TheLinePanelShowsAnArrowPerDirectionAndKeepsTheLastSelectedLines()
 	{
 		Boot();
 		var held = new List<LineIntention>();
@@ -82,7 +82,7 @@ public class LineTests
 	}
 
 	[Fact]
-	public void Job2_AnIntentionTargetsTheBestMountPointInRangeAndGreysItsButtonWhenOutOfRange()
+	public void AnIntentionTargetsTheBestMountPointInRangeAndGreysItsButtonWhenOutOfRange()
 	{
 		Ready();
 		var heard = new List<string>();
@@ -105,7 +105,7 @@ public class LineTests
 	}
 
 	[Fact]
-	public void Job3_SpawnButtonsThrowLinesThatConnectToTheBollards()
+	public void SpawnButtonsThrowLinesThatConnectToTheBollards()
 	{
 		Ready(-40, 0);
 		var p = OpenPanel();
@@ -143,7 +143,7 @@ public class LineTests
 	}
 
 	[Fact]
-	public void Job4_ARopeIsAdjustedAtEitherEndAndReleased()
+	public void ARopeIsAdjustedAtEitherEndAndReleased()
 	{
 		Ready(3, 0);
 		Rope r = Throw("BowStarboard -90");
@@ -183,7 +183,7 @@ public class LineTests
 	}
 
 	[Fact]
-	public void Job5_TheSceneRopeHoldsTheBuoyAtTheBollardWithARopeCollider()
+	public void TheSceneRopeHoldsTheBuoyAtTheBollardWithARopeCollider()
 	{
 		Boot();
 		Assert.True(TestGame.RunUntil(() => Rope.spawnedRopes.Count > 0, 1));
@@ -208,7 +208,7 @@ public class LineTests
 	}
 
 	[Fact]
-	public void Job6_ATiedBoatAtRestInTheBerthIsBerthedAndTheGameEnds()
+	public void ATiedBoatAtRestInTheBerthIsBerthedAndTheGameEnds()
 	{
 		Ready();
 		var area = Object.FindObjectOfType<TriggerArea>();
