@@ -135,8 +135,8 @@ public class APlayer
         }
         if (toDeactivate != null)
         {
-            foreach (APlayer p2 in toDeactivate)
-                Activeplayers.Remove(p2);
+            foreach (APlayer p in toDeactivate)
+                Activeplayers.Remove(p);
         }
 
         return minInterval;

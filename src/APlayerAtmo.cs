@@ -22,7 +22,6 @@ public class APlayerAtmo : APlayer
 
     public APlayerAtmo(AEFile aEFile, GameObject asChildOf, AudioMixerGroup aMixGroup) : base(aEFile, asChildOf, aMixGroup)
     {
-        string nnnn = "" + aEFile.clip;
     }
 
     public virtual void PlaySustained(float intensity)
@@ -65,9 +64,9 @@ public class APlayerAtmo : APlayer
     private void _Randomize()
     {
         // Start lies in the first 30% of the clip and the end 20–70% of its length later.
-        float r1 = UnityEngine.Random.Range(0f, 0.3f);
-        startPoint = _Position(r1);
-        endPoint = _Position(UnityEngine.Random.Range(r1+0.2f, r1+0.7f));
+        float startFraction = UnityEngine.Random.Range(0f, 0.3f);
+        startPoint = _Position(startFraction);
+        endPoint = _Position(UnityEngine.Random.Range(startFraction+0.2f, startFraction+0.7f));
         audioSource.time = startPoint;
     }
 

@@ -11,8 +11,8 @@ public class APlayerFenderSqueeze : APlayerSustained
         base.PlaySustained(intensity);
 
         // Filter frequency spans 1500 to 3500 with ±10% random jitter on intensity.
-        float toggle = Mathf.Lerp(1500f, 3500f, intensity * UnityEngine.Random.Range(0.9f, 1.1f));
-        mixGroup.audioMixer.SetFloat("FenderFilter", toggle);
+        float filterFrequency = Mathf.Lerp(1500f, 3500f, intensity * UnityEngine.Random.Range(0.9f, 1.1f));
+        mixGroup.audioMixer.SetFloat("FenderFilter", filterFrequency);
     }
 
 }

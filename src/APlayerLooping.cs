@@ -16,7 +16,6 @@ public class APlayerLooping : APlayer
 
     public APlayerLooping(AEFile aEFile, GameObject asChildOf, AudioMixerGroup aMixGroup, float aloopStart=0, float aloopEnd=1f) : base(aEFile, asChildOf, aMixGroup)
     {
-        string nnnn = "" + aEFile.clip;
         loopStart = aloopStart;
         loopEnd = aloopEnd;
     }
@@ -71,8 +70,7 @@ public class APlayerLooping : APlayer
     }
 
     private float _Position(float p) {
-        float d = audioSource.clip.length * p;
-        return d;
+        return audioSource.clip.length * p;
     }
 
 

@@ -26,8 +26,7 @@ public class APlayerMotor : APlayer
         // Pitch 0..1 maps to 2%..98% of the range before the loop, so the loop never starts at the
         // very edge.
         pitch = pitch * 0.96f + 0.02f;
-        float d = (audioSource.clip.length - loopLength) * pitch;
-        return d;
+        return (audioSource.clip.length - loopLength) * pitch;
     }
 
     public override void PlayPitched(float p)

@@ -19,8 +19,8 @@ public class APlayerScratch : APlayerSustained
 
         base.PlaySustained(intensity);
 
-        float toggle = Mathf.Lerp(4000, 14000, intensity * UnityEngine.Random.Range(0.9f, 1.1f));
-        mixGroup.audioMixer.SetFloat("ScratchFilter", toggle);
+        float filterFrequency = Mathf.Lerp(4000, 14000, intensity * UnityEngine.Random.Range(0.9f, 1.1f));
+        mixGroup.audioMixer.SetFloat("ScratchFilter", filterFrequency);
     }
 
 }

@@ -22,7 +22,6 @@ public class APlayerSustained : APlayer
 
     public APlayerSustained(AEFile aEFile, GameObject asChildOf, AudioMixerGroup aMixGroup) : base(aEFile, asChildOf, aMixGroup)
     {
-        string nnnn = "" + aEFile.clip;
     }
 
     public virtual void PlaySustained(float intensity)
@@ -54,7 +53,7 @@ public class APlayerSustained : APlayer
 
         if (init)
         {
-            forward = UnityEngine.Random.value > 0.5f ? true : false;
+            forward = UnityEngine.Random.value > 0.5f;
 
             // Initial position is a random point 20–80% into the window, with a random direction,
             // so repeats don't sound identical.
@@ -71,8 +70,7 @@ public class APlayerSustained : APlayer
     private float _Position(float p)
     {
         p = p * 0.96f + 0.02f;
-        float d = (audioSource.clip.length - loopLength) * p;
-        return d;
+        return (audioSource.clip.length - loopLength) * p;
     }
 
     public override float Tick()

@@ -141,12 +141,12 @@ public class AppControl : MonoBehaviour {
         PanelResult.Show();
     }
 
-    public delegate IEnumerator aDelegate();
-    public void RunCoroutine( aDelegate fn) {
+    public delegate IEnumerator CoroutineMethod();
+    public void RunCoroutine( CoroutineMethod fn) {
         StartCoroutine(_coroutine(fn));
     }
 
-    private IEnumerator _coroutine(aDelegate fn) {
+    private IEnumerator _coroutine(CoroutineMethod fn) {
         return fn();
     }
 
@@ -202,9 +202,9 @@ public class AppControl : MonoBehaviour {
         // Boot is still true only if the previous launch died between setting it and clearing it
         // below. In that case quality drops one level, floored at 0, and terrain is turned off.
         if (Preferences.GetBool("Boot",false) ) {       
-            int qq = Preferences.GetInt("Quality",3);
-            if (qq > 0) qq--;
-            Preferences.SetInt("Quality",qq);
+            int quality = Preferences.GetInt("Quality",3);
+            if (quality > 0) quality--;
+            Preferences.SetInt("Quality",quality);
             Preferences.SetBool("TerrainShow" , false);
             AppAnalytics.Report("app.crashed");
         }
@@ -231,12 +231,11 @@ public class AppControl : MonoBehaviour {
         Debug.Log("Language = " + Localization.currLanguage);
 
 
-        string prefix ="start";
         Dictionary<string,object> D = new Dictionary<string, object>();
         D.Add("language" , Localization.currLanguage);
         // Read back through GetQualityLevel, so the reported name is the level actually applied.
         D.Add("quality",QualitySettings.names[QualitySettings.GetQualityLevel()] );        
-        AppAnalytics.Report(prefix,D);
+        AppAnalytics.Report("start",D);
           
         WorldTool.FindGameObject2("UIMessages").SetActive(true);
         WorldTool.FindGameObject2("RopeControl").SetActive(true);
@@ -359,8 +358,8 @@ public class AppControl : MonoBehaviour {
     /// </summary>
     public static void SetQuality (int v) {
 
-        if (_quality != null) _instance.StopCoroutine(_quality);
-        _quality = _instance.StartCoroutine(_instance.__setquality(v));
+        if (_setQualityCoroutine != null) _instance.StopCoroutine(_setQualityCoroutine);
+        _setQualityCoroutine = _instance.StartCoroutine(_instance.__setquality(v));
     
     }
 
@@ -369,8 +368,6 @@ public class AppControl : MonoBehaviour {
         // Realtime, so it still fires while paused.
         yield return new WaitForSecondsRealtime(2);
 
-        int levelCount = QualitySettings.names.Length-1;
-        
         if(QualitySettings.GetQualityLevel() != v) {
 
             // Switching to or from level 0 shows a restart notice.
@@ -388,5 +385,5 @@ public class AppControl : MonoBehaviour {
 
     }   
 
-    private static Coroutine _quality;
+    private static Coroutine _setQualityCoroutine;
 }

@@ -107,12 +107,12 @@ public class AudioManager : MonoBehaviour
     // Unsubscribed in OnDestroy.
     AppControl.onNotification += AppControl_OnNotification;
     // Set volume from preferences
-    float x;
+    float volume;
     // The mixer's current value is passed as the fallback to Preferences.GetFloat.
-    AMaster.audioMixer.GetFloat("VolumeAtmo",out x );
-    AMaster.audioMixer.SetFloat("VolumeAtmo", Preferences.GetFloat("VolumeAtmo", x ));
-    AMaster.audioMixer.GetFloat("VolumeEngine",out x );
-    AMaster.audioMixer.SetFloat("VolumeEngine", Preferences.GetFloat("VolumeEngine", x ));
+    AMaster.audioMixer.GetFloat("VolumeAtmo",out volume );
+    AMaster.audioMixer.SetFloat("VolumeAtmo", Preferences.GetFloat("VolumeAtmo", volume ));
+    AMaster.audioMixer.GetFloat("VolumeEngine",out volume );
+    AMaster.audioMixer.SetFloat("VolumeEngine", Preferences.GetFloat("VolumeEngine", volume ));
   }
 
   private void AppControl_OnNotification(AppControl.AppMessage message)
@@ -171,14 +171,12 @@ public class AudioManager : MonoBehaviour
   public void PlayAtmoForWindSpeed( float v )
   {
     // Normalized and capped at 1, so a wind speed of 20 with MaxWindSpeed 40 gives 0.5.
-    float psus = Mathf.Min(v/MaxWindSpeed,1);
-    Water1.PlaySustained(psus);
+    Water1.PlaySustained(Mathf.Min(v/MaxWindSpeed,1));
   }
 
   public void PlayMotorDamaged()
   {
-    APlayerMotor am = Motors[0];
-    am.Stop();
+    Motors[0].Stop();
   }
 
   public void PlayThruster( bool isOn )
@@ -195,8 +193,7 @@ public class AudioManager : MonoBehaviour
 
   public void PlayMotor( float speed )
   {
-    APlayerMotor am = Motors[0];
-    am.PlayPitched( speed );
+    Motors[0].PlayPitched( speed );
     // Lerp clamps speed to 0..1, so the filter stays between Low and High; a speed of 0.5 gives
     // 3000.
     AGroupEngine.audioMixer.SetFloat(
@@ -211,8 +208,7 @@ public class AudioManager : MonoBehaviour
 
   public void StopMotor()
   {
-    APlayerMotor am = Motors[0];
-    am.Stop();
+    Motors[0].Stop();
   }
 
   // intensity=impact-speed

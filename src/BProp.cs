@@ -31,17 +31,17 @@ public class BProp
 			ActiveBindings = new Dictionary<string, BProp> ();
 		}
 
-		BProp self;
+		BProp binding;
 	
-		if (! ActiveBindings.TryGetValue (key, out self)) {
-			self = new BProp ();
-			ActiveBindings.Add (key, self);
+		if (! ActiveBindings.TryGetValue (key, out binding)) {
+			binding = new BProp ();
+			ActiveBindings.Add (key, binding);
 		}
 		if (callback != null) {
-			self.ConnectReceiver (callback);
+			binding.ConnectReceiver (callback);
 		}
 
-		return self;
+		return binding;
 	}
 
 	public float asFloat

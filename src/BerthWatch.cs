@@ -40,7 +40,7 @@ public class BerthWatch : MonoBehaviour, IJSONSerializer {
     BoatFloat bf  = Player.GetBoatFloat();
     Transform tPlayer = bf.transform;
     float     CurrSpeed = MaxSpeed*2;
-    float     MaxSpeedR = WorldTool.Length_RealToWorld( MaxSpeed );
+    float     MaxSpeedWorld = WorldTool.Length_RealToWorld( MaxSpeed );
     while (true)
     {
       yield return new WaitForSeconds(1);
@@ -77,7 +77,7 @@ public class BerthWatch : MonoBehaviour, IJSONSerializer {
                 if ( bf.EnginesAreIdle())
                 {
                   // The turn-rate limit is a tenth of the speed limit.
-                  if ( CurrSpeed < MaxSpeedR && rotY < MaxSpeedR * 0.1f )
+                  if ( CurrSpeed < MaxSpeedWorld && rotY < MaxSpeedWorld * 0.1f )
                   {
                     Signal.Fire( "berth-done" );
                     UIMessage.DisplayTop("berth.done", 5);

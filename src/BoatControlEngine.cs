@@ -37,11 +37,11 @@ public class BoatControlEngine : MonoBehaviour
 				cobj.idx = c;
 				cobj.gameobject = g;
 				Objects.Add(cobj);
-				var c1 = g.AddComponent<BoxCollider>();
-                c1.isTrigger = true;
+				var trigger = g.AddComponent<BoxCollider>();
+                trigger.isTrigger = true;
                 // The trigger collider is enlarged, 10× wide, 3× high and 5× deep, to make levers
                 // easy to hit.
-                c1.size = new Vector3(c1.size.x * 10f, c1.size.y * 3f, c1.size.z * 5f);
+                trigger.size = new Vector3(trigger.size.x * 10f, trigger.size.y * 3f, trigger.size.z * 5f);
                 // c counts config entries, including missing models, so the bind name follows the
                 // engine index.
                 cobj.bind = BProp.Use("BoatThrottle" + c);
@@ -122,9 +122,9 @@ public class BoatControlEngine : MonoBehaviour
                         // Horizontal movement drives the lever, with leftward drag increasing the
                         // value.
                         float d = -v.x;
-                        float rr = Mathf.Clamp(cobj.ObjectRotation + d * cobj.ObjectRotationSpeed, -MaxThrottleAngle, MaxThrottleAngle);
+                        float angle = Mathf.Clamp(cobj.ObjectRotation + d * cobj.ObjectRotationSpeed, -MaxThrottleAngle, MaxThrottleAngle);
                         // Dividing by the max angle stores the value normalized to -1..1.
-                        cobj.bind.asFloat = rr/MaxThrottleAngle;
+                        cobj.bind.asFloat = angle/MaxThrottleAngle;
                     }
                     checkTouchMyObjects(mtouch);
                 }
@@ -173,10 +173,9 @@ public class BoatControlEngine : MonoBehaviour
         }
     }
 
-    public void SetObjectRotation(int engineIdx, GameObject o, float q)
+    public void SetObjectRotation(int engineIdx, GameObject o, float angle)
     {
-        Vector3 v = new Vector3(q, o.transform.eulerAngles.y, o.transform.eulerAngles.z);
-        o.transform.eulerAngles = v;
+        o.transform.eulerAngles = new Vector3(angle, o.transform.eulerAngles.y, o.transform.eulerAngles.z);
     }
 
 }

@@ -36,8 +36,8 @@ public class BoatControlWheel : MonoBehaviour
             if (g != null)
             {
               	// A trigger collider makes the wheel raycast-hittable without physical collisions.
-              	var c1 = g.AddComponent<BoxCollider>();
-                c1.isTrigger = true;
+              	var trigger = g.AddComponent<BoxCollider>();
+                trigger.isTrigger = true;
                 Objects.Add(g);
             }
             else
@@ -74,8 +74,8 @@ public class BoatControlWheel : MonoBehaviour
                         // circular motion around the hub turns the wheel consistently.
                         float d = TouchedPointInsideObject.y > 0 ? -v.x : v.x;
                         d += TouchedPointInsideObject.x < 0 ? -v.y : v.y;
-                        float rr = Mathf.Clamp(ObjectRotation + d * ObjectRotationSpeed, -MaxWheelAngle, MaxWheelAngle);
-                        ruderValue.asFloat = - rr / MaxWheelAngle;
+                        float angle = Mathf.Clamp(ObjectRotation + d * ObjectRotationSpeed, -MaxWheelAngle, MaxWheelAngle);
+                        ruderValue.asFloat = - angle / MaxWheelAngle;
                     }
                     checkTouchMyObjects(mtouch);
                 }
@@ -118,12 +118,12 @@ public class BoatControlWheel : MonoBehaviour
 
     }
 
-    public void SetObjectRotation(float q)
+    public void SetObjectRotation(float angle)
     {
         // X and Y come from the first wheel and are copied to all wheels; with no wheels found,
         // Objects[0] throws.
-        q = Mathf.Clamp(q, -MaxWheelAngle, MaxWheelAngle);
-        Vector3 v = new Vector3(Objects[0].transform.eulerAngles.x, Objects[0].transform.eulerAngles.y, q);
+        angle = Mathf.Clamp(angle, -MaxWheelAngle, MaxWheelAngle);
+        Vector3 v = new Vector3(Objects[0].transform.eulerAngles.x, Objects[0].transform.eulerAngles.y, angle);
         for (int i = 0; i < Objects.Count; i++)
         {
             GameObject o = Objects[i];

@@ -58,7 +58,7 @@ public class BollardTouch : MonoBehaviour, IisMountpoint
     void OnDestroy()
     {
         MultiTouchControl.onNotification -= touchNotification;
-        Rope.onNotification -= Rope_OnNotification; ;
+        Rope.onNotification -= Rope_OnNotification;
     }
     void touchNotification(MTouch mtouch)
     {
@@ -67,7 +67,7 @@ public class BollardTouch : MonoBehaviour, IisMountpoint
             // A tap is claimed on Began, released to NoOwner, and selects on Ended only if no
             // other handler took it meanwhile.
             case TouchPhase.Began:
-                if (isPending == true)
+                if (isPending)
                 {
                     return;
                 }
@@ -102,7 +102,7 @@ public class BollardTouch : MonoBehaviour, IisMountpoint
     void checkTouchMe(MTouch mt)
     {
         // Touches already owned by another handler, or hitting nothing, are left alone.
-        if (mt.didHitSomething == false || mt.ownerId > MultiTouchControl.NoOwner)
+        if (!mt.didHitSomething || mt.ownerId > MultiTouchControl.NoOwner)
         {
             return;
         }

@@ -510,7 +510,7 @@ public class CameraControl : MonoBehaviour {
 				Vector2 v = (mt.nowPosition - mt.beganPosition) * InverseDrag;
 				// Rotation only counts as a drag after moving about 14 px, since 200 is the square
 				// of roughly 14. The look target is suspended until the touch ends.
-				if (_drag == false && v.sqrMagnitude > 200) {
+				if (!_drag && v.sqrMagnitude > 200) {
 					Signal.Fire ("camera-rotate-begin");
 					_savLookat = lookAt;
 					lookAt = null;

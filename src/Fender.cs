@@ -46,7 +46,7 @@ public class Fender : MonoBehaviour {
     }
     void OrignalMassScale(bool original)
     {
-        if(original == true ) {
+        if(original) {
             FenderJoint.massScale = _massScale;
             FenderJoint.connectedMassScale = _massScaleCon;
 
@@ -74,7 +74,7 @@ public class Fender : MonoBehaviour {
     /// </summary>
     public static GameObject CreateAtSurface(string name, Vector3 pos, float radius, float ropeLength, GameObject target)
     {
-        if( IsActive == false)
+        if(!IsActive)
             return null;
 
         Vector3 targetCoordinates;

@@ -283,7 +283,7 @@ public class UIPanel_LineOverlay : UIPanel
 					uiObj = GameObject.Instantiate(Resources.Load<GameObject>("DynamicPrefabs/UILineAction2")),
 					idx = rope.GetIndex(),
 					pos = xOffsetright
-				}; ;
+				};
 				lao.uiObj.name = "LineActionRelease-" + lao.idx;
 				lao.SendMessage("setUsable");
 				sync = false;
