@@ -27,7 +27,7 @@ public class CameraControl : MonoBehaviour {
 		get {return _instance;}
 	}
 	private static Vector2 WalkingPosition=new Vector2(0,0);
-	private static bool _gyroactive;
+	private static bool _gyroChosen;
 	private int MyTouchOwner;
 	public static GameObject GetPlayer ()
 	{
@@ -119,9 +119,9 @@ public class CameraControl : MonoBehaviour {
 
 	public static void SetGyroActive (bool b)
 	{
-		// _gyroactive holds the user's choice, while GyroActive can be forced off by presentation
-		// modes and is restored from _gyroactive.
-		_gyroactive = GyroActive = b;
+		// _gyroChosen holds the user's choice, while GyroActive can be forced off by presentation
+		// modes and is restored from _gyroChosen.
+		_gyroChosen = GyroActive = b;
 
 		_instance.ResetGyro (b);
 		Preferences.SetBool ("GyroActive", b); 
@@ -207,8 +207,8 @@ public class CameraControl : MonoBehaviour {
 	{
 		lookAtOffset = 0;
 		_instance = this;
-		BoatFloat.onNotification += new BoatFloat.BoatNotification (GotBoatMessage);
-		PresentationMode.onNotification += new PresentationMode.Notification (GotPresentationModeMessage);
+		BoatFloat.onNotification += GotBoatMessage;
+		PresentationMode.onNotification += GotPresentationModeMessage;
 
 		SOLVIRAScene.onNotification += Scene_OnNotification;
 		InverseDrag=Preferences.GetFloat ("CameraControl.InverseDrag", -1);
@@ -225,7 +225,7 @@ public class CameraControl : MonoBehaviour {
 
 		if (OffsetDragIsActive) {
 			MyTouchOwner = MultiTouchControl.GetNextOwnerId ();
-			MultiTouchControl.onNotification += new MultiTouchControl.TouchNotification (touchNotification);
+			MultiTouchControl.onNotification += touchNotification;
 		}
 		WhiteOut.SetActive (false);
 
@@ -240,7 +240,7 @@ public class CameraControl : MonoBehaviour {
 	{
 		var player = GetPlayer ();
 		CameraMessage last = CameraMessage.None;
-		int _h=0;
+		int lastHeight=0;
 		Vector3 pos0 = transform.position;
 		yield return new WaitForSeconds (1);
 		if (onNotification != null) {
@@ -255,18 +255,18 @@ public class CameraControl : MonoBehaviour {
 				if (onNotification != null)
 					onNotification (msg, this);
 			}
-			if (_h != (int)transform.position.y) {
-				_h = (int)transform.position.y;
+			if (lastHeight != (int)transform.position.y) {
+				lastHeight = (int)transform.position.y;
 				if (onNotification != null) {
 					onNotification (CameraMessage.HeightChanged, this);
 				}
 			}
 
-			Vector3 _d = transform.position - pos0;
-			_d.y = 0;
+			Vector3 drift = transform.position - pos0;
+			drift.y = 0;
 				// 25 is 5 squared. The reference point moves only a tenth of the way, so during
 				// steady motion the notification repeats roughly each second.
-				if (_d.sqrMagnitude > 25) {
+				if (drift.sqrMagnitude > 25) {
 					pos0 = Vector3.Lerp(pos0,transform.position,0.1f);
 					if (onNotification != null) 
 						onNotification (CameraMessage.PositionCHanged, this);
@@ -278,11 +278,11 @@ public class CameraControl : MonoBehaviour {
 	private void OnDestroy ()
 	{
 		StopCoroutine ("StatusCheck");
-		BoatFloat.onNotification -= new BoatFloat.BoatNotification (GotBoatMessage);
-		PresentationMode.onNotification -= new PresentationMode.Notification (GotPresentationModeMessage);
+		BoatFloat.onNotification -= GotBoatMessage;
+		PresentationMode.onNotification -= GotPresentationModeMessage;
 		SOLVIRAScene.onNotification -= Scene_OnNotification;
 		if (OffsetDragIsActive)
-			MultiTouchControl.onNotification -= new MultiTouchControl.TouchNotification (touchNotification);
+			MultiTouchControl.onNotification -= touchNotification;
 		
 	}
 
@@ -303,18 +303,18 @@ public class CameraControl : MonoBehaviour {
 
 	private IEnumerator SceneLoadFlyShow ()
 	{
-		GameObject _g = new GameObject ();
+		GameObject lookTarget = new GameObject ();
 		// The helper target sits 500 m ahead and 500 m below, so the drone hook starts by looking
 		// steeply down before the next frame switches to the player.
 		transform.LookAt (Player.GetBoatFloat ().transform);
-		_g.transform.position = transform.position + Vector3.up * -500 + transform.forward * 500;
+		lookTarget.transform.position = transform.position + Vector3.up * -500 + transform.forward * 500;
 		// Calling HookOntoDrone directly here never saves the helm rotation, because that only
 		// happens when _setLastHelmRotation is set.
-		HookOntoDrone (_g, true);
+		HookOntoDrone (lookTarget, true);
 
 		yield return new WaitForEndOfFrame ();
 		HookOntoDroneAndLookAtPlayer ();
-		Destroy (_g, 0.1f);
+		Destroy (lookTarget, 0.1f);
 
 	}
 
@@ -338,7 +338,7 @@ public class CameraControl : MonoBehaviour {
 			DroneControl.SetCurrentHeight (5);
 			break;
 		case PresentationMode.ViewMode.VR:
-			GyroActive = _gyroactive;
+			GyroActive = _gyroChosen;
 			EnterHelm ();
 			break;
 
@@ -357,8 +357,7 @@ public class CameraControl : MonoBehaviour {
 		case BoatMessage.Forward:
 			// Moving forward keeps the current orbit angle and leaves height and distance as they
 			// are, because zero arguments are ignored by SetLocation.
-			float r = DroneControl.GetLocation ().rotation;
-			DroneControl.SetLocation (0, 0, r);
+			DroneControl.SetLocation (0, 0, DroneControl.GetLocation ().rotation);
 			lookAtOffset = ForwardLookToOffset;
 			break;
 		case BoatMessage.Backward:
@@ -457,12 +456,12 @@ public class CameraControl : MonoBehaviour {
 				transform.Rotate (0f, -calibrationYAngle + helmRotation, 0, Space.World);
 			} else if (lookAt != null) {
 				_lastLookAt = lookAt.transform.position;
-				_lookatoffset += (lookAtOffset - _lookatoffset) * Time.deltaTime * BackwardFollowSpeed;
+				_smoothedLookAtOffset += (lookAtOffset - _smoothedLookAtOffset) * Time.deltaTime * BackwardFollowSpeed;
 				// Small offsets are skipped. The lead ahead of or behind the target grows with
 				// camera height, for example a height of 10 with the 0.2 factor and an offset of 8
 				// gives 16 m.
-				if(Mathf.Abs(_lookatoffset)>0.1f)
-					_lastLookAt += lookAt.transform.forward * _lookatoffset * (transform.position.y * OffsetHeightFactor);
+				if(Mathf.Abs(_smoothedLookAtOffset)>0.1f)
+					_lastLookAt += lookAt.transform.forward * _smoothedLookAtOffset * (transform.position.y * OffsetHeightFactor);
 
 				var rot0 = transform.rotation;
 				transform.LookAt (_lastLookAt);
@@ -488,7 +487,7 @@ public class CameraControl : MonoBehaviour {
 	Vector3 _rotation0;
 	float _calibrationX0;
 	float _calibrationY0;
-	float _lookatoffset=0;
+	float _smoothedLookAtOffset=0;
 	bool _drag=false;
 	GameObject _savLookat;
 	// Camera Rotation 
@@ -528,8 +527,7 @@ public class CameraControl : MonoBehaviour {
 						GyroDragInfo = false;
 					}
 				} else {
-					Vector3 rot = _rotation0;
-					float x = WorldTool.AngleCorrection (rot.x) + v.y * DragLookSpeed;
+					float x = WorldTool.AngleCorrection (_rotation0.x) + v.y * DragLookSpeed;
 					Quaternion qTo = Quaternion.Euler (Mathf.Clamp (x,-85,45), _rotation0.y - v.x * DragLookSpeed, 0);
 					transform.rotation = Quaternion.Lerp (transform.rotation, qTo,  5*Time.deltaTime);
 				}

@@ -64,8 +64,6 @@ public class CloseUpController : MonoBehaviour {
         Instance.ViewerImageObject.SetActive(true);
         Instance.StartCoroutine (Instance._MakeTemporarySnapshotLookingToPlayer (pointOfInterest,offset,distance,height,duration,visualizer,labelKey));
 
-        return;
-
     }
 
     private IEnumerator _MakeTemporarySnapshotLookingToPlayer (Vector3 pointOfInterest,float offset,float distance,float height,float duration,CrashVisualiser.Type visualizer,string labelKey) {
@@ -133,7 +131,6 @@ public class CloseUpController : MonoBehaviour {
 
         // Only the shot this origin made is removed; an ignored shot of the same name leaves it.
         if(Shots.ContainsKey(key) && Shots[key].Origin == origin) {
-            Shot S = Shots [key];
             Shots.Remove(key);
         }
 

@@ -24,11 +24,11 @@ public class ComponentTools
 		}
 		
 		PropertyInfo[] all_properties = type.GetProperties();
-		foreach (PropertyInfo n in all_properties) 
+		foreach (PropertyInfo property in all_properties) 
 		{
-			if (!n.CanWrite || ! n.CanRead || n.Name == "name")
+			if (!property.CanWrite || ! property.CanRead || property.Name == "name")
 				continue;
-			n.SetValue(copy, n.GetValue(original,null),null);
+			property.SetValue(copy, property.GetValue(original,null),null);
 		}
 		return copy as T;
 	}

@@ -8,9 +8,9 @@ public class Config
 	/// </summary>
 	public static string Load(string file, bool ignoreError=false)
 	{
-		TextAsset v = Resources.Load<TextAsset>("Config/"+file);
-		if (v != null) {
-			return v.text;
+		TextAsset asset = Resources.Load<TextAsset>("Config/"+file);
+		if (asset != null) {
+			return asset.text;
 		} else {
 			if (! ignoreError) {
 				Debug.LogError("Cannot load config "+file);

@@ -12,13 +12,13 @@ public class CrashVisualiser : MonoBehaviour {
     /// </summary>
     public static void ShowAtPosition( Vector3 position, Type type, Vector3 offset )
     {
-        GameObject prefab = _create( type );
+        GameObject prefab = _prefabFor( type );
         if( prefab == null )
             return;
 
-        prefab = GameObject.Instantiate( prefab );
-        prefab.transform.position = position + offset;
-        GameObject.Destroy( prefab, 5.0f );
+        GameObject duplicate = GameObject.Instantiate( prefab );
+        duplicate.transform.position = position + offset;
+        GameObject.Destroy( duplicate, 5.0f );
     }
 
     /// <summary>
@@ -26,7 +26,7 @@ public class CrashVisualiser : MonoBehaviour {
     /// </summary>
     public static void ShowAtObject( GameObject gob, Type type, Vector3 offset )
     {
-        GameObject prefab = _create( type );
+        GameObject prefab = _prefabFor( type );
         if( prefab == null )
             return;
 
@@ -38,7 +38,7 @@ public class CrashVisualiser : MonoBehaviour {
     /// <summary>
     /// Relies on Instance being set in Start; calls made before that will fail.
     /// </summary>
-    static GameObject _create( Type type )
+    static GameObject _prefabFor( Type type )
     {
         switch( type )
         {

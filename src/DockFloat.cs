@@ -21,11 +21,11 @@ public class DockFloat : MonoBehaviour,IisMountpoint {
     public Ocean ocean;
 
     private Rigidbody rbody;
-    private bool _acurate = true;
+    private bool _accurate = true;
     private int _oceanPullTick = 0;
-    private float _f;
+    private float _depth;
     private Vector3[] _forces;
-    private Vector3[] _wposes;
+    private Vector3[] _forcePositions;
 
     /// <summary>
     /// Shared by all docks so their water sampling is spread across frames.
@@ -56,8 +56,8 @@ public class DockFloat : MonoBehaviour,IisMountpoint {
 
         // Joint children are unparented so they stay fixed in the world. Each is renamed after its
         // connected body, so every joint needs a connectedBody.
-        Joint[] J =GetComponentsInChildren<Joint>();
-        foreach( Joint jt in J) {
+        Joint[] joints =GetComponentsInChildren<Joint>();
+        foreach( Joint jt in joints) {
             Anchors.Add(jt.gameObject);
             jt.gameObject.transform.SetParent(null);
             jt.gameObject.name = jt.connectedBody.gameObject.name + "+" + jt.gameObject.name;            
@@ -69,7 +69,7 @@ public class DockFloat : MonoBehaviour,IisMountpoint {
 
         // Sized once at Start; later changes to LiftPoints' length would go out of range.
         _forces = new Vector3[LiftPoints.Length];
-        _wposes = new Vector3[LiftPoints.Length];
+        _forcePositions = new Vector3[LiftPoints.Length];
       
     }
     
@@ -98,12 +98,12 @@ public class DockFloat : MonoBehaviour,IisMountpoint {
             float d = Vector3.Distance(Camera.main.transform.position, transform.position);
             if (d  < MaxDistanceToCamera) {
 
-                _acurate = true;
+                _accurate = true;
                 rbody.isKinematic = false;
 
             } else {
 
-                _acurate = false;
+                _accurate = false;
                 rbody.isKinematic = true;
                 
             }
@@ -143,9 +143,7 @@ public class DockFloat : MonoBehaviour,IisMountpoint {
 
     private void FixedUpdate () {
 
-        if(!_acurate) return;
-
-        Vector3 pos = transform.position;
+        if(!_accurate) return;
 
         if (_oceanPullTick <= 0) {
 
@@ -157,13 +155,13 @@ public class DockFloat : MonoBehaviour,IisMountpoint {
                
                 float y = ocean.GetWaterHeightAtLocation2 (p.x, p.z)+FloatHeight;
 
-                _f = (y-p.y);
-                if (_f > 0) {
+                _depth = (y-p.y);
+                if (_depth > 0) {
 
-                    _wposes[i] = p;
+                    _forcePositions[i] = p;
                     // The force and its position are stored together. A point out of the water
                     // keeps a stale position, but its zero force is skipped.
-                    _forces[i] = new Vector3(0,Mathf.Pow(_f,2) * FloatForce,0);                
+                    _forces[i] = new Vector3(0,Mathf.Pow(_depth,2) * FloatForce,0);                
                 }  else {
                     _forces[i] = Vector3.zero;
                 }
@@ -177,7 +175,7 @@ public class DockFloat : MonoBehaviour,IisMountpoint {
        // Cached forces are applied every physics step, not only on sampling steps.
        for (int i=0;i<LiftPoints.Length;i++) {
        
-            if (_forces[i].y > 0) rbody.AddForceAtPosition (_forces[i],_wposes[i]);
+            if (_forces[i].y > 0) rbody.AddForceAtPosition (_forces[i],_forcePositions[i]);
        }
         
        

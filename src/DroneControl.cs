@@ -107,12 +107,12 @@ public class DroneControl : MonoBehaviour {
 	{
 		switch (message) {
 		case AppControl.AppMessage.SimulationResumed:
-			_ct = 0;
+			_frameCount = 0;
 			break;
 		case AppControl.AppMessage.SimulationPaused:
 			// The large negative count keeps Update's frame gate closed until SimulationResumed
 			// resets it to 0.
-			_ct = -9999999;
+			_frameCount = -9999999;
 			rigidbody.velocity = Vector3.zero;
 			break;
 		}
@@ -184,11 +184,11 @@ public class DroneControl : MonoBehaviour {
 	}
 
 	static private float _speedfactor = 1;
-	private int _ct=0;
+	private int _frameCount=0;
 	private HoverLocation hoverLocation;
-	public static IEnumerator FlyBigCircleYield (float startHeight, float heightDelta, float startDistance, float distancDelta, int steps=8, float duration=8, float drag=0.5f)
+	public static IEnumerator FlyBigCircleYield (float startHeight, float heightDelta, float startDistance, float distanceDelta, int steps=8, float duration=8, float drag=0.5f)
 	{
-		return _instance.FlyBigCircle (startHeight, heightDelta, startDistance, distancDelta, steps, duration, drag);
+		return _instance.FlyBigCircle (startHeight, heightDelta, startDistance, distanceDelta, steps, duration, drag);
 	}
 
 	private void SetHoverLocation (HoverLocation hl)
@@ -197,7 +197,7 @@ public class DroneControl : MonoBehaviour {
 		if (Mathf.Abs (hl.rotation) < 1)
 			hl.rotation = 0;
 	}
-	public IEnumerator FlyBigCircle (float startHeight, float heightDelta, float startDistance, float distancDelta, int steps=8, float duration=8, float drag=0.5f)
+	public IEnumerator FlyBigCircle (float startHeight, float heightDelta, float startDistance, float distanceDelta, int steps=8, float duration=8, float drag=0.5f)
 	{
 		_savPrMode = PresentationMode.Instance.GetMode ();
 		PresentationMode.Instance.SetMode (PresentationMode.ViewMode.Static, true);
@@ -211,16 +211,16 @@ public class DroneControl : MonoBehaviour {
 		// Steps of 360/steps degrees use integer division, so steps that don't divide 360 leave a
 		// gap before the last angle. For example, 7 steps give 51-degree steps and stop at 357.
 		// Steps must be positive, or the loop divides by zero.
-		for (float i=0; i<=360; ) {
+		for (float angle=0; angle<=360; ) {
 			h += heightDelta;
-			d += distancDelta;
+			d += distanceDelta;
 			// Height and distance multipliers are floored at 1. With the defaults, the height goes
 			// 18, 16, down to 1, and the distance goes 20, 10, 1.
 			if(h<1) h=1;
 			if(d<1) d=1;
-			SetLocation (h, d, i);
+			SetLocation (h, d, angle);
 			yield return new WaitForSeconds (duration / steps);
-			i += 360 / steps;
+			angle += 360 / steps;
 		}
 
 		SetLocation (2, 1, 0);
@@ -232,28 +232,28 @@ public class DroneControl : MonoBehaviour {
 	}
 
 
-	private  Vector3 way=new Vector3();
+	private  Vector3 toTarget=new Vector3();
 	void Update ()
 	{
 
 
 		// Steering runs on every fourth frame only. The rigidbody interpolates between those
 		// frames.
-		if (_ct++ < 3)
+		if (_frameCount++ < 3)
 			return; 
-		_ct = 0;
+		_frameCount = 0;
 		Vector3 targetPos =FollowThisObject.transform.position-FollowThisObject.transform.forward*Behind*hoverLocation.behind + new Vector3 (0, Height*hoverLocation.height, 0);
 		targetPos = WorldTool.RotatePointAroundPivot (targetPos, FollowThisObject.transform.position, new Vector3 (0, hoverLocation.rotation, 0));
 
-		 way = targetPos - transform.position;
-		Vector3 dir = way.normalized;
+		 toTarget = targetPos - transform.position;
+		Vector3 dir = toTarget.normalized;
 		float force = 0;
 		// Beyond 80 m the force cap triples so the drone catches up. Within 0.5 m no force is
 		// applied, which leaves it to drift and drag.
-		if (way.magnitude > 80f) {
-			force = Mathf.Clamp (way.magnitude, 0.1f, MaxSpeed*3f);
-		} else if (way.magnitude > 0.5f) {
-			force=Mathf.Clamp(way.magnitude,0.1f,MaxSpeed);
+		if (toTarget.magnitude > 80f) {
+			force = Mathf.Clamp (toTarget.magnitude, 0.1f, MaxSpeed*3f);
+		} else if (toTarget.magnitude > 0.5f) {
+			force=Mathf.Clamp(toTarget.magnitude,0.1f,MaxSpeed);
 		}
 
 

@@ -35,7 +35,7 @@ public class Fender : MonoBehaviour {
         MyFendersBody = MyFender.GetComponent<Rigidbody>();
 
         // Original joint scales and mass are kept so a drag can be undone in
-        // OrignalMassScale(true).
+        // OriginalMassScale(true).
         _massScale = FenderJoint.massScale;
         _massScaleCon = FenderJoint.connectedMassScale;
         _massOrig = MyFendersBody.mass;
@@ -44,7 +44,7 @@ public class Fender : MonoBehaviour {
     {
       
     }
-    void OrignalMassScale(bool original)
+    void OriginalMassScale(bool original)
     {
         if(original) {
             FenderJoint.massScale = _massScale;
@@ -126,7 +126,7 @@ public class Fender : MonoBehaviour {
         switch (state)
         {
             case MoveState.begin:
-                fi.OrignalMassScale(false);
+                fi.OriginalMassScale(false);
                 fi._savTarget = fi.FirstJoint.connectedBody;
                 fi._savLoc = fi.FirstJoint.connectedAnchor;
                 // While moving, the line hangs from the handle instead of the target.
@@ -149,7 +149,7 @@ public class Fender : MonoBehaviour {
                 fi._savLoc = origin;
                 break;
             case MoveState.finish:
-                fi.OrignalMassScale(true);
+                fi.OriginalMassScale(true);
                 fi.MyFender.GetComponent<Rigidbody>().velocity = Vector3.zero;
                 fi.FirstJoint.connectedBody = fi._savTarget ;
                 fi.FirstJoint.connectedAnchor = fi._savLoc ;

@@ -7,17 +7,17 @@ public class FixedRopeTowing : Rope
     public float ColliderSize = 0.5f;
     public float ColliderOffset = 4f;
 
-    private int tickTime = 999;
-    private float _locsize;
+    private int _settleFrames = 999;
+    private float _localColliderSize;
     private LineRenderer lr;
     private BoxCollider col;
     private Transform ta;
     private Transform tb;
     private Transform tcol;
-    private bool _ok, _activeCollider;
-    private float localScale;
-    private float _coloff2;
-    private int _ct;
+    private bool _connected, _activeCollider;
+    private float _inverseScale;
+    private float _halfColliderOffset;
+    private int _frameCount;
 
     public override void ConnectToGameObjectA()
     {
@@ -34,7 +34,7 @@ public class FixedRopeTowing : Rope
         lr = GetComponent<LineRenderer>();
         ta = gobA.transform;
         tb = gobB.transform;
-        _ok = true;
+        _connected = true;
         if (gobB.GetComponent<IuseRopeCollider>() != null)
         {
             col = gameObject.AddComponent<BoxCollider>();
@@ -45,13 +45,13 @@ public class FixedRopeTowing : Rope
 
             // Converts world sizes into this object's local space. With x scale 2, ColliderSize
             // 0.5 becomes 0.25.
-            localScale = 1f / tcol.transform.localScale.x;
-            _coloff2 = ColliderOffset * 0.5f * localScale;
-            _locsize = localScale * ColliderSize;
+            _inverseScale = 1f / tcol.transform.localScale.x;
+            _halfColliderOffset = ColliderOffset * 0.5f * _inverseScale;
+            _localColliderSize = _inverseScale * ColliderSize;
             _activeCollider = true;
             // About one second's worth of frames at connect time. At 0.02 s per frame the collider
             // starts updating after 51 frames, then every frame.
-            tickTime = (int)(1f / Time.deltaTime);
+            _settleFrames = (int)(1f / Time.deltaTime);
         }
     }
 
@@ -59,22 +59,22 @@ public class FixedRopeTowing : Rope
     {
         try
         {
-            if (_ok)
+            if (_connected)
             {
                 lr.SetPosition(0, ta.position);
                 lr.SetPosition(1, tb.position);
             }
             if (_activeCollider)
             {
-                if (_ct++ > tickTime)
+                if (_frameCount++ > _settleFrames)
                 { // otherwise causes vibrations in highspeed
                     transform.LookAt(ta);
                     // The box spans from half the offset to the rope length minus half the offset.
                     // At scale 1, length 10 and offset 4 give a box 6 long from 2 to 8.
                     float len = (ta.position - tb.position).magnitude - ColliderOffset;
-                    float le = len * localScale;
-                    col.size = new Vector3(_locsize, _locsize, le);
-                    col.center = new Vector3(0, 0, le * 0.5f + _coloff2);
+                    float localLength = len * _inverseScale;
+                    col.size = new Vector3(_localColliderSize, _localColliderSize, localLength);
+                    col.center = new Vector3(0, 0, localLength * 0.5f + _halfColliderOffset);
                 }
             }
         }

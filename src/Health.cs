@@ -20,7 +20,7 @@ public class Health
 	{
 		Damages = new Dictionary<string, Damage>();
 		value = MaxValue;
-		_ui();
+		_updateHealthBar();
 	}
 
 
@@ -80,10 +80,10 @@ public class Health
 			AppControl.MaximumDemolition();
 		}
 
-		_ui();
+		_updateHealthBar();
 	}
 
-	private void _ui()
+	private void _updateHealthBar()
 	{
 		myUIHealthBar.SetHealthValue(value / MaxValue);		
 	}

@@ -55,7 +55,6 @@ public class HelpController {
 
 	// cleanup
 
-	private	static AppControl.AppNotification	qc;
 
 	private static void AppControl_OnNotification(AppControl.AppMessage message) {
 		// cleanup
@@ -74,35 +73,35 @@ public class HelpController {
 		if (N == null || N["Items"] == null)
 			return;
 		UIMessage.SetInsertionAfterCurrent(immediate,true);
-		foreach (var j in N["Items"].AsArray) {
+		foreach (var item in N["Items"].AsArray) {
 			float recommendedTime = 9999f;
-			if (j["Time"] != null)
-				recommendedTime = j["Time"].AsFloat;
+			if (item["Time"] != null)
+				recommendedTime = item["Time"].AsFloat;
 
-			if (j["Text"] == null || j["Text"] == string.Empty) {
+			if (item["Text"] == null || item["Text"] == string.Empty) {
 				if (recommendedTime > 999f)
 					recommendedTime = 0.01f;
 			}
 
-			UIMessage.MessageItem mp;
-			if (j["Chapter"] != null)
+			UIMessage.MessageItem message;
+			if (item["Chapter"] != null)
 			{
-				mp = UIMessage.DisplayHelp(j["Chapter"], recommendedTime);
-				mp.messageType = UIMessage.MessageType.HelpChapter;
+				message = UIMessage.DisplayHelp(item["Chapter"], recommendedTime);
+				message.messageType = UIMessage.MessageType.HelpChapter;
 			}
 			else
 			{
-				mp = UIMessage.DisplayHelp(j["Text"] != null ? "help." + j["Text"] : null, recommendedTime );
+				message = UIMessage.DisplayHelp(item["Text"] != null ? "help." + item["Text"] : null, recommendedTime );
 			}
-			if (j["Target"] != null)
-				mp.pointTo = j["Target"];
-			if (j["Dismiss"] != null)
-				mp.dismissSignal = j["Dismiss"];
-			mp.postWait = j["Wait"] != null ? j["Wait"].AsFloat : 0.25f;
-			mp.location = j["Align"] == "right" ? UIMessage.MessageLocation.Right : UIMessage.MessageLocation.Left;
-			if (j["Exec"] != null)
-				mp.dispatcher = SignalPayloadDispatch.CreateFromJSON(j["Exec"].AsArray);
-			mp.Chapter = chaptername;
+			if (item["Target"] != null)
+				message.pointTo = item["Target"];
+			if (item["Dismiss"] != null)
+				message.dismissSignal = item["Dismiss"];
+			message.postWait = item["Wait"] != null ? item["Wait"].AsFloat : 0.25f;
+			message.location = item["Align"] == "right" ? UIMessage.MessageLocation.Right : UIMessage.MessageLocation.Left;
+			if (item["Exec"] != null)
+				message.dispatcher = SignalPayloadDispatch.CreateFromJSON(item["Exec"].AsArray);
+			message.Chapter = chaptername;
 		}
 		UIMessage.SetInsertionAfterCurrent(false, false);
 		if (immediate)
@@ -114,9 +113,9 @@ public class HelpController {
 		helpdata = JSON.Parse(Config.Load("Help", false));
 		var path = _path();
 		if (File.Exists(path)) {
-			var str = new StreamReader(path);
-			var text = str.ReadToEnd();
-			str.Close();
+			var reader = new StreamReader(path);
+			var text = reader.ReadToEnd();
+			reader.Close();
 			blocked = JSON.Parse(text);
 		}
 		if (blocked == null)

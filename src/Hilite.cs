@@ -15,14 +15,14 @@ public class Hilite : MonoBehaviour
 	/// Needs Start to have run on the single instance; it reparents the highlight onto the target
 	/// so it follows it.
 	/// </summary>
-	public static void ShowAt (Transform transform, float size)
+	public static void ShowAt (Transform target, float size)
 	{
 		if (!_instance.gameObject.activeSelf)
 			_instance.gameObject.SetActive (true);
 		
 		_instance.StartCoroutine ("FadeIn");
-		_instance.transform.position = transform.position;
-		_instance.transform.parent = transform;
+		_instance.transform.position = target.position;
+		_instance.transform.parent = target;
 		_instance.SetSize (size);
 	}
 
