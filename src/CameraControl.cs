@@ -494,7 +494,7 @@ public class CameraControl : MonoBehaviour {
 	private void touchNotification (MTouch mt)
 	{
 		// Owner 0 means unclaimed. A touch owned by another consumer is ignored.
-		if (mt.ownerId > 0 && mt.ownerId != MyTouchOwner)
+		if (mt.ownerId > MultiTouchControl.NoOwner && mt.ownerId != MyTouchOwner)
 			return;
 		switch (mt.phase) {
 		case TouchPhase.Moved:

@@ -3,7 +3,7 @@ using UnityEngine;
 public class InWorldDrag : MonoBehaviour
 {
 	private int 		MyTouchOwner;
-	private Vector3 	offset0;
+	private Vector3 	touchPoint0;
 	private Vector3 	position0;
 	private Collider	myCollider;
 	
@@ -28,18 +28,18 @@ public class InWorldDrag : MonoBehaviour
 		switch (mtouch.phase) {
 			case TouchPhase.Moved:
 				if (mtouch.ownerId == MyTouchOwner && mtouch.HasMoved ()) {
-					Vector3 v0 = _TouchToWorld (mtouch, true);
+					Vector3 touchPoint = _TouchToWorld (mtouch, true);
 					// The object moves by the change in the touch's ground point, keeping the
 					// offset where the drag began.
-					transform.position = position0 + (v0-offset0);
+					transform.position = position0 + (touchPoint-touchPoint0);
 				}
 				break;
 			case TouchPhase.Began:
 				if (mtouch.isDoubleTap) {
 				}
-				if (mtouch.ownerId == 0 && mtouch.hit.collider == myCollider) {
+				if (mtouch.ownerId == MultiTouchControl.NoOwner && mtouch.hit.collider == myCollider) {
 					mtouch.ownerId = MyTouchOwner;
-					offset0 = _TouchToWorld(mtouch, true);
+					touchPoint0 = _TouchToWorld(mtouch, true);
 					position0 = transform.position;
 				}
 				break;
@@ -62,11 +62,11 @@ public class InWorldDrag : MonoBehaviour
 	private Vector3 _TouchToWorld(MTouch mTouch, bool zeroY = false)
 	{
 		float 	h = Camera.main.transform.position.y;
-		Vector3 v0 = Camera.main.ScreenToWorldPoint( new Vector3(mTouch.nowPosition.x, mTouch.nowPosition.y, h) );
+		Vector3 point = Camera.main.ScreenToWorldPoint( new Vector3(mTouch.nowPosition.x, mTouch.nowPosition.y, h) );
 		if (zeroY) {
-			v0.y = 0f;
+			point.y = 0f;
 		}
-		return v0;
+		return point;
 	}
 
 

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class InstrumentController : MonoBehaviour {
     public Camera InstrumentCamera;
-    BoatFloat Player;
+    BoatFloat boat;
     TextMesh SpeedText;
     TextMesh WindText;
     Transform PointerRpm;
@@ -13,7 +13,7 @@ public class InstrumentController : MonoBehaviour {
     
     void Start() {
         CameraTool.CheckForTargetTexture(InstrumentCamera);
-        Player = WorldTool.FindGameObject("Player").GetComponent<BoatFloat>();
+        boat = WorldTool.FindGameObject("Player").GetComponent<BoatFloat>();
         SpeedText = WorldTool.FindGameObject("InstrumentSpeedText").GetComponent<TextMesh>();
         PointerRpm = WorldTool.FindGameObject("pointer_rpm").transform;
         PointerTemp = WorldTool.FindGameObject("pointer_temp").transform;
@@ -28,7 +28,7 @@ public class InstrumentController : MonoBehaviour {
     IEnumerator _Tick() {
         while (true) {
             yield return new WaitForSeconds(0.25f);
-            Vector3 v = Player.GetRigidbody().velocity;
+            Vector3 v = boat.GetRigidbody().velocity;
             v = new Vector3(v.x, 0, v.z);
             // Invariant culture keeps '.' as separator so the split always finds a fractional part
             // for the smaller font.
@@ -38,24 +38,23 @@ public class InstrumentController : MonoBehaviour {
 
 
             // Each engine overwrites the same pointers, so only the last engine shows.
-            for (int i = 0; i < Player.EnginePowers.Length; ++i) {
+            for (int i = 0; i < boat.EnginePowers.Length; ++i) {
 
 
-                float rpm = Player.getEngineRPM(i);
+                float rpm = boat.getEngineRPM(i);
                 // A damaged engine shifts the rpm pointer's zero from 123 to 142 degrees.
-                float on = (Player.EngineDamaged[i]) ? 142 : 123;
-                PointerRpm.localEulerAngles = new Vector3(0, 0, (rpm * -180) + on);
-                PointerTemp.localEulerAngles = new Vector3(0, 0, (Mathf.Abs(Player.EngineTemperature[i]) * -53) + 115);
+                float rpmZeroAngle = (boat.EngineDamaged[i]) ? 142 : 123;
+                PointerRpm.localEulerAngles = new Vector3(0, 0, (rpm * -180) + rpmZeroAngle);
+                PointerTemp.localEulerAngles = new Vector3(0, 0, (Mathf.Abs(boat.EngineTemperature[i]) * -53) + 115);
             }
 
 
-            Quaternion playerRot = Player.transform.rotation;
+            Quaternion playerRot = boat.transform.rotation;
 
-            WeatherControl weather = WeatherControl.Instance;
-            Vector3 windTrue = weather.GetWind();
+            Vector3 windTrue = WeatherControl.Instance.GetWind();
             float playerRotY = playerRot.eulerAngles.y * Mathf.Deg2Rad;
             // Head wind from own motion is opposite the heading; reversing flips its sign.
-            float boatspeed = Player.backward ? -v.magnitude : v.magnitude;
+            float boatspeed = boat.backward ? -v.magnitude : v.magnitude;
             Vector3 windBoat = new Vector3(
                 -Mathf.Sin(playerRotY) * boatspeed,
                 0,
@@ -68,14 +67,14 @@ public class InstrumentController : MonoBehaviour {
 
             // Wind angle is made relative to the boat heading, then applied to the pointer and the
             // opposite way to the Verklicker.
-            float windQ = Mathf.Atan2(-windApp.x, windApp.z) * Mathf.Rad2Deg;
-            float _rot = windQ + (180 + playerRot.eulerAngles.y);
-            PointerWind.localEulerAngles = new Vector3(0, 0, (_rot));
+            float windAngle = Mathf.Atan2(-windApp.x, windApp.z) * Mathf.Rad2Deg;
+            float pointerAngle = windAngle + (180 + playerRot.eulerAngles.y);
+            PointerWind.localEulerAngles = new Vector3(0, 0, (pointerAngle));
             WindText.text = windApp.magnitude.ToString("F1");
             InstrumentCamera.Render();
-            if (Player.Verklicker != null)
+            if (boat.Verklicker != null)
             {
-                Player.Verklicker.transform.localEulerAngles = new Vector3(0, -_rot, 0);
+                boat.Verklicker.transform.localEulerAngles = new Vector3(0, -pointerAngle, 0);
             }
         }
     }

@@ -9,8 +9,8 @@ public class LerpVal
     public float curr;
     public float target;
     public float low, high, speed;
-    private float __target;
-    private float _q;
+    private float _wobbledTarget;
+    private float _phase;
     public float lerpValue = 0.1f;
 
     private string mixParam;
@@ -36,16 +36,16 @@ public class LerpVal
         // by 1% per call, so the wobble slows over time.
         if (speed > 0f)
         {
-            __target = target * Mathf.Lerp(low, high, Mathf.Sin(_q) * 0.5f + 0.5f);
-            _q += speed;
+            _wobbledTarget = target * Mathf.Lerp(low, high, Mathf.Sin(_phase) * 0.5f + 0.5f);
+            _phase += speed;
             speed *= 0.99f;
         }
         else
         {
-            __target = target;
+            _wobbledTarget = target;
         }
 
-        float d = __target - curr;
+        float d = _wobbledTarget - curr;
         // Changes under 0.01 are skipped, which avoids endless tiny mixer writes.
         if (Mathf.Abs(d) > 0.01f)
         {

@@ -25,7 +25,7 @@ public class LineIntention {
     /// notifications.
     /// </summary>
     public void calculatePossibleMountPoint(Transform origin, LineManager linemanager) {
-        const float Restrict_45 = 0.2f;
+        const float MinDirectionMatch = 0.2f;
 
         rating = 0;
         distanceToMountPoint = 99999;
@@ -40,7 +40,7 @@ public class LineIntention {
             float score = 1;
             Vector3 tvec;
             float tdist;
-            float dprod;
+            float directionMatch;
 
             tvec = m.GetPositionScaled() - pos;
             tdist = tvec.magnitude;
@@ -49,12 +49,12 @@ public class LineIntention {
                 continue;
             }
             // Same direction gives 2, opposite gives 0; below 0.2 the score is zeroed.
-            dprod = (tvec.normalized + lineDirection.normalized).magnitude;
+            directionMatch = (tvec.normalized + lineDirection.normalized).magnitude;
 
-            if (dprod < Restrict_45) {
+            if (directionMatch < MinDirectionMatch) {
                 score = 0;
             }
-            score *= dprod - 1;
+            score *= directionMatch - 1;
             // Closer points score higher: distance 4 divides by 12, distance 100 by 20.
             score *= 1.0f / (10 + Mathf.Sqrt(tdist));
                 

@@ -20,7 +20,7 @@ public class MTouch {
 	public void blockFurtherUse() {
 		// Claims an unowned touch with a sentinel ID that GetNextOwnerId is not expected to reach,
 		// so owner-filtered listeners skip it.
-		if(ownerId==0)
+		if(ownerId==MultiTouchControl.NoOwner)
 			ownerId=9999999;
 	}
 	public bool HasMoved() {
@@ -53,7 +53,7 @@ public class MultiTouchControl : MonoBehaviour {
 	public float MaxDistanceForHit=40;
 	[Tooltip("Recognize Double Tap within seconds")]
 	public float DoubleTapTime=0.35f;
-	Dictionary<int,float> DoubleTap=new Dictionary<int, float>();
+	Dictionary<int,float> lastTapTime=new Dictionary<int, float>();
 
 	public static MultiTouchControl Shared() {
 		return _instance;
@@ -113,7 +113,7 @@ public class MultiTouchControl : MonoBehaviour {
 			switch(mt.phase) {
 
 			case TouchPhase.Began:
-				mt.ownerId=0;
+				mt.ownerId=NoOwner;
 				mt.lastPosition=mt.beganPosition=mt.nowPosition;
 
 				FindGameObjectHitAt(mt);
@@ -166,17 +166,17 @@ public class MultiTouchControl : MonoBehaviour {
 		}
 
 		// doubletap
-		if(mt.ownerId>0 && mt.phase==TouchPhase.Began) {
+		if(mt.ownerId>NoOwner && mt.phase==TouchPhase.Began) {
 			var id=mt.ownerId;
-			if(DoubleTap.ContainsKey(id)) {
-				if(DoubleTap[id]>Time.realtimeSinceStartup-DoubleTapTime) {
+			if(lastTapTime.ContainsKey(id)) {
+				if(lastTapTime[id]>Time.realtimeSinceStartup-DoubleTapTime) {
 					mt.isDoubleTap=true;
 					onNotification(mt);
 					
 				}
-				DoubleTap.Remove(id);
+				lastTapTime.Remove(id);
 			}
-			DoubleTap.Add(id,	Time.realtimeSinceStartup);
+			lastTapTime.Add(id,	Time.realtimeSinceStartup);
 		}
 	}
 }

@@ -33,9 +33,9 @@ using UnityEngine;
                     {
                         // Only the part before the first ':' is used as the material name; the
                         // slot index follows list order.
-                        string[] matname = mat.Split(':');
+                        string[] matParts = mat.Split(':');
 
-                        sp.SetMaterial(idx, matname[0]);
+                        sp.SetMaterial(idx, matParts[0]);
                         idx++;
                     }
                 }

@@ -68,8 +68,8 @@ public class Player : MonoBehaviour
 		List<Rope> results = new List<Rope>();
 		foreach (Rope r in Rope.spawnedRopes)
 		{
-			// Owner 0 stands for the player; ropes still connecting are left out.
-			if (r.owner == 0 && !r.isConnecting)
+			// Ropes still connecting are left out.
+			if (r.owner == Rope.Owner.Player && !r.isConnecting)
 			{
 				results.Add(r);
 			}

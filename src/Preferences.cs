@@ -54,12 +54,12 @@ public class Preferences
 	public static bool GetBool(string key, bool preset)
 	{
 		// Bools are stored as ints; any nonzero value reads as true.
-		return (N[key] != null ? (N[key].AsInt == 0 ? false : true) : preset);
+		return (N[key] != null ? N[key].AsInt != 0 : preset);
 	}
 
 	public static float GetFloat(string key, float preset)
 	{
-		return (N[key] != null ? (float)(N[key].AsFloat) : preset);
+		return (N[key] != null ? N[key].AsFloat : preset);
 	}
 
 	public static int GetInt(string key, int preset)
@@ -90,7 +90,7 @@ public class Preferences
 
 	public static void SetString(string key, string v)
 	{
-		N[key] = (JSONNode)v;
+		N[key] = v;
 	}
 
     // Used to trnsfer data in  NetRequest

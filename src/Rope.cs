@@ -81,10 +81,10 @@ public class Rope : MonoBehaviour
             return null;
         }
 
-        float lenm = (a.transform.position - b.transform.position).magnitude;
-        if (lenm > MaxLength)
+        float distance = (a.transform.position - b.transform.position).magnitude;
+        if (distance > MaxLength)
         {
-            Debug.Log("Not creating Rope. Distance to long: " + lenm);
+            Debug.Log("Not creating Rope. Distance to long: " + distance);
             return null;
         }
         var prefab = Resources.Load<GameObject>("DynamicPrefabs/" + (anOwner == Owner.Player ? "RopeHandle" : "RopeHandleFixed"));
@@ -98,7 +98,7 @@ public class Rope : MonoBehaviour
         rope.RestoreMode = restoreMode;
         rope.guid = guid != null ? guid : Numbers.MakeGUID("-");
         // SetLength adds AddToLength, so a distance of 10 gives a Length of 10.66.
-        rope.SetLength(lenm);
+        rope.SetLength(distance);
         rope.gobA = a;
         rope.gobB = b;
         rope.owner = anOwner;
@@ -352,7 +352,7 @@ public class Rope : MonoBehaviour
         isConnecting = b;
         // Ending while a cancel is pending reports connectingFailed and skips OnHasConnectedToB.
         // Starting always reports connectingBegin.
-        if (b==false && _cancelConnecting)
+        if (!b && _cancelConnecting)
         {
             SendNotification(Message.connectingFailed);
         }

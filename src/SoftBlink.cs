@@ -10,8 +10,8 @@ public class SoftBlink : MonoBehaviour
 
     private float alpha;
     private float range;
-    private float q;
-    private float st;
+    private float phase;
+    private float phaseStep;
     private Color color;
 
     // Start is called before the first frame update
@@ -24,17 +24,17 @@ public class SoftBlink : MonoBehaviour
 
     private void OnEnable()
     {
-        q = 0;
+        phase = 0;
         // The step is fixed from one frame's deltaTime when enabled, so later frame-rate changes
         // alter the blink speed.
-        st = Time.deltaTime * Frequency * (float)Math.PI * 2;
+        phaseStep = Time.deltaTime * Frequency * (float)Math.PI * 2;
     }
 
     // Update is called once per frame
     void Update()
     {
         // Sine maps alpha between the start alpha and LowAlpha; e.g. 1 and 0.2 give range 0.8.
-        Target.color = new Color(color.r,color.g,color.b,alpha - (Mathf.Sin(q) * 0.5f + 0.5f) * range);
-        q += st;
+        Target.color = new Color(color.r,color.g,color.b,alpha - (Mathf.Sin(phase) * 0.5f + 0.5f) * range);
+        phase += phaseStep;
     }
 }

@@ -364,15 +364,15 @@ public class UIMessage : MonoBehaviour {
 		}
 		while (true) {
 			float amp = 15;
-			float q = 0;
-			float st = 0.8f;
+			float phase = 0;
+			float phaseStep = 0.8f;
 			// A damped wiggle: 15 units of amplitude shrinks by 5 % per step until it is under 1,
 			// about 53 steps. It repeats every 5 s until the coroutine is stopped.
 			while (amp > 1) {
-				inner.localPosition = new Vector3(Mathf.Sin(q)*amp, 0, 0);
+				inner.localPosition = new Vector3(Mathf.Sin(phase)*amp, 0, 0);
 				yield return new WaitForSeconds(interval);
 				amp *= 0.95f;
-				q += st;
+				phase += phaseStep;
 			}
 			yield return new WaitForSecondsRealtime(5f);
 		}

@@ -83,7 +83,7 @@ public class UIThruster : MonoBehaviour
 
                 // Only an unclaimed touch (owner 0) is taken. Claiming it keeps other controls
                 // from acting on it.
-                if(mtouch.ownerId == 0)
+                if(mtouch.ownerId == MultiTouchControl.NoOwner)
                 {
                     pressedPort = pressedStarboard = false;
                     mtouch.ownerId = MyTouchOwner;

@@ -135,7 +135,7 @@ public class UIWheel : MonoBehaviour
                 if(!myRect.Contains(mtouch.beganPosition))
                     return;
 
-                if(mtouch.ownerId == 0)
+                if(mtouch.ownerId == MultiTouchControl.NoOwner)
                 {
                     mtouch.ownerId = MyTouchOwner;
                     touchBegan(mtouch);
