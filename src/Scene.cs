@@ -404,14 +404,13 @@ public class SOLVIRAScene
 			N ["Guid"] = Numbers.MakeGUID (".");
 		}
 
-		GameObject 	o;
-		string		mpid 	= (string)N ["Prefab"] + "-" +(string)N ["Guid"];
-		o = GameObject.Instantiate (Resources.Load<GameObject> ((string)N ["Prefab"]));
+		string		objectName 	= (string)N ["Prefab"] + "-" +(string)N ["Guid"];
+		GameObject 	o = GameObject.Instantiate (Resources.Load<GameObject> ((string)N ["Prefab"]));
 		o.SetActive (true);
 		o.transform.parent      			= root.transform;
 		o.transform.localPosition 			= N ["Position"].AsVector + Vector3.up * Random.Range(-0.02f,0.02f);
 		o.transform.localEulerAngles		= N ["Rotation"].AsVector;
-		o.name 								= mpid;
+		o.name 								= objectName;
 		int idx = 0;
 		_setupObject (o, N, ref idx);
 		if (SceneEditor.IsActive) {
@@ -421,10 +420,9 @@ public class SOLVIRAScene
 
 	void _buildRope(JSONNode N)
 	{
-		// A and B are read into swapped locals; Rope.Create still receives A first and B second.
-		GameObject 	a 	= WorldTool.FindGameObject ((string) N ["B"]);
-		GameObject 	b 	= WorldTool.FindGameObject ((string) N ["A"]);
-		Rope.Create (b, a, (Rope.Owner)(N ["Fixup"].AsInt>0 ? (int)Rope.Owner.Scene : (int)Rope.Owner.Player), null, N["Length"].AsFloat, true );
+		GameObject 	gobB 	= WorldTool.FindGameObject ((string) N ["B"]);
+		GameObject 	gobA 	= WorldTool.FindGameObject ((string) N ["A"]);
+		Rope.Create (gobA, gobB, N ["Fixup"].AsInt>0 ? Rope.Owner.Scene : Rope.Owner.Player, null, N["Length"].AsFloat, true );
 	}
 
 	/// <summary>
@@ -478,8 +476,7 @@ public class SOLVIRAScene
 			if (guid == "0") {
 				guid = Numbers.MakeGUID ("-");
 			}
-			JSONClass	J	= _getN ();
-			Debug.Log (J.ToJSON (0));
+			Debug.Log (_getN ().ToJSON (0));
 		} else {
 			Debug.Log ("cannot save scene");
 		}
@@ -525,8 +522,8 @@ public class SOLVIRAScene
 			xr ["A"]			= n.gobA.name;
 			xr ["B"]			= n.gobB.name;
 			xr ["Length"].AsFloat =  WorldTool.Length_WorldToReal(n.Length);
-			// An owner value of 0 is saved as Fixup 0, any other owner as 1.
-			xr ["Fixup"].AsInt	= n.owner == 0 ? 0 : 1;
+			// The player's ropes are saved as Fixup 0, any other owner's as 1.
+			xr ["Fixup"].AsInt	= n.owner == Rope.Owner.Player ? 0 : 1;
 		}
 
 		// and the weather

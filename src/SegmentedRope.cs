@@ -112,7 +112,7 @@ public class SegmentedRope: Rope
 		return towItem;
     }
     
-    Coroutine __CadaptLength;
+    Coroutine _adaptCoroutine;
 
     /// <summary>
     /// Throws the last segment toward gobA with a constant force until it is within doneDist, then
@@ -191,7 +191,7 @@ public class SegmentedRope: Rope
         Vector3 dir; 
         float 
             _minDist = 9999,
-            _t = Time.time,
+            _nextInsertTime = Time.time,
             _giveUpTime = RestoreMode? (Time.time + 60) : (Time.time + ConnectGiveUpAfterSeconds);
 
         float doneDist = RestoreMode? 2 : 0.3f;
@@ -208,9 +208,9 @@ public class SegmentedRope: Rope
                 _minDist = d.magnitude;
             }
 
-            if(d.magnitude > _minDist + AddSegmentsIfConnectBFailsDistance && Time.time > _t) {
+            if(d.magnitude > _minDist + AddSegmentsIfConnectBFailsDistance && Time.time > _nextInsertTime) {
                 InsertSegmentAt0();
-                _t = Time.time + WaitAfterInsert;
+                _nextInsertTime = Time.time + WaitAfterInsert;
             }
 
             yield return new WaitForSeconds (0.04f);
@@ -236,9 +236,7 @@ public class SegmentedRope: Rope
     }
 
     public override void ConnectToGameObjectB() {
-        GameObject seg0 = segments[0];
-        Joint joint = seg0.GetComponent<Joint>();
-        ReplaceHandleToObjectB(joint);
+        ReplaceHandleToObjectB(segments[0].GetComponent<Joint>());
     }
 
     int numberOfSegments() {
@@ -281,7 +279,7 @@ public class SegmentedRope: Rope
     IEnumerator SlowUpdate() {
         float interval = 0.15f;
         // Smoothing rate for the integrated tension: (1/0.15)*0.0125 is about 0.083 per tick.
-        float intervalRezi = (1/interval)*0.0125f;
+        float smoothingRate = (1/interval)*0.0125f;
 
         Vector3 _gravityPull = Vector3.down * Gravity;
         Vector3 _gravityPullUnder = _gravityPull * 0.2f;
@@ -295,16 +293,16 @@ public class SegmentedRope: Rope
                     if(segments.Length > 2) {
                         _updateParts = new UpdateParts[segments.Length-2];
 
-                        float a = 0;
+                        float angle = 0;
                         // One full cosine period across the inner segments, so weight runs from
                         // about 3.47 at the ends down to 1.8 in the middle.
-                        float b = Mathf.PI * 2/_updateParts.Length;
+                        float angleStep = Mathf.PI * 2/_updateParts.Length;
 
                         for (int i=0; i<_updateParts.Length; i++)
                         {
                             UpdateParts item = _updateParts[i];
-                            item.weight = (Mathf.Cos(a) + 1)/1.2f + 1.8f;
-                            a += b;
+                            item.weight = (Mathf.Cos(angle) + 1)/1.2f + 1.8f;
+                            angle += angleStep;
 
                             item.towForce = segments[(i+1)].GetComponent<ConstantForce>();
                             if (item.towForce == null)
@@ -329,8 +327,6 @@ public class SegmentedRope: Rope
 
                         segments[segments.Length-1].GetComponent<Collider>().enabled = false;
                         segments[segments.Length-1].GetComponent<Rigidbody>().mass = 20;
-
-                        Joint joint = segments[0].GetComponent<Joint>();
                     }
                 } else {
                     float force = 0;
@@ -345,7 +341,7 @@ public class SegmentedRope: Rope
                         }
                         ForcePerMass = force / _updateParts.Length * MassGrowFactor + MassGrowOffset;
 
-                        int treveled = 0;
+                        int towedCount = 0;
                         foreach (var item in _updateParts)
                         {
                             item.body.mass = Mathf.Clamp (Mathf.Lerp(item.body.mass, ForcePerMass * item.weight, interval),
@@ -355,17 +351,17 @@ public class SegmentedRope: Rope
                                 if(item.towForce != null) {
                                     // Below y=0 gravity is cut to 20 percent.
                                     item.towForce.force = item.body.mass * (item.body.transform.position.y > 0? _gravityPull : _gravityPullUnder);
-                                    treveled++;
+                                    towedCount++;
                                 }
                         }  
 
                         // A tow force was destroyed somewhere, so the cache is stale; dropping it
                         // makes the next tick rebuild it.
-                        if(treveled<_updateParts.Length) {
+                        if(towedCount<_updateParts.Length) {
                             ResetUpdateParts();
                         }
 
-                        ForcePerMassIntegrated += (ForcePerMass-ForcePerMassIntegrated) * intervalRezi;
+                        ForcePerMassIntegrated += (ForcePerMass-ForcePerMassIntegrated) * smoothingRate;
 
                         
                         // Drag on A only ever rises here. It grows with smoothed tension above
@@ -382,7 +378,7 @@ public class SegmentedRope: Rope
         return ForcePerMassIntegrated;
     }
 
-    GameObject _newSegement(int idx, float len) {
+    GameObject _newSegment(int idx, float len) {
         GameObject seg = UnityEngine.Object.Instantiate(SegmentObject);
         seg.name = "RopeSeg-" + guid + "-" + idx;
         seg.GetComponent<Rigidbody>().drag = MassDragStandard;
@@ -402,7 +398,7 @@ public class SegmentedRope: Rope
             return ;
         }
 
-        int l = segments.Length+1;
+        int newCount = segments.Length+1;
         Vector3 connectedAnchor = Vector3.zero;
 
         if(segments.Length>0) {
@@ -415,17 +411,17 @@ public class SegmentedRope: Rope
             joint.connectedAnchor = Vector3.zero;
         }
 
-        GameObject[] segs = new GameObject[l];
-        Transform[] pts = new Transform[l+1];
-        for (int i=0; i<l-1; i++)
+        GameObject[] segs = new GameObject[newCount];
+        Transform[] pts = new Transform[newCount+1];
+        for (int i=0; i<newCount-1; i++)
         {
             segs[i+1] = segments[i];
             pts[i+1] = points[i];
         }
         // Keeps the gobA transform as the final point entry.
-        pts[l] = points[l-1];
+        pts[newCount] = points[newCount-1];
 
-        GameObject seg = _newSegement(l, l==1? LengthPerSegement / 2 : LengthPerSegement);
+        GameObject seg = _newSegment(newCount, newCount==1? LengthPerSegement / 2 : LengthPerSegement);
         Rigidbody body = seg.GetComponent<Rigidbody>();
         
         segs[0] = seg;
@@ -449,7 +445,7 @@ public class SegmentedRope: Rope
         
         seg.GetComponent<CapsuleCollider>().height = LengthPerSegement * 0.9f;
 
-        if(l>1) {
+        if(newCount>1) {
             joint2 = segments[1].GetComponent<Joint>();
             joint2.connectedBody = body;
 
@@ -649,20 +645,20 @@ public class SegmentedRope: Rope
     /// Keeps the cut index from moving past the closest segment toward the end being reeled in:
     /// when reversed it can only rise, otherwise only fall.
     /// </summary>
-    int FindClosestSegmentIdxClamped(Vector3 pos, bool reverseGobs, int preferedSegemtnIdx) {
+    int FindClosestSegmentIdxClamped(Vector3 pos, bool reverseGobs, int preferredSegmentIdx) {
         int idx = FindClosestSegmentIdx(pos);
         if(reverseGobs) {
-            if(idx > preferedSegemtnIdx) {
-                preferedSegemtnIdx = idx;
+            if(idx > preferredSegmentIdx) {
+                preferredSegmentIdx = idx;
             }
-        } else if(idx < preferedSegemtnIdx) {
-            preferedSegemtnIdx = idx;
+        } else if(idx < preferredSegmentIdx) {
+            preferredSegmentIdx = idx;
         }
-        return preferedSegemtnIdx;
+        return preferredSegmentIdx;
     }
 
     int GetSegmentIdxForLengthToA( float len) {
-        int i = (int)((float)segments.Length - len / LengthPerSegement);
+        int i = (int)(segments.Length - len / LengthPerSegement);
         return i>0? i : 0;
     }
 
@@ -722,7 +718,7 @@ public class SegmentedRope: Rope
 
             _lenTarget = 0;
 
-        bool _leash = add >= 0;
+        bool _lengthen = add >= 0;
 
         float _towForce = TowingIncrease;
 
@@ -742,20 +738,20 @@ public class SegmentedRope: Rope
 
         SendNotification(Message.adaptBegin);
 
-        int preferedSegemtnIdx = 1;
+        int preferredSegmentIdx = 1;
 
-        if(!_leash) {
+        if(!_lengthen) {
             // Number of whole segments to remove. Example: add -3.5 with length 1 gives 3, shifted
             // to index 4 when shortening at B.
-            preferedSegemtnIdx = Math.Max(0, (int)(-add / LengthPerSegement));
+            preferredSegmentIdx = Math.Max(0, (int)(-add / LengthPerSegement));
 
             if(reverseGobs) {
-                preferedSegemtnIdx = segments.Length - preferedSegemtnIdx - TowIdxOffsetA;
+                preferredSegmentIdx = segments.Length - preferredSegmentIdx - TowIdxOffsetA;
             } else {
-                preferedSegemtnIdx += 1;
+                preferredSegmentIdx += 1;
             }
 
-            Debug.Log("preferedSegemtnIdx="+preferedSegemtnIdx);
+            Debug.Log("preferredSegmentIdx="+preferredSegmentIdx);
         }
 
         Joint joint = null;
@@ -774,7 +770,7 @@ public class SegmentedRope: Rope
             gob2Transform = gobA.transform;
             _currTowItem = GetTowItem(TowingAction.startAtA);
         } else {
-            if(!_leash) {
+            if(!_lengthen) {
                 joint = segments[0].GetComponent<Joint>();
                 ReplaceObjectBToHandle(joint);
             }
@@ -787,8 +783,7 @@ public class SegmentedRope: Rope
 
         float _lastDistance = 0;
         DStatus 
-            distanceStatus = DStatus.stays,
-            _lstDistanceStatus = DStatus.stays;
+            distanceStatus = DStatus.stays;
 
         float _lastTowDist = 9999;
         int _failWait = 0;
@@ -804,13 +799,10 @@ public class SegmentedRope: Rope
                 distanceStatus = DStatus.stays;
             } else {
                 distanceStatus = len > _lastDistance? DStatus.grows : DStatus.shrinks;
-                if(_lstDistanceStatus != distanceStatus) {
-                    _lstDistanceStatus = distanceStatus;
-                }
 	            _lastDistance = len;
             }
 
-			if(_leash) {
+			if(_lengthen) {
                 SendNotification(Message.lengthChanged);
                 if( Length >=_lenTarget || segments.Length >= MaxNumberOfSegments){
                     SendNotification(Message.adaptOk);
@@ -865,13 +857,13 @@ public class SegmentedRope: Rope
                 }
 
                 if(_currTowItem.joint.currentForce.magnitude > _giveUpForce) {
-                    preferedSegemtnIdx = FindClosestSegmentIdxClamped(gob2Transform.position, reverseGobs, preferedSegemtnIdx);
+                    preferredSegmentIdx = FindClosestSegmentIdxClamped(gob2Transform.position, reverseGobs, preferredSegmentIdx);
                     cut = true;
                     Debug.Log("TOWFORCE TOO HIGH");
                     SendNotification(RestoreMode? Message.adaptOk : Message.adaptTooHard);
                 } else if(towDist.magnitude < 0.4f) {
                     
-                    if(reverseGobs? _towIdx > preferedSegemtnIdx : _towIdx < preferedSegemtnIdx) {
+                    if(reverseGobs? _towIdx > preferredSegmentIdx : _towIdx < preferredSegmentIdx) {
                         _currTowItem = GetTowItem(TowingAction.next);
                     } else {
                         cut = true;
@@ -899,7 +891,7 @@ public class SegmentedRope: Rope
                         if(_adaptFailCt > AdaptingTowTimeout*1.5f) {
                             SendNotification(RestoreMode? Message.adaptOk : Message.adaptFailed);
                             cut = true;
-                            preferedSegemtnIdx = FindClosestSegmentIdxClamped(gob2Transform.position, reverseGobs, preferedSegemtnIdx);
+                            preferredSegmentIdx = FindClosestSegmentIdxClamped(gob2Transform.position, reverseGobs, preferredSegmentIdx);
                             if(!RestoreMode) Signal.Fire("line-tight-give-up", 60);
                         } else if (!RestoreMode) {
                             Signal.Fire("line-tight-too-hard", 60);
@@ -908,13 +900,13 @@ public class SegmentedRope: Rope
                 
                 if(cut) {
                     RunUpdater(false);
-                    Debug.Log("cut SegemtnIdx="+preferedSegemtnIdx);
+                    Debug.Log("cut SegmentIdx="+preferredSegmentIdx);
 
                     if(reverseGobs) {
                         CreateJointOnA(_currTowItem.body, _currTowItem.joint.connectedAnchor);
-                        RemoveSegmentsFromIdxToEnd(preferedSegemtnIdx);
+                        RemoveSegmentsFromIdxToEnd(preferredSegmentIdx);
                     } else {
-                        RemoveSegmentsAt1(preferedSegemtnIdx);
+                        RemoveSegmentsAt1(preferredSegmentIdx);
                         ReplaceHandleToObjectB(joint);
                     }
                     Length = segments.Length * LengthPerSegement;
@@ -928,7 +920,7 @@ public class SegmentedRope: Rope
 
             yield return new WaitForSeconds (AdaptFrameLength);
         }
-        __CadaptLength = null;
+        _adaptCoroutine = null;
         yield return new WaitForSeconds (0.5f);
         // Restore mode lasts for one adapt only.
         RestoreMode = false;
@@ -936,17 +928,17 @@ public class SegmentedRope: Rope
     }
 
     public override void AdaptLengthMeterAtA (float add) {
-        if(__CadaptLength != null) {
-            StopCoroutine(__CadaptLength);
+        if(_adaptCoroutine != null) {
+            StopCoroutine(_adaptCoroutine);
         }
-       __CadaptLength = StartCoroutine(_adaptLengthAtA(WorldTool.Length_RealToWorld(add)));
+       _adaptCoroutine = StartCoroutine(_adaptLengthAtA(WorldTool.Length_RealToWorld(add)));
     }
 
     public override void AdaptLengthMeterAtB(float add) {
-        if(__CadaptLength != null) {
-            StopCoroutine(__CadaptLength);
+        if(_adaptCoroutine != null) {
+            StopCoroutine(_adaptCoroutine);
         }
-       __CadaptLength = StartCoroutine(_adaptLengthAtB(WorldTool.Length_RealToWorld(add)));
+       _adaptCoroutine = StartCoroutine(_adaptLengthAtB(WorldTool.Length_RealToWorld(add)));
     }
 
     public override Transform GetAnnotationTransform() {

@@ -90,7 +90,7 @@ public class SystemSpeedManager : MonoBehaviour
 			yield return new WaitForEndOfFrame ();
 			var t = Time.realtimeSinceStartup - t0;
 			ct++;
-			FPS = (float)ct / t;
+			FPS = ct / t;
 		}
 
 		if (_show)

@@ -21,21 +21,21 @@ public class TimedAnimation : MonoBehaviour
 	public static void Start (MonoBehaviour target, float duration, AnimateCallback aCallback, DoneCallback done)
 	{
 		aCallback (0);
-		var fa = target.gameObject.AddComponent<TimedAnimation> ();
-		fa.callback = aCallback;
-		fa.duration = duration;
-		fa.done = done;
-		fa.StartCoroutine ("Animate");
-		Destroy (fa, duration+0.2f);
+		var timedAnimation = target.gameObject.AddComponent<TimedAnimation> ();
+		timedAnimation.callback = aCallback;
+		timedAnimation.duration = duration;
+		timedAnimation.done = done;
+		timedAnimation.StartCoroutine ("Animate");
+		Destroy (timedAnimation, duration+0.2f);
 	}
 
 	IEnumerator Animate ()
 	{
-		var T = Time.realtimeSinceStartup + duration;
-		while (Time.realtimeSinceStartup <= T)
+		var endTime = Time.realtimeSinceStartup + duration;
+		while (Time.realtimeSinceStartup <= endTime)
 		{
 			// Progress rises from 0 to 1 over real time, ignoring time scale.
-			float progress = Mathf.Lerp (1f, 0f, (T - Time.realtimeSinceStartup) / duration);
+			float progress = Mathf.Lerp (1f, 0f, (endTime - Time.realtimeSinceStartup) / duration);
 			callback (progress);
 			yield return new WaitForEndOfFrame ();
 		}

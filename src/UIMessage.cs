@@ -272,8 +272,8 @@ public class UIMessage : MonoBehaviour {
 					CameraControl.Blur();
 					// DeactivateAll returns null when no panel was open, so the last remembered
 					// panel is kept and shown again on dismissal.
-					UIPanel b = UIPanel.DeactivateAll();
-					if (b != null) panelThatWasActive = b;
+					UIPanel closedPanel = UIPanel.DeactivateAll();
+					if (closedPanel != null) panelThatWasActive = closedPanel;
 					AppControl.PauseSimulation();
 					_instance.ButtonOKActive(true);
 					_instance.ModalBlockActive(true);
@@ -295,8 +295,8 @@ public class UIMessage : MonoBehaviour {
 					ButtonOKActive(false);
 					ModalBlockActive(false);
 					float _t0 = Time.realtimeSinceStartup;
-					float _t = _t0 + m.duration;
-					while (Time.realtimeSinceStartup < _t) {
+					float _endTime = _t0 + m.duration;
+					while (Time.realtimeSinceStartup < _endTime) {
 						yield return new WaitForSecondsRealtime(0.06f);		// just for speed up
 						if (m.shouldDismiss) {
 							// A dismiss within the first second of display is ignored and reset,
