@@ -237,12 +237,12 @@ public class AppControl : MonoBehaviour {
         D.Add("quality",QualitySettings.names[QualitySettings.GetQualityLevel()] );        
         AppAnalytics.Report("start",D);
           
-        WorldTool.FindGameObject2("UIMessages").SetActive(true);
-        WorldTool.FindGameObject2("RopeControl").SetActive(true);
-        WorldTool.FindGameObject2("CloseUpImage").SetActive(true);    
+        WorldTool.FindGameObjectIncludingInactive("UIMessages").SetActive(true);
+        WorldTool.FindGameObjectIncludingInactive("RopeControl").SetActive(true);
+        WorldTool.FindGameObjectIncludingInactive("CloseUpImage").SetActive(true);    
             
             
-        WorldTool.FindGameObject2("Superuser").SetActive(false);
+        WorldTool.FindGameObjectIncludingInactive("Superuser").SetActive(false);
         
     }
 

@@ -5,7 +5,7 @@ public class LineIntention {
     public int idx;
     public float direction;
     public MountPointInfo mountPointInfo;
-    public UILine uif;
+    public UILine uiLine;
     public bool isDesiredMountPointInRange;
     public float distanceToMountPoint;
     public MountPoint desiredMountPoint;

@@ -78,7 +78,7 @@ public class LineManager : MonoBehaviour
 		li.idx = uiLine.selectIdx;
 		li.direction = uiLine.direction;
 		li.mountPointInfo = uiLine.mountPointInfo;
-		li.uif = uiLine;
+		li.uiLine = uiLine;
 		intentions.Add(li);
 		fireNotification(LineMessage.added, li);
 		_check(li);

@@ -55,7 +55,7 @@ public class SignalPayloadDispatch : ISignalPayload
 			{
 				// Searches every root of the active scene, inactive children included, so hidden
 				// objects can be switched on; a missing name is silently ignored.
-				GameObject g = WorldTool.FindGameObject2(data[1]);
+				GameObject g = WorldTool.FindGameObjectIncludingInactive(data[1]);
 				if (g)
 					g.SetActive(true);
 			}
@@ -63,7 +63,7 @@ public class SignalPayloadDispatch : ISignalPayload
 
 			case "SetInactive":
 			{
-				GameObject g = WorldTool.FindGameObject2(data[1]);
+				GameObject g = WorldTool.FindGameObjectIncludingInactive(data[1]);
 				if (g)
 					g.SetActive(false);
 			}

@@ -29,7 +29,7 @@ public class UILine
 
 public class UIPanel_Line : UIPanel_BoatTop
 {
-	List<UILine> uifs ;
+	List<UILine> uiLines ;
 
 	public float scale = 300f;
 	public float xyRatio = 0.3f;
@@ -77,22 +77,22 @@ public class UIPanel_Line : UIPanel_BoatTop
 		
 		// The arrows are built once and reused on later activations. Only _clean (scene removal,
 		// or FreshCleanDebug) makes them be rebuilt.
-		if (uifs == null) {
-			uifs = new List<UILine>();
+		if (uiLines == null) {
+			uiLines = new List<UILine>();
 			foreach (MountPointInfo mpi in Player.GetMountPoints()) {
 				foreach (float direction in mpi.mountPoint.Directions) {
-					UILine uif = new UILine();
-					uif.mountPointInfo = mpi;
-					uifs.Add(uif);
+					UILine uiLine = new UILine();
+					uiLine.mountPointInfo = mpi;
+					uiLines.Add(uiLine);
 
 
 					// Arrows on mount points with x <= 0 get a mirrored rotation. Example:
 					// direction 0 gives -90 when x > 0 and 90 otherwise.
-					uif.uiObj = _createSprite (
-						uif,
+					uiLine.uiObj = _createSprite (
+						uiLine,
 						(mpi.mountPoint.GetPosition().x > 0f) ? direction-90 : -(direction-90)
 					);
-					uif.SetSelected(false);
+					uiLine.SetSelected(false);
 				}
 			}
 		}
@@ -104,23 +104,23 @@ public class UIPanel_Line : UIPanel_BoatTop
 
 	void _clean() 
 	{
-		if (uifs == null) return;
+		if (uiLines == null) return;
 
-		foreach (UILine uif in uifs)
+		foreach (UILine uiLine in uiLines)
 		{
-			GameObject.Destroy(uif.uiObj);
+			GameObject.Destroy(uiLine.uiObj);
 		}
-		uifs = null;
+		uiLines = null;
 	
 	}
 	
-	GameObject _createSprite(UILine uif, float direction) {
+	GameObject _createSprite(UILine uiLine, float direction) {
 		GameObject obj = GameObject.Instantiate(Resources.Load<GameObject>("DynamicPrefabs/UILineArrow"));
-		obj.name = "LineArrow " + uif.mountPointInfo.gameObject.name + " " + direction;
+		obj.name = "LineArrow " + uiLine.mountPointInfo.gameObject.name + " " + direction;
 		obj.transform.SetParent (transform);
-		uif.direction = direction;
+		uiLine.direction = direction;
 
-		_setPosition (uif.mountPointInfo.mountPoint.GetPosition(), obj);
+		_setPosition (uiLine.mountPointInfo.mountPoint.GetPosition(), obj);
 
 		obj.transform.localScale = new Vector3 (size, size, size);
 		obj.transform.eulerAngles = new Vector3 (0, 0, direction);
@@ -128,7 +128,7 @@ public class UIPanel_Line : UIPanel_BoatTop
 		Button btn = obj.GetComponent<Button>();
 		btn.onClick.RemoveAllListeners ();
 		btn.onClick.AddListener (() => {
-			selectDirection(uif);
+			selectDirection(uiLine);
 		});
 		return obj;
 	}
@@ -179,18 +179,18 @@ public class UIPanel_Line : UIPanel_BoatTop
 
 	//---------------------------------------------------------------------------
 
-	public void selectDirection(UILine anUif) {
+	public void selectDirection(UILine tappedLine) {
 		LineManager.instance.RemoveAllLineIntentions ();
-		_selectDirection (anUif);
+		_selectDirection (tappedLine);
 
 		// Sorting by selectIdx makes LineManager receive lines in the order they were selected.
 		// Unselected entries (0) sort first and are skipped.
-		uifs.Sort ((UILine x, UILine y) => {
+		uiLines.Sort ((UILine x, UILine y) => {
 			return (x.selectIdx < y.selectIdx) ? -1 : 1;
 		});
-		foreach (UILine tiuf in uifs) {
-			if (tiuf.selectIdx <= 0) { continue; } 
-			LineManager.instance.AddFromUILine (tiuf);
+		foreach (UILine uiLine in uiLines) {
+			if (uiLine.selectIdx <= 0) { continue; } 
+			LineManager.instance.AddFromUILine (uiLine);
 		}				
 	}
 
@@ -198,35 +198,35 @@ public class UIPanel_Line : UIPanel_BoatTop
 	/// Rule: selectIdx 0 means unselected. Selected entries are numbered 1..n with no gaps, in
 	/// selection order.
 	/// </summary>
-	void _selectDirection(UILine anUif) {
-		if (anUif.selectIdx > 0) {
+	void _selectDirection(UILine tappedLine) {
+		if (tappedLine.selectIdx > 0) {
 			// Deselecting shifts every later index down by one, so the numbering stays contiguous.
-			foreach (UILine uif in uifs) {
-				if (uif.selectIdx > anUif.selectIdx) {
-					uif.selectIdx--;
+			foreach (UILine uiLine in uiLines) {
+				if (uiLine.selectIdx > tappedLine.selectIdx) {
+					uiLine.selectIdx--;
 				} 
 			}
-			anUif.selectIdx = 0;
-			anUif.SetSelected ();
+			tappedLine.selectIdx = 0;
+			tappedLine.SetSelected ();
 			return;
 		} 
 
 		int cnt = 0;
-		foreach (UILine uif in uifs) {
-			if (uif.selectIdx > 0) { cnt++; }
+		foreach (UILine uiLine in uiLines) {
+			if (uiLine.selectIdx > 0) { cnt++; }
 		}
 		// At the limit, the oldest selection (index 1) is dropped and the rest move down. Example
 		// with a limit of 3: 1,2,3 becomes 0,1,2 and the new line gets 3.
 		if (cnt >= Player.instance.MaxNumberOfLines) {
-			foreach (UILine uif in uifs) {
-				if (uif.selectIdx == 1) { cnt--; }
-				if (uif.selectIdx > 0) { uif.selectIdx -= 1; }
-				uif.SetSelected ();
+			foreach (UILine uiLine in uiLines) {
+				if (uiLine.selectIdx == 1) { cnt--; }
+				if (uiLine.selectIdx > 0) { uiLine.selectIdx -= 1; }
+				uiLine.SetSelected ();
 			}
 		}
 
-		anUif.selectIdx = cnt + 1;
-		anUif.SetSelected ();
+		tappedLine.selectIdx = cnt + 1;
+		tappedLine.SetSelected ();
 		Signal.Fire ("line-panel-selected");
 	}
 

@@ -195,10 +195,8 @@ public class UIPanel_LineOverlay : UIPanel
 	{
 		// The update loop is stopped while the list is reordered and reparented, then restarted at
 		// the end.
-		base.StopCoroutine("_update");
+		StopCoroutine("_update");
 
-		float n = lineActions.Count;
-		float ofs = yOffset;
 		float newOfs = 0;
 		float lastPos = -100000000;
 
@@ -213,17 +211,17 @@ public class UIPanel_LineOverlay : UIPanel
 			// spacing. Example: yOffset 0, spacing 50 gives 0, 50, 100.
 			if (lao.pos > lastPos)
 			{
-				newOfs = ofs;
+				newOfs = yOffset;
 				lastPos = lao.pos;
 			}
-			lao.uiObj.transform.SetParent(base.transform);
+			lao.uiObj.transform.SetParent(transform);
 			lao.uiObj.transform.localScale = new Vector3(1, 1, 1);
 			lao.uiObj.transform.localPosition = new Vector3(lastPos, newOfs, 0);
 			lao.Setup(activeBoat);
 			newOfs += spacing;
 		}
 
-		base.StartCoroutine("_update");
+		StartCoroutine("_update");
 	}
 
 	IEnumerator _update()
@@ -258,10 +256,10 @@ public class UIPanel_LineOverlay : UIPanel
 			case Rope.Message.connectingDone:
 			case Rope.Message.connectingFailed:
 			{
-				LineActionObjRelease lao0 = (LineActionObjRelease)findByGuid(rope.guid);
-				if (lao0 != null)
+				LineActionObjRelease lao = (LineActionObjRelease)findByGuid(rope.guid);
+				if (lao != null)
 				{
-					var uila = lao0.uiObj.GetComponent<UILineAction>();
+					var uila = lao.uiObj.GetComponent<UILineAction>();
 					uila.OnRopeMessage(msg, rope);
 				}
 				break;
@@ -273,7 +271,7 @@ public class UIPanel_LineOverlay : UIPanel
 				{
 					// The spawned rope replaces its planned line, so its direction is toggled off
 					// in the line panel.
-					UIPanel_Line.Instance.selectDirection(element.playerLine.uif);
+					UIPanel_Line.Instance.selectDirection(element.playerLine.uiLine);
 				}
 
 				LineActionObjRelease lao = new LineActionObjRelease()

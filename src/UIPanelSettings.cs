@@ -38,7 +38,7 @@ public class UIPanel_Settings : MonoBehaviour
 			Instance.StartCoroutine(Instance._activate(subPanel));
 		} else {
 			ActiveSubPanel = subPanel;
-			WorldTool.FindGameObject2("Panel_Settings").SetActive(true);
+			WorldTool.FindGameObjectIncludingInactive("Panel_Settings").SetActive(true);
 		}
 	}
 
@@ -102,10 +102,10 @@ public class UIPanel_SettingsAbout : UIPanel
 		});
 
 		var feedbackButton = GameObject.Find("UIFeedback").GetComponent<Button>();
-		GameObject fbk = WorldTool.FindGameObject2("UIFeedbackForm");
-		fbk.SetActive(false);
+		GameObject feedbackForm = WorldTool.FindGameObjectIncludingInactive("UIFeedbackForm");
+		feedbackForm.SetActive(false);
 		feedbackButton.onClick.AddListener(() => {
-			fbk.SetActive(true);
+			feedbackForm.SetActive(true);
 		});
 	}
 
@@ -199,31 +199,31 @@ public class UIPanel_SettingsCommon  : UIPanel
 
 	protected override void SetupContent()
 	{
-		GameObject ugo = GameObject.Find("UIGyroscopeSpeed");
-		if (ugo)
+		GameObject gyroSpeedObject = GameObject.Find("UIGyroscopeSpeed");
+		if (gyroSpeedObject)
 		{
-			Slider ui1 = ugo.GetComponent<Slider>();
+			Slider gyroSpeedSlider = gyroSpeedObject.GetComponent<Slider>();
 			// Square-root scale gives finer control at low speeds. Speed = v² * 10 + 0.2, so v =
 			// 0.5 gives 2.7.
-			ui1.value = Mathf.Pow((CameraControl.GyroSpeed - 0.2f) / 10, 0.5f);
-			ui1.onValueChanged.AddListener((float a) => {
-				CameraControl.SetGyroSpeed(Mathf.Pow(ui1.value, 2) * 10 + 0.2f);
+			gyroSpeedSlider.value = Mathf.Pow((CameraControl.GyroSpeed - 0.2f) / 10, 0.5f);
+			gyroSpeedSlider.onValueChanged.AddListener((float a) => {
+				CameraControl.SetGyroSpeed(Mathf.Pow(gyroSpeedSlider.value, 2) * 10 + 0.2f);
 			});
 
-			Toggle b1 = GameObject.Find("UIGyroscope").GetComponent<Toggle>();
-			b1.isOn = CameraControl.GyroActive;
+			Toggle gyroToggle = GameObject.Find("UIGyroscope").GetComponent<Toggle>();
+			gyroToggle.isOn = CameraControl.GyroActive;
 			// A zero scale hides the speed slider while the gyroscope is off.
-			ui1.transform.localScale = b1.isOn ? new Vector3(2, 2, 1) : Vector3.zero;
-			b1.onValueChanged.AddListener((bool a) => {
-				CameraControl.SetGyroActive(b1.isOn);
-				ui1.transform.localScale = b1.isOn ? new Vector3(2, 2, 1) : Vector3.zero;
+			gyroSpeedSlider.transform.localScale = gyroToggle.isOn ? new Vector3(2, 2, 1) : Vector3.zero;
+			gyroToggle.onValueChanged.AddListener((bool a) => {
+				CameraControl.SetGyroActive(gyroToggle.isOn);
+				gyroSpeedSlider.transform.localScale = gyroToggle.isOn ? new Vector3(2, 2, 1) : Vector3.zero;
 			});
 		}
 
-		Toggle b2 = GameObject.Find("UIReverseRuder").GetComponent<Toggle>();
-		b2.isOn = UIWheel.ReverseRuderActive;
-		b2.onValueChanged.AddListener((bool a) => {
-			UIWheel.SetReverseRuderActive(b2.isOn);
+		Toggle reverseRudderToggle = GameObject.Find("UIReverseRuder").GetComponent<Toggle>();
+		reverseRudderToggle.isOn = UIWheel.ReverseRuderActive;
+		reverseRudderToggle.onValueChanged.AddListener((bool a) => {
+			UIWheel.SetReverseRuderActive(reverseRudderToggle.isOn);
 		});
 
 		b3 = GameObject.Find("UIUseDemolition").GetComponent<Toggle>();
@@ -232,39 +232,39 @@ public class UIPanel_SettingsCommon  : UIPanel
 			AppControl.Instance().StopOnDemolition = b3.isOn;
 		});
 
-		Toggle b4 = GameObject.Find("UIStaticMode").GetComponent<Toggle>();
-		b4.isOn = PresentationMode.Instance.GetMode() == PresentationMode.ViewMode.Static;
+		Toggle staticModeToggle = GameObject.Find("UIStaticMode").GetComponent<Toggle>();
+		staticModeToggle.isOn = PresentationMode.Instance.GetMode() == PresentationMode.ViewMode.Static;
 
 		var vrMode = GameObject.Find("UIVRMode").GetComponent<Toggle>();
-		vrMode.isOn = !b4.isOn;
+		vrMode.isOn = !staticModeToggle.isOn;
 
-		b4.onValueChanged.AddListener((bool a) => {
+		staticModeToggle.onValueChanged.AddListener((bool a) => {
 			PresentationMode.Instance.SetMode(
-				b4.isOn ? PresentationMode.ViewMode.Static : PresentationMode.ViewMode.VR, false
+				staticModeToggle.isOn ? PresentationMode.ViewMode.Static : PresentationMode.ViewMode.VR, false
 			);
 		});
 
-		Slider s1 = GameObject.Find("UIVolumeWind").GetComponent<Slider>();
+		Slider windVolumeSlider = GameObject.Find("UIVolumeWind").GetComponent<Slider>();
 		float v;
 		Mixer.GetFloat("VolumeAtmo", out v);
-		s1.value = v;
-		s1.onValueChanged.AddListener((float a) => {
+		windVolumeSlider.value = v;
+		windVolumeSlider.onValueChanged.AddListener((float a) => {
 			// Values within 2 of the standard level snap to it. Example with a standard of -8:
 			// -9.5 becomes -8.
-			if (Mathf.Abs(s1.value - AtmoStandardVolume) < 2)
+			if (Mathf.Abs(windVolumeSlider.value - AtmoStandardVolume) < 2)
 			{
-				s1.value = AtmoStandardVolume;
+				windVolumeSlider.value = AtmoStandardVolume;
 			}
-			Mixer.SetFloat("VolumeAtmo", s1.value);
-			Preferences.SetFloat("VolumeAtmo", s1.value);
+			Mixer.SetFloat("VolumeAtmo", windVolumeSlider.value);
+			Preferences.SetFloat("VolumeAtmo", windVolumeSlider.value);
 		});
 
-		Slider s2 = GameObject.Find("UIVolumeEngine").GetComponent<Slider>();
+		Slider engineVolumeSlider = GameObject.Find("UIVolumeEngine").GetComponent<Slider>();
 		Mixer.GetFloat("VolumeEngine", out v);
-		s2.value = v;
-		s2.onValueChanged.AddListener((float a) => {
-			Mixer.SetFloat("VolumeEngine", s2.value);
-			Preferences.SetFloat("VolumeEngine", s2.value);
+		engineVolumeSlider.value = v;
+		engineVolumeSlider.onValueChanged.AddListener((float a) => {
+			Mixer.SetFloat("VolumeEngine", engineVolumeSlider.value);
+			Preferences.SetFloat("VolumeEngine", engineVolumeSlider.value);
 		});
 	}
 

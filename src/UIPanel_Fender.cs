@@ -96,7 +96,6 @@ public class UIPanel_Fender : UIPanel_BoatTop {
                         uif.uiDrag.transform.localPosition += diff;
                         uif.destPos = uif.uiDrag.transform.localPosition;
                         Debug.Log("uif.destPos " + uif.destPos);
-                        Vector3 fpos = uif.fenderInfo.objectFloat.GetInterpolatedFenderPosition(transformPanelPositionToPointOnBoat(uif.destPos, 0f));
                         break;
                     }
                 }

@@ -14,7 +14,7 @@ public class UIWheel : MonoBehaviour
 
     int MyTouchOwner = 0;
 
-    Vector2 loc0;
+    Vector2 lastTouchPosition;
 
     Rect myRect;
 
@@ -96,35 +96,35 @@ public class UIWheel : MonoBehaviour
             {
                 if(mtouch.ownerId == MyTouchOwner)
                 {
-                    Vector2 dir = mtouch.nowPosition - loc0;
+                    Vector2 delta = mtouch.nowPosition - lastTouchPosition;
 
                     // The sign of each drag component depends on the touch's quadrant relative to
                     // the rect centre. This makes a circular drag around the wheel turn it one
                     // way.
-                    float speed = ((mtouch.nowPosition.x < myRect.x + myRect.width * 0.5f ? dir.y : -dir.y) +
-                        (mtouch.nowPosition.y < myRect.y + myRect.height * 0.5f ? -dir.x : dir.x)) * DragSpeed;
+                    float angleDelta = ((mtouch.nowPosition.x < myRect.x + myRect.width * 0.5f ? delta.y : -delta.y) +
+                        (mtouch.nowPosition.y < myRect.y + myRect.height * 0.5f ? -delta.x : delta.x)) * DragSpeed;
 
-                    Vector3 me = transform.eulerAngles;
+                    Vector3 euler = transform.eulerAngles;
 
-                    float ang = WorldTool.AngleCorrection(me.z);
+                    float ang = WorldTool.AngleCorrection(euler.z);
 
                     // Wheel angle is clamped to ±MaxWheelAngle (170), so the rudder value stays
                     // within -1..1.
-                    if(ang-speed > MaxWheelAngle)
-                        me.z = MaxWheelAngle;
+                    if(ang-angleDelta > MaxWheelAngle)
+                        euler.z = MaxWheelAngle;
 
-                    else if(ang-speed<-MaxWheelAngle)
-                        me.z = -MaxWheelAngle;
+                    else if(ang-angleDelta<-MaxWheelAngle)
+                        euler.z = -MaxWheelAngle;
 
                     else
-                        me.z = ang - speed;
+                        euler.z = ang - angleDelta;
 
 
                     // Storing the position makes the next Moved delta relative to this event, not
                     // to the start of the touch.
-                    loc0 = mtouch.nowPosition;
+                    lastTouchPosition = mtouch.nowPosition;
 
-                    ruderValue.asFloat = (me.z / -MaxWheelAngle) * rotDir;
+                    ruderValue.asFloat = (euler.z / -MaxWheelAngle) * rotDir;
                 }
             }
             break;
@@ -155,6 +155,6 @@ public class UIWheel : MonoBehaviour
 
     void touchBegan(MTouch mtouch)
     {
-        loc0 = mtouch.nowPosition;
+        lastTouchPosition = mtouch.nowPosition;
     }
 }

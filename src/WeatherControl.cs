@@ -173,7 +173,7 @@ public class WeatherControl : MonoBehaviour
         {
             // Degrees to radians. The vector points against the yaw's forward: yaw 90 with speed
             // 10 gives (-10, 0, 0).
-            float rad = CurrDirection.eulerAngles.y * 0.01745329251f;
+            float rad = CurrDirection.eulerAngles.y * Mathf.Deg2Rad;
             _cwind = new Vector3(-Mathf.Sin(rad)*CurrSpeed, 0, -Mathf.Cos(rad)*CurrSpeed);
             _docalc = false;
         }
@@ -187,7 +187,7 @@ public class WeatherControl : MonoBehaviour
     {
         if(_docalcS)
         {
-            float rad = CurrDirection.eulerAngles.y * 0.01745329251f;
+            float rad = CurrDirection.eulerAngles.y * Mathf.Deg2Rad;
             float sqrspeed = CurrSpeed * CurrSpeed;
             _cwindS = new Vector3(-Mathf.Sin(rad)*sqrspeed, 0, -Mathf.Cos(rad)*sqrspeed);
             _docalcS = false;

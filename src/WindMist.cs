@@ -65,13 +65,13 @@ public class WindMist : MonoBehaviour
     {
         if(v > MinSpeed)
         {
-            // v 30 gives lv 10, so alpha 0.05 + 0.075 = 0.125, emission 5 per second and start
+            // v 30 gives excess 10, so alpha 0.05 + 0.075 = 0.125, emission 5 per second and start
             // speed default + 10.
-            float lv = v-MinSpeed;
+            float excess = v-MinSpeed;
             gameObject.SetActive(true);
-            pm.startColor = new Color(color.color.r, color.color.g, color.color.b, ColorStart + lv * ColorSpeedScale);
-            pm.startSpeed = speedDefault + lv * SpeedScale;
-            em.rateOverTime = lv * AmountScale;
+            pm.startColor = new Color(color.color.r, color.color.g, color.color.b, ColorStart + excess * ColorSpeedScale);
+            pm.startSpeed = speedDefault + excess * SpeedScale;
+            em.rateOverTime = excess * AmountScale;
         }
         else
         {

@@ -17,7 +17,7 @@ public class WindSpion : MonoBehaviour
     public float WindSpeedScale = 0.1f;
 
     LineRenderer LineRenderer;
-    ConstantForce WindVector;
+    ConstantForce windForce;
 
     void Start()
     {
@@ -47,7 +47,7 @@ public class WindSpion : MonoBehaviour
         Rigidbody target = GetComponent<Rigidbody>();
         Points = new List<Transform>();
         
-        float dampening = 1;
+        float massFactor = 1;
 
         for(int i = 0; i < NumberOfPoints; i++)
         {
@@ -68,12 +68,12 @@ public class WindSpion : MonoBehaviour
             joint.connectedBody = target;
             target = go.GetComponent<Rigidbody>();
             // Masses are scaled by 1, 1.1, 1.21, …, so points further down are heavier.
-            target.mass*=dampening;
-            dampening*=1.1f;
+            target.mass*=massFactor;
+            massFactor*=1.1f;
         }
 
         // The wind force acts only on the last point.
-        WindVector = target.gameObject.AddComponent<ConstantForce>();
+        windForce = target.gameObject.AddComponent<ConstantForce>();
 
         // One position for this object plus one per point.
         LineRenderer.positionCount = NumberOfPoints + 1;
@@ -103,7 +103,7 @@ public class WindSpion : MonoBehaviour
         while(true)
         {
             // Refreshed every 2 s: speed 10 with scale 0.1 gives a force of magnitude 1.
-            WindVector.force = WeatherControl.Instance.GetWind() * WindSpeedScale;
+            windForce.force = WeatherControl.Instance.GetWind() * WindSpeedScale;
             yield return new WaitForSeconds(2.0f);
         }
     }

@@ -53,7 +53,7 @@ public class WorldTool : MonoBehaviour
 		}
 		return null;
 	}
-	public static GameObject FindGameObject2 (string name)
+	public static GameObject FindGameObjectIncludingInactive (string name)
 	{
 		UnityEngine.SceneManagement.Scene scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene ();
 		GameObject[] rootObjects = scene.GetRootGameObjects ();
@@ -113,8 +113,7 @@ public class WorldTool : MonoBehaviour
 		Vector3 dir = point - pivot;
 		// Rotate vector around pivot
 		dir = Quaternion.Euler (angles) * dir;
-		point = dir + pivot;
-		return point;
+		return dir + pivot;
 	}
 
 	/// <summary>

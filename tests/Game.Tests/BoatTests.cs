@@ -20,7 +20,7 @@ public class BoatTests
 	static BProp Prop(string name) => BProp.Use(name);
 	static void Throttles(float v) => Prop("BoatThrottle0").asFloat = Prop("BoatThrottle1").asFloat = v;
 	static float Angle(string name, int axis) => Mathf.DeltaAngle(0, GameObject.Find(name).transform.eulerAngles[axis]);
-	static GameObject Find(string name) => WorldTool.FindGameObject2(name);
+	static GameObject Find(string name) => WorldTool.FindGameObjectIncludingInactive(name);
 	static Vector2 OnScreen(string name) => Camera.main.WorldToScreenPoint(GameObject.Find(name).transform.position);
 	static void Dispatch(params string[] command) => SignalPayloadDispatch.CreateFromStrings(command).Execute();
 	static bool Broken => BoatFloat.GetCurrent().engineDamaged(0) || BoatFloat.GetCurrent().engineDamaged(1);

@@ -18,7 +18,7 @@ public class FeatureTests
 		finally { StandInStore.PurchasesSucceed = false; }
 	}
 
-	static GameObject Find(string name) => WorldTool.FindGameObject2(name);
+	static GameObject Find(string name) => WorldTool.FindGameObjectIncludingInactive(name);
 
 	// What the game hands to UIMessage for display (the startup help may hold the screen for a while).
 	static bool Shown(string key, string arg = null) =>

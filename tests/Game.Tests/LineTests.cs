@@ -30,7 +30,7 @@ public class LineTests
 
 	static UIPanel_Line OpenPanel()
 	{
-		var p = WorldTool.FindGameObject2("Panel_Line").GetComponent<UIPanel_Line>();
+		var p = WorldTool.FindGameObjectIncludingInactive("Panel_Line").GetComponent<UIPanel_Line>();
 		p.Show();
 		TestGame.Run(0.1f);
 		return p;

@@ -103,7 +103,7 @@ public class StartTests
 	{
 		TestGame.Boot();
 		Assert.True(TestGame.RunUntil(SceneLoaded));
-		GameObject lines = WorldTool.FindGameObject2("Panel_Line"), fenders = WorldTool.FindGameObject2("Panel_Fender");
+		GameObject lines = WorldTool.FindGameObjectIncludingInactive("Panel_Line"), fenders = WorldTool.FindGameObjectIncludingInactive("Panel_Fender");
 		lines.GetComponent<UIPanel>().Show();
 		TestGame.Run(0.2f);
 		Object.DestroyImmediate(lines);
@@ -161,10 +161,10 @@ public class StartTests
 	{
 		TestGame.Boot();
 		Assert.True(TestGame.RunUntil(SceneLoaded));
-		UIPanel_Settings.Activate(WorldTool.FindGameObject2("SettingsBoat"));
+		UIPanel_Settings.Activate(WorldTool.FindGameObjectIncludingInactive("SettingsBoat"));
 		TestGame.Run(0.5f);
 		Assert.Equal(0f, Time.timeScale);
-		WorldTool.FindGameObject2("Panel_Settings").SetActive(false);
+		WorldTool.FindGameObjectIncludingInactive("Panel_Settings").SetActive(false);
 		TestGame.Run(0.5f);
 		Assert.Equal(1f, Time.timeScale);
 	}
